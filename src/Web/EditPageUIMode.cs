@@ -1,0 +1,11 @@
+namespace Telerik.Cms.Web
+{
+    /// <summary>
+    /// The layout used by the page editor.
+    /// </summary>
+    public enum EditPageUIMode
+    {
+        Classic,
+        Overlay
+    }        
+}
