@@ -341,7 +341,7 @@ namespace Telerik.Cms
 
 			if ( langService != null )
 			{
-				ICmsUrlContext ctx = langService.GetUrlContext( id );
+				ICmsUrlContext ctx = Web.UrlHelper.GetUrl( id );
 				if ( ctx != null )
 				{
 					node = ctx.GetSiteMapNode();

@@ -19,7 +19,6 @@ namespace Telerik.Cms
 	using Telerik.Cms.Security;
 	using Telerik.Security;
 	using Telerik.Framework;
-	using Telerik.Framework.Globalization;
 	using Telerik.Utilities;
 	using Telerik.Utilities.Reflection;
 	using Telerik.Workflow;
@@ -1154,7 +1153,7 @@ namespace Telerik.Cms
 		{
 			List<string> licensedDomainsList = new List<string>();
 
-			string licensePath = HttpContext.Current.Server.MapPath(ConfigHelper.Handler.LicenseFile);
+			string licensePath = System.Web.Hosting.HostingEnvironment.MapPath(ConfigHelper.Handler.LicenseFile);
 			// With no licence file the list is empty, so only local or IP requests count as
 			// licensed.
 			if (licensePath != string.Empty && File.Exists(licensePath))
@@ -1168,7 +1167,7 @@ namespace Telerik.Cms
 					Assembly currentAsm = Assembly.GetExecutingAssembly();
 					XmlTextReader xsdFile = new XmlTextReader(currentAsm.GetManifestResourceStream("Telerik.Cms.Resources.SchemaLicense.xsd"));
 
-					string errors = LicenseValidator.XmlSchemaValidation(licenseDoc, xsdFile);
+					string errors = Validation.Validate(licenseDoc, xsdFile);
 					// A file failing schema validation yields no domains at all.
 					if (errors == string.Empty)//the schema validation gives no errors
 					{
@@ -1182,7 +1181,7 @@ namespace Telerik.Cms
 							}
 							// Throws NullReferenceException if a cms licence lacks the company or
 							// licenseKey attribute; that is not caught here.
-							string licensedDomain = LicenseReader.LicenseDomainQualificationKV(li.Attributes["company"].Value, li.Attributes["licenseKey"].Value, isFips);
+							string licensedDomain = LicenseDecoder.GetLicenseValue(li.Attributes["company"].Value, li.Attributes["licenseKey"].Value, isFips);
 							if (!string.IsNullOrEmpty(licensedDomain))
 							{
 								// Stored trimmed and lower-cased to match against host names.

@@ -57,7 +57,7 @@ namespace Telerik.Cms
                     name = GetFullName(cmsPage);
                     // With any persistence mode other than default_, the culture name is appended,
                     // e.g. "About (en-US)", so language versions can be told apart in the grid.
-                    if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.default_)
+                    if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.None)
                     {
                         name = name + " (" + LocalizationHelper.GetPageCulture(cmsPage).Name + ")";
                     }
@@ -70,7 +70,7 @@ namespace Telerik.Cms
         {
             get
             {
-                if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.default_)
+                if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.None)
                 {
                     return cmsPage.MenuName + " (" + LocalizationHelper.GetPageCulture(cmsPage).Name + ")";
                 }
@@ -89,7 +89,7 @@ namespace Telerik.Cms
                 {
                     // External links keep their target URL as is; only internal pages get the
                     // preview query and language resolution.
-                    if (cmsPage.PageType == CmsPageType.ExternalLink)
+                    if (cmsPage.PageType == CmsPageType.ExternalUrl)
                     {
                         url = cmsPage.ExternalUrl;
                     }
@@ -98,8 +98,8 @@ namespace Telerik.Cms
                         url = cmsPage.DefaultUrl.Url + "?cmspagemode=preview";
                     }
 
-                    if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.default_
-                        && cmsPage.PageType != CmsPageType.ExternalLink)
+                    if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.None
+                        && cmsPage.PageType != CmsPageType.ExternalUrl)
                     {
                         url = Telerik.Cms.Web.UrlHelper.ResolveLanguageUrl(url, LocalizationHelper.GetPageCulture(cmsPage));
                     }
@@ -115,7 +115,7 @@ namespace Telerik.Cms
             {
                 var pageUrl = UrlHelper.LowerAdminPath + "pages.aspx?select=" + cmsPage.ID.ToString();
 
-                if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.default_)
+                if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.None)
                 {
                     pageUrl = Telerik.Cms.Web.UrlHelper.ResolveLanguageUrl(pageUrl, LocalizationHelper.GetPageCulture(cmsPage));
                 }
@@ -265,10 +265,10 @@ namespace Telerik.Cms
                     // needs no check and passes.
                     switch (activity.ApprovalStatus)
                     {
-                        case ApprovalStatus.Rejected:  
+                        case ApprovalStatus.Declined:  
                             permissionsCheck = permission.CheckDemand(CrudRights.Modify);
                             break;
-                        case ApprovalStatus.ReadyForApproval:
+                        case ApprovalStatus.ForApproval:
                             permissionsCheck = permission.CheckDemand(PageRights.Approve);
                             break;
                         case ApprovalStatus.Approved:

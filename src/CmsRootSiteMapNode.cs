@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using Telerik.Cms.Resources;
+using Telerik.Cms.Web;
 
 namespace Telerik.Cms
 {

@@ -2,6 +2,7 @@ namespace Telerik.Cms
 {
 	using System.Web;
 	using System.Web.SessionState;
+	using Telerik.Cms.Web;
 
 	public class CmsSiteMap
 	{

@@ -71,7 +71,7 @@ namespace Telerik.Cms
 				return string.Empty;
 			}
 
-			string version = "v" + typeof(Telerik.Cms.Web.CmsHelper).Assembly.GetName().Version.Major.ToString();
+			string version = "v" + typeof(Telerik.Cms.CmsHelper).Assembly.GetName().Version.Major.ToString();
 			// Fields are separated by 0x01 characters. A key is accepted only if it has at least
 			// six fields, field 5 matches the major assembly version (for example "v3"), and field
 			// 1 matches the owner exactly.

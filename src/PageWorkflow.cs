@@ -27,9 +27,9 @@ namespace Telerik.Cms
 			listenSend.AddActivity(eventSend);
 
 			SetApprovalStatusActivity setSend = Activity.Load<SetApprovalStatusActivity>(this.Transaction);
-			// Sending resets the status to NotStarted, so a page declined earlier re-enters review
+			// Sending resets the status to ForApproval, so a page declined earlier re-enters review
 			// with a fresh status.
-			setSend.ApprovalStatus = ApprovalStatus.NotStarted;
+			setSend.ApprovalStatus = ApprovalStatus.ForApproval;
 			eventSend.AddActivity(setSend);
 
 			CallExternalMethodActivity extSend = Activity.Load<CallExternalMethodActivity>(this.Transaction);
@@ -69,7 +69,7 @@ namespace Telerik.Cms
 			listenApprove.AddActivity(eventDecline);
 
 			SetApprovalStatusActivity setDecline = Activity.Load<SetApprovalStatusActivity>(this.Transaction);
-			setDecline.ApprovalStatus = ApprovalStatus.Disapproved;
+			setDecline.ApprovalStatus = ApprovalStatus.Declined;
 			eventDecline.AddActivity(setDecline);
 
 			CallExternalMethodActivity extDecline = Activity.Load<CallExternalMethodActivity>(this.Transaction);

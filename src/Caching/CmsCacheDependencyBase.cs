@@ -33,7 +33,7 @@ namespace Telerik.Cms.Caching
 		/// </summary>
 		/// <param name="pageId">The page id.</param>
 		/// <param name="commands">The commands.</param>
-		public CmsPageCacheDependency(Guid pageId, string[] commands)
+		public CmsPageCacheDependency(Guid pageId, params string[] commands)
 			: base(pageId.GetHashCode(), commands)
 		{
 		}		
@@ -100,7 +100,7 @@ namespace Telerik.Cms.Caching
 		/// </summary>
 		/// <param name="templateId">The id of the changed template.</param>
 		/// <param name="commands">The commands.</param>
-		public CmsTemplateCacheDependency(Guid templateId, string[] commands)
+		public CmsTemplateCacheDependency(Guid templateId, params string[] commands)
 			: base(templateId.GetHashCode(), commands)
 		{
 		}

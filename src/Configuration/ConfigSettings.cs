@@ -4,7 +4,6 @@ using System.Web.Configuration;
 using System.Collections.Specialized;
 using Telerik.Cms.Web;
 using Telerik.Security;
-using Telerik.Configuration;
 
 namespace Telerik.Cms.Configuration
 {

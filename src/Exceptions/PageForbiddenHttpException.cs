@@ -4,7 +4,6 @@ namespace Telerik.Cms.Exceptions
 
     using System.Web;
 
-    using Telerik.Cms.Common;
 
     #endregion
 

@@ -10,7 +10,6 @@ namespace Telerik.Cms.Search
     using Telerik.Web.UI;
     using Telerik.Cms.Web;
     using Telerik.Cms;
-    using Telerik.Cms.Common;
 
     using CMS = Telerik.Cms;
     

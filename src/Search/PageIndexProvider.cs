@@ -134,7 +134,7 @@ namespace Telerik.Cms.Search
                 }
                 list.Add(GetPageIndexerInfo(url, id, culture, CmsPageType.ExternalUrl));
             }
-            else if (ConfigHelper.Handler.PersistenceMode != PersistenceMode.Xml)
+            else if (ConfigHelper.Handler.PersistenceMode != PersistenceMode.None)
             {
                 foreach (IPageContent pageContent in page.LanguageVersions.Values)
                 {
@@ -157,7 +157,7 @@ namespace Telerik.Cms.Search
 
         protected PageIndexerInfo GetPageIndexerInfo(string url, Guid pageId, CultureInfo culture)
         {
-            return this.GetPageIndexerInfo(url, pageId, culture, CmsPageType.Content);
+            return this.GetPageIndexerInfo(url, pageId, culture, CmsPageType.ContentPage);
         }
 
         protected virtual PageIndexerInfo GetPageIndexerInfo(string url, Guid pageId, CultureInfo culture, CmsPageType pageType)

@@ -50,7 +50,7 @@ namespace Telerik.Cms.Search
         }
 
         public PageIndexerInfo(string url, Guid pageId, CultureInfo culture)
-            : this(url, pageId, culture, CmsPageType.Content)
+            : this(url, pageId, culture, CmsPageType.ContentPage)
         {
         }
 

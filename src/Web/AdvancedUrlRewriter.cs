@@ -14,8 +14,6 @@ using Telerik.Cms.Configuration;
 using Telerik.Security;
 using Telerik.Web.Caching;
 using System.Web.UI.Design;
-using Telerik.Cms.Engine;
-using Telerik.Cms.Personalization;
 using Telerik.Web;
 
 namespace Telerik.Cms.Web

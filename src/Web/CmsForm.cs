@@ -9,7 +9,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Web.UI.Design;
 using Telerik.Cms;
-using Telerik.Cms.Engine;
 namespace Telerik.Cms.Web
 {
 	[AspNetHostingPermission( SecurityAction.LinkDemand, Level = AspNetHostingPermissionLevel.Minimal )]

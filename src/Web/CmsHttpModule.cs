@@ -11,7 +11,6 @@ namespace Telerik.Cms.Web
     using System.Globalization;
     using System.IO;
     using Telerik.Cms.Configuration;
-    using Telerik.Cms.Common.Data;
     using System.Security.Principal;
     using Telerik.Caching;
     using Telerik.Cms.Resources;
@@ -21,6 +20,7 @@ namespace Telerik.Cms.Web
     using Telerik.Security.SystemEvents;
     using Telerik.Localization;
     using Telerik.Localization.Configuration;
+    using ConfigHelper = Telerik.Cms.Configuration.ConfigHelper;
     using Telerik.Personalization;
     using Telerik.Web;
 
@@ -671,8 +671,8 @@ namespace Telerik.Cms.Web
                         {
                             // Page-node targets are used as stored. Other targets get a language
                             // prefix, except when localization is kept in the database.
-                            string redirectUrl = urlContext.PageType == CmsPageType.Pagenodes ? urlContext.Redirect :
-                                (LocalizationManager.PersistenceMode == PersistenceMode.Database ? urlContext.Redirect : UrlHelper.ResolveLanguageUrl(urlContext.Redirect));
+                            string redirectUrl = urlContext.PageType == CmsPageType.Group ? urlContext.Redirect :
+                                (LocalizationManager.PersistenceMode == PersistenceMode.None ? urlContext.Redirect : UrlHelper.ResolveLanguageUrl(urlContext.Redirect));
 
                             request.Initialize(redirectUrl, true);
                             if (urlContext is CmsAdditionalUrlContext)

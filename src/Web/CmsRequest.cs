@@ -3,7 +3,6 @@ namespace Telerik.Cms.Web
 	using System;
 	using System.Web;
 	using System.Web.Hosting;
-	using Telerik.Cms.Engine;
 	using Telerik.Cms.Resources;
 
 	public class CmsRequest : CmsHttpRequest

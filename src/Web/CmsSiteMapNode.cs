@@ -19,11 +19,11 @@ namespace Telerik.Cms.Web
                 this.Url = this.redirect = page.ExternalUrl;
                 this.permanent = true;
             }
-            else if (page.PageType == CmsPageType.Link)
+            else if (page.PageType == CmsPageType.Group)
             {
-                // A Link page takes its address and redirect from the first page in page.Pages. An
+                // A Group page takes its address and redirect from the first page in page.Pages. An
                 // empty collection throws here.
-                Url = redirect = page.Pages[0].DefaultUrl.Url;
+                Url = redirect = ((ICmsPage)page.Pages[0]).DefaultUrl.Url;
             }
             else
             {
@@ -122,7 +122,7 @@ namespace Telerik.Cms.Web
                     if (ld != null)
                     {
                         //returns published for links and containers
-                        return PageType == CmsPageType.Content ?
+                        return PageType == CmsPageType.ContentPage ?
                             ld.Status : PageStatus.Published;
                     }
                     // With localization enabled, a page that has no data for the current culture

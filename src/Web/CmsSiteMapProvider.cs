@@ -362,9 +362,9 @@ namespace Telerik.Cms.Web
 				cmsNode = childNode as CmsSiteMapNode;
 				if (cmsNode != null)
 				{
-					// Only Default mode drops non-navigable CMS nodes; other modes keep them, but
+					// Only NavigableOnly mode drops non-navigable CMS nodes; other modes keep them, but
 					// access checks still apply to every node.
-					if (displayMode == SiteMapDisplayMode.Default)
+					if (displayMode == SiteMapDisplayMode.NavigableOnly)
 					{
 						if (!cmsNode.Navigable)
 						{
@@ -1294,7 +1294,7 @@ namespace Telerik.Cms.Web
 			string urlWithoutExtension = this.RemoveExtension(url);
 			// A folder with no child pages gets no node, and is not recorded, so it is checked
 			// again on every lookup.
-			if (page.PageType == CmsPageType.Folder && page.Pages.Count == 0)
+			if (page.PageType == CmsPageType.Group && page.Pages.Count == 0)
 			{
 				return null;
 			}
@@ -1355,7 +1355,7 @@ namespace Telerik.Cms.Web
 				// The node's URL is switched to the extra URL at DefaultUrlIndex; the counter i
 				// must advance for every entry, including skipped duplicates, to keep that index
 				// aligned.
-				if (resultNode.PageType == CmsPageType.Page && page.DefaultUrlIndex == i)
+				if (resultNode.PageType == CmsPageType.ContentPage && page.DefaultUrlIndex == i)
 				{
 					resultNode.Url = addUrl;
 				}
@@ -1370,7 +1370,7 @@ namespace Telerik.Cms.Web
 		{
 			// Only published pages that contain a URL service register services, so drafts and
 			// folders never capture path prefixes.
-			if (page.PageType == CmsPageType.Page && page.Status == PageStatus.Published && page.ContainsUrlSrvc)
+			if (page.PageType == CmsPageType.ContentPage && page.Status == PageStatus.Published && page.ContainsUrlSrvc)
 			{
 				node.UrlServices = page.GetRewriterServices();
 				if (!this.ServicesTable.ContainsKey(key))

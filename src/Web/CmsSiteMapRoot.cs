@@ -4,7 +4,6 @@ using System.Web.Caching;
 using System.Web.Configuration;
 
 using Telerik.Cms;
-using Telerik.Cms.Providers;
 using Telerik.Cms.Web;
 
 namespace Telerik.Cms.Web

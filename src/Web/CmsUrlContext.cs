@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Web.UI;
-using Telerik.Cms.Engine;
 
 namespace Telerik.Cms.Web
 {

@@ -228,7 +228,7 @@ namespace Telerik.Cms.Web
                     url.Remove("cmstemplate");
                     Response.Redirect(CmsRequest.OriginalPath + url.ToString());
                 }
-                else if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.Code &&
+                else if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.None &&
                          this.cmsPage is ICmsPage)
                 {
                     string langId = Request["cmslangid"];

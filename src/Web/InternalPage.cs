@@ -111,7 +111,7 @@ namespace Telerik.Cms.Web
 
             // The language check applies only when localization is not persisted in XML files and
             // strict language versions are enabled. A culture mismatch becomes a 404.
-            if ((LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.XmlFile) && Telerik.Cms.Configuration.ConfigHelper.Handler.UseStrictLanguageVersions &&
+            if ((LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None) && Telerik.Cms.Configuration.ConfigHelper.Handler.UseStrictLanguageVersions &&
                 !LocalizationHelper.GetPageCulture(page).Equals(CultureInfo.CurrentUICulture))
             {
                 throw new NoPageLanguageVersionHttpException(page);
@@ -462,9 +462,9 @@ namespace Telerik.Cms.Web
 				this.rendering = true;
 				this.EnsureExternalCacheDependency();
 				ICacheSettings settings = this.CmsPage.CacheSettings;
-				// Cache mode renders to a string, stores it under the lowercased raw URL, and then
+				// Provider mode renders to a string, stores it under the lowercased raw URL, and then
 				// writes it out. "/A.aspx" and "/a.aspx" share one entry.
-				if (this.Manager.CachingMode == OutputCachingMode.Cache)
+				if (this.Manager.CachingMode == OutputCachingMode.Provider)
 				{
 					// if Cache mode -> add to cache and display.
                     HtmlTextWriter internalWriter = new HtmlTextWriter(new System.IO.StringWriter());

@@ -13,7 +13,6 @@ using Telerik.Localization;
 using Telerik.Utilities;
 using System.Security.Permissions;
 using System.Security;
-using Telerik.Configuration;
 
 namespace Telerik.Cms.Tools.WebControls
 {
@@ -184,7 +183,7 @@ namespace Telerik.Cms.Tools.WebControls
 			{
                 container.ShowMessage(
                     string.Format(Messages.Tools_Export_FailureMessage, GetActualError(err)),
-					MessageMode.Failure);
+					MessageMode.Error);
                 Log.Exception(exporter, Messages.Tools_Export_FailureMessage, err);
 			}   
         }

@@ -5,6 +5,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI;
 
 using Telerik.Cms.Web;
+using Telerik.Web.UI;
 
 
 namespace Telerik.Cms.Web.UI
@@ -57,7 +58,7 @@ namespace Telerik.Cms.Web.UI
                     string navigateUrl = string.Empty;
                     // Redirect points link to their external address; other pages use their
                     // default URL.
-                    if (page.PageType == Telerik.Cms.CmsPageType.RedirectPoint)
+                    if (page.PageType == Telerik.Cms.CmsPageType.ExternalUrl)
                     {
                         navigateUrl = page.ExternalUrl;
                     }

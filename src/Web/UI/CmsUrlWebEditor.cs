@@ -58,7 +58,7 @@ namespace Telerik.Cms.Web.UI
 
                 if (currentPageID != System.Guid.Empty)
                 {
-                    return GetPageDefaultURL(manager.GetPage(currentPageID));
+                    return GetPageDefaultURL((ICmsPage)manager.GetPage(currentPageID));
                 }
                 return string.Empty;
             }
@@ -74,7 +74,7 @@ namespace Telerik.Cms.Web.UI
         /// </summary>
         protected virtual string GetPageDefaultURL(ICmsPage page)
         {
-            if (page.PageType == CmsPageType.RedirectPoint)
+            if (page.PageType == CmsPageType.ExternalUrl)
             {
                 return page.ExternalUrl;
             }
@@ -229,13 +229,13 @@ namespace Telerik.Cms.Web.UI
                         treeNode.HoveredCssClass = "cmsHomePageNodeOver";
                         treeNode.SelectedCssClass = "cmsHomePageNodeSelect";
                     }
-                    else if (node.PageType == Telerik.Cms.CmsPageType.RedirectPoint)
+                    else if (node.PageType == Telerik.Cms.CmsPageType.ExternalUrl)
                     {
                         ((System.Web.UI.WebControls.WebControl)treeNode).CssClass = "cmsExternalPageNode";
                         treeNode.HoveredCssClass = "cmsExternalPageNodeOver";
                         treeNode.SelectedCssClass = "cmsExternalPageNodeSelect";
                     }
-                    else if (node.PageType == Telerik.Cms.CmsPageType.PageGroup)
+                    else if (node.PageType == Telerik.Cms.CmsPageType.Group)
                     {
                         ((System.Web.UI.WebControls.WebControl)treeNode).CssClass = "cmsPageGroup";
                         treeNode.HoveredCssClass = "cmsPageGroupOver";

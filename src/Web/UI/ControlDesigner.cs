@@ -12,7 +12,6 @@ using System.Security.Permissions;
 
 using Telerik.Cms;
 
-using Telerik.Cms.Web.Configuration;
 using Telerik.Cms.Hosting;
 using Telerik.Cms.Web;
 using Telerik.Framework;
@@ -228,7 +227,7 @@ namespace Telerik.Cms.Web.UI
                         // threw a SecurityException.
                         if (!rendered)
                         {
-                            controlToRender = Telerik.Cms.Web.CmsHelper.LoadWebControl(cmsControl, this.Page);
+                            controlToRender = Telerik.Cms.CmsHelper.LoadWebControl(cmsControl, this.Page);
                             try
                             {
                                 container.Controls.Add(controlToRender);

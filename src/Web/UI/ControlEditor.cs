@@ -11,6 +11,7 @@ using Telerik.Utilities;
 using Telerik.Web.UI;
 using Telerik.Cms;
 using Telerik.Cms.Security;
+using FrameworkControlDesigner = Telerik.Framework.Web.Design.ControlDesigner;
 
 namespace Telerik.Cms.Web.UI
 {
@@ -28,7 +29,7 @@ namespace Telerik.Cms.Web.UI
 		private PlaceHolder commands;
 
 		private IWebUITypeEditor contentEditor;
-		private ControlDesigner controlDesigner;
+		private FrameworkControlDesigner controlDesigner;
 		private PropertyView propertyView;
 		private IList<ControlDesignerBase> controlDesigners;
 
@@ -216,7 +217,7 @@ namespace Telerik.Cms.Web.UI
 
 			this.controlDesigners = new List<ControlDesignerBase>();
 			this.contentEditor = this.GetContentEditor();
-			this.controlDesigner = ControlDesigner.GetControlDesigner(this.CmsControl.ControlType);
+			this.controlDesigner = FrameworkControlDesigner.GetControlDesigner(this.CmsControl.ControlType);
 
 			Control obj = this.CmsControl.LoadControl(this.Page);
 			// Loaded controls without an ID take the client id passed to Select.
@@ -415,7 +416,7 @@ namespace Telerik.Cms.Web.UI
 			{
 				if (p is ICmsPage)
 				{
-					PagePermission pp = new PagePermission((ICmsPage)p, Permissions.CrudRights.Modify);
+					PagePermission pp = new PagePermission((ICmsPage)p, Telerik.Security.Permissions.CrudRights.Modify);
 					if (throwException)
 					{
 						pp.Demand();

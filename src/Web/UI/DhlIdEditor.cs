@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Telerik.Cms;
-using Telerik.Cms.Data;
 using Telerik.Cms.Resources;
 using Telerik.Web.UI;
 using System.Web;
@@ -176,13 +175,13 @@ namespace Telerik.Cms.Web.UI
                     node.HoveredCssClass = "cmsHomePageNodeOver";
                     node.SelectedCssClass = "cmsHomePageNodeSelect";
                 }
-                else if (p.PageType == CmsPageType.ExternalPageLink)
+                else if (p.PageType == CmsPageType.ExternalUrl)
                 {
                     node.CssClass = "cmsExternalPageNode";
                     node.HoveredCssClass = "cmsExternalPageNodeOver";
                     node.SelectedCssClass = "cmsExternalPageNodeSelect";
                 }
-                else if (p.PageType == CmsPageType.GroupPage)
+                else if (p.PageType == CmsPageType.Group)
                 {
                     node.CssClass = "cmsPageGroup";
                     node.HoveredCssClass = "cmsPageGroupOver";

@@ -6,6 +6,7 @@ using System.Security.Permissions;
 using System.Web.UI.WebControls;
 using Telerik.Cms;
 using Telerik.Cms.Web;
+using Telerik.Web.UI;
 
 namespace Telerik.Cms.Web.UI
 { 
@@ -181,7 +182,7 @@ namespace Telerik.Cms.Web.UI
             	if (UseAsDynamicLink && PageId != Guid.Empty)
             	{
                     CmsManager manager = new CmsManager();
-                    ICmsPage cmsPage = manager.GetPage(PageId);
+                    ICmsPage cmsPage = manager.GetPage(PageId) as ICmsPage;
                     if (cmsPage != null)
             	    {
             	        if (cmsPage.PageType == CmsPageType.ExternalUrl)

@@ -1,4 +1,5 @@
 using System;
+using Telerik.Web.UI;
 
 namespace Telerik.Cms.Web.UI
 {

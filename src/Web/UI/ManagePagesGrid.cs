@@ -15,6 +15,7 @@ using Telerik.Security.Permissions;
 using Telerik.Workflow;
 using Telerik.Workflow.WebControls;
 using Telerik.Cms.Security;
+using SecurityManager = Telerik.Security.SecurityManager;
 
 namespace Telerik.Cms.Web.UI
 {
@@ -405,7 +406,7 @@ namespace Telerik.Cms.Web.UI
                             e.Row.CssClass = "cmsHomePageNode";
                     }
 
-                    else if (data.PageType == CmsPageType.External)
+                    else if (data.PageType == CmsPageType.ExternalUrl)
                     {
                         e.Row.CssClass = "cmsExternalPageNode";
                     }
@@ -532,10 +533,10 @@ namespace Telerik.Cms.Web.UI
                             // other status needs no extra right.
                             switch (wfStaging.ApprovalStatus)
                             {
-                                case ApprovalStatus.InProgress:
+                                case ApprovalStatus.Draft:
                                     assignOk = permission.CheckDemand(CrudRights.Modify);
                                     break;
-                                case ApprovalStatus.ReviewApproval:
+                                case ApprovalStatus.ForApproval:
                                     assignOk = permission.CheckDemand(Telerik.Cms.Security.PageRights.Approve);
                                     break;
                                 case ApprovalStatus.Approved:
@@ -630,7 +631,7 @@ namespace Telerik.Cms.Web.UI
                     sitemap.Refresh();
 
                     this.OnDelete(new EventArgs());
-                    this.ShowMessage(Resources.Messages.PageDeleted_Message, MessageMode.Information);
+                    this.ShowMessage(Resources.Messages.PageDeleted_Message, MessageMode.Info);
                 }
             }
         }

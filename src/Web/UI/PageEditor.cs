@@ -9,7 +9,6 @@ using Telerik.Cms.Web;
 using Telerik.Cms.Configuration;
 
 using Nolics.Engine.Controls;
-using Telerik.Cms.Web.UI.Permissions;
 using Telerik.Security.Permissions;
 using Telerik.Security;
 using Telerik.Utilities;
@@ -381,7 +380,7 @@ namespace Telerik.Cms.Web.UI
         /// </summary>
         protected override bool IsExternal(IPage page)
         {
-            if (((ICmsPage)page).PageType == CmsPageType.Url)
+            if (((ICmsPage)page).PageType == CmsPageType.ExternalUrl)
                 return true;
 
             return false;

@@ -618,7 +618,7 @@ namespace Telerik.Cms.Web.UI
 
                 // When localization persistence is not Default, the multilingual wording of the
                 // lock message is used.
-                if (LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.Default)
+                if (LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None)
                     message = string.Format(Messages.PageStatus_LockedML, sourcePage.Staged.Modifier);
 
                 ((ITextControl)this.lockStatus.Controls[0]).Text = message;
@@ -661,7 +661,7 @@ namespace Telerik.Cms.Web.UI
 
                     string messageName = "ApprovalStatus_";
 
-                    if (LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.Default)
+                    if (LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None)
                         messageName = "ApprovalStatusML_";
 
                     // The resource key is the prefix plus the enum name, for example
@@ -940,7 +940,7 @@ namespace Telerik.Cms.Web.UI
             if (this.Mode == PageEditorMode.Root)
                 return;
 
-            if (LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.Default)
+            if (LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None)
             {
                 this.langTools = this.InstantiateLanguageTools(this.toolsDiv);
             }

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Telerik.Cms;
 using Telerik.Cms.Configuration;
 using Telerik.Cms.Web;
-using Telerik.Cms.Web.UI.Permissions;
 using Telerik.Utilities;
 
 using Res = Telerik.Cms.Resources.Messages;

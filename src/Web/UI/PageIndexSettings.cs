@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -9,7 +10,6 @@ using System.Web;
 using Telerik.Web.UI;
 using Telerik.Framework;
 using Telerik.Framework.Web;
-using Telerik.Framework.Web.UI.UserControlHelpers;
 using Telerik.Cms.Configuration;
 using Telerik.Framework.Search;
 

@@ -31,7 +31,7 @@ namespace Telerik.Cms.Web.UI
                 if (targetPageID != System.Guid.Empty)
                 {
                     CmsManager mgr = new CmsManager();
-                    targetPageUrl = GetPageDefaultURL(mgr.GetPage(targetPageID));
+                    targetPageUrl = GetPageDefaultURL((ICmsPage)mgr.GetPage(targetPageID));
                 }
 
                 // Example: no selection gives the empty Guid followed by ";" and an empty URL.

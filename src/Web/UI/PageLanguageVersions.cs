@@ -4,7 +4,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using Telerik.Cms;
-using Telerik.Framework.Web.UI.UserControlHelpers;
 using Telerik.Localization.WebControls;
 
 namespace Telerik.Cms.Web.UI

@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.ComponentModel;
 
-using Telerik.Framework.Web.UI.UserControlHelpers;
 using Telerik.Localization;
 using Telerik.Localization.WebControls;
 using Telerik.Cms.Security;

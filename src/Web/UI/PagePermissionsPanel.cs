@@ -4,7 +4,6 @@ using Telerik.Framework;
 using Telerik.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Telerik.Framework.Web.UI.UserControlHelpers;
 using Telerik.Cms.Web.UI;
 using Telerik.Framework.Web;
 using Telerik.Cms.Configuration;
@@ -252,7 +251,7 @@ namespace Telerik.Cms.Web.UI
         void PermSet_NeedDataSource(object sender, SecuredObjectEventArgs e)
         {
             if( parent != null)
-                e.SecuredObject = this.parent.GetSourcePage();
+                e.SecuredObject = (ISecuredBase)this.parent.GetSourcePage();
         }
 
         #endregion

@@ -361,7 +361,7 @@ namespace Telerik.Cms.Web.UI
 				{
 					message.EnableViewState = false;
 					message.Message = text;
-					message.Mode = error ? MessageMode.Error : MessageMode.Inform;
+					message.Mode = error ? MessageMode.Error : MessageMode.Info;
 				}
 			}
 
@@ -1080,7 +1080,7 @@ namespace Telerik.Cms.Web.UI
 				this.editCnt.HeadTagsLabel != null
 				)
 			{
-				if (Telerik.Localization.LocalizationManager.PersistenceMode == Telerik.Localization.Configuration.PersistenceMode.Disabled)
+				if (Telerik.Localization.LocalizationManager.PersistenceMode == Telerik.Localization.Configuration.PersistenceMode.None)
 				{
 					this.editCnt.PageNameLabel.Visible = false;
 					this.editCnt.MenuLbl.Visible = false;
@@ -1159,7 +1159,7 @@ namespace Telerik.Cms.Web.UI
 			base.OnLoad(e);
 			// Clears the previous message on each load so a stale result is not shown again.
 			if (this.editCnt != null)
-				this.editCnt.ShowMessage(string.Empty, MessageMode.Inform);
+				this.editCnt.ShowMessage(string.Empty, MessageMode.Info);
 		}
 
 		/// <summary>
@@ -1477,7 +1477,7 @@ namespace Telerik.Cms.Web.UI
 				OnUpdated(EventArgs.Empty);
 
 				if (this.editCnt != null)
-					this.editCnt.ShowMessage(Telerik.Cms.Resources.Messages.PropertiesSaved, MessageMode.Inform);
+					this.editCnt.ShowMessage(Telerik.Cms.Resources.Messages.PropertiesSaved, MessageMode.Info);
 			}
 		}
 

@@ -186,7 +186,7 @@ namespace Telerik.Cms.Web.UI
                 if ( dataBinding && pages.Count > 0 )
                 {
                     string name = pages[i].MenuName;
-                    if ( Telerik.Localization.LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.Runtime )
+                    if ( Telerik.Localization.LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None )
                     {
                         name = string.IsNullOrEmpty( name ) ? pages[i].Name : name;
                     }

@@ -178,7 +178,7 @@ namespace Telerik.Cms.Web.UI
                 {
                     url = UrlHelper.LowerAdminPath + "GroupPageView.aspx";
                 }
-                else if (p.PageType == CmsPageType.External)
+                else if (p.PageType == CmsPageType.ExternalUrl)
                 {
                     url = p.ExternalUrl;
                 }
@@ -186,7 +186,7 @@ namespace Telerik.Cms.Web.UI
                     url = p.DefaultUrl.Url;
 
                 // Handle normal pages and try opening the administered one first.
-                if (p.PageType == CmsPageType.Normal)
+                if (p.PageType == CmsPageType.ContentPage)
                 {
                     // Only normal pages get the application-relative resolution before the general
                     // URL resolution.
@@ -214,7 +214,7 @@ namespace Telerik.Cms.Web.UI
                     if (viewCnt.InfoText != null)
                     {
                         ((Control)viewCnt.InfoText).Visible = true;
-                        viewCnt.InfoText.Text = (p.PageType == CmsPageType.External) ? Messages.Pages_ExternalPageInfo : Messages.Pages_GroupPageInfo;
+                        viewCnt.InfoText.Text = (p.PageType == CmsPageType.ExternalUrl) ? Messages.Pages_ExternalPageInfo : Messages.Pages_GroupPageInfo;
                     }
                     viewCnt.SetFrameSourceUrl(url);
                 }
@@ -296,10 +296,10 @@ namespace Telerik.Cms.Web.UI
                             case ApprovalStatus.Draft:
                                 workflowMenu.Visible = perm.CheckDemand(CrudRights.Modify);
                                 break;
-                            case ApprovalStatus.PendingApproval:
+                            case ApprovalStatus.ForApproval:
                                 workflowMenu.Visible = perm.CheckDemand(Cms.Security.PageRights.Approve);
                                 break;
-                            case ApprovalStatus.PendingPublish:
+                            case ApprovalStatus.Approved:
                                 workflowMenu.Visible = perm.CheckDemand(Cms.Security.PageRights.Publish);
                                 break;
                         }

@@ -147,7 +147,7 @@ namespace Telerik.Cms.Web.UI
 			}
 		}
 
-		[DefaultValue( ApprovalStatus.All )]
+		[DefaultValue( ApprovalStatus.None )]
 		[Category( "Data" )]
 		public ApprovalStatus WorkflowStatus
 		{
@@ -672,7 +672,7 @@ namespace Telerik.Cms.Web.UI
 					url = builder.Path;
 					// When the language is part of the URL, the culture is taken out of the URL
 					// and the results are limited to that language version.
-					if ( LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.Runtime )
+					if ( LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None )
 					{
 						CultureInfo ci = null;
 						url = UrlHelper.UnresolveLanguageUrl( url + builder.Query, out ci );
@@ -755,7 +755,7 @@ namespace Telerik.Cms.Web.UI
 					IPageContent content = null;
 					// A page with a single language version, or running with runtime persistence,
 					// is always deleted as a whole page.
-					if ( LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.Runtime && page.LanguageVersions.Count > 1 )
+					if ( LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None && page.LanguageVersions.Count > 1 )
 					{
 						foreach ( IPageContent c in page.LanguageVersions.Values )
 						{

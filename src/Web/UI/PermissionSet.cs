@@ -10,6 +10,7 @@ using Telerik.Security.Permissions;
 using System.Collections;
 using Telerik.Cms.Resources;
 using System.Web.UI.HtmlControls;
+using WebControls = System.Web.UI.WebControls;
 
 namespace Telerik.Cms.Web.UI
 {

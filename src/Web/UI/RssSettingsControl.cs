@@ -286,7 +286,7 @@ namespace Telerik.Cms.Web.UI
 			if (node.Checked)
 			{
 				ICmsPage page = (ICmsPage)manager.GetPage(new Guid(node.Value.ToString()));
-				if (page.PageType == CmsPageType.Standard)
+				if (page.PageType == CmsPageType.ContentPage)
 				{
 					values.Append(node.Value.ToString());
 					values.Append(";");

@@ -489,7 +489,7 @@ namespace Telerik.Cms.Web.UI
                 RadTreeNode node = new RadTreeNode();
                 node.Value = entry.ID.ToString();
 
-                if (LocalizationManager.PersistenceMode == Localization.Configuration.PersistenceMode.Free)
+                if (LocalizationManager.PersistenceMode == Localization.Configuration.PersistenceMode.None)
                 {
                     node.Text = HttpUtility.HtmlEncode(entry.MenuName);
                     node.ToolTip = entry.Name + ": " + entry.MenuName;
@@ -533,7 +533,7 @@ namespace Telerik.Cms.Web.UI
                 bool editable = permission.CheckDemand(PageRights.ChangeProperties);
                 node.AllowDrag = node.AllowDrop = editable;
 
-                if (entry.PageType == CmsPageType.StandardPage && entry.Staged.Locked)
+                if (entry.PageType == CmsPageType.ContentPage && entry.Staged.Locked)
                 {
                     node.CssClass = "cmsLockedPageNode";
                     node.HoveredCssClass = "cmsLockedPageNodeOver";
@@ -546,14 +546,14 @@ namespace Telerik.Cms.Web.UI
                     node.HoveredCssClass = "cmsHomePageNodeOver";
                     node.SelectedCssClass = "cmsHomePageNodeSelect";
                 }
-                else if (entry.PageType == CmsPageType.ExternalPage)
+                else if (entry.PageType == CmsPageType.ExternalUrl)
                 {
                     node.CssClass = "cmsExternalPageNode";
                     node.HoveredCssClass = "cmsExternalPageNodeOver";
                     node.SelectedCssClass = "cmsExternalPageNodeSelect";
                     node.ToolTip = Resources.Messages.ExternalPage + ": " + entry.ExternalUrl;
                 }
-                else if (entry.PageType == CmsPageType.GroupContainer)
+                else if (entry.PageType == CmsPageType.Group)
                 {
                     node.CssClass = "cmsPageGroup";
                     node.HoveredCssClass = "cmsPageGroupOver";

@@ -14,7 +14,6 @@ using System.Text.RegularExpressions;
 
 using Telerik.Cms.Configuration;
 using Telerik.Web.UI;
-using Telerik.Cms.Library;
 
 namespace Telerik.Cms.Web.UI
 {

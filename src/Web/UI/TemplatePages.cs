@@ -12,7 +12,6 @@ using System.Web.UI.WebControls;
 using System.Security.Permissions;
 using System.Security.Principal;
 
-using Telerik.Framework.Web.UI.ControlDesign;
 using Telerik.Security;
 
 using Telerik.Cms;
@@ -314,7 +313,7 @@ namespace Telerik.Cms.Web.UI
 					// branch below.
 					string path = "~/sitefinity/admin/pages.aspx?select=" + ((IPage)e.Item.DataItem).ID;
 
-					if(Telerik.Localization.LocalizationManager.PersistenceMode == Telerik.Localization.Configuration.PersistenceMode.FileSystem)
+					if(Telerik.Localization.LocalizationManager.PersistenceMode == Telerik.Localization.Configuration.PersistenceMode.QueryString)
 					{
 						System.Globalization.CultureInfo cultureInfo = LocalizationHelper.GetPageCulture((IPageContent)e.Item.DataItem);
 						string culture = cultureInfo.TwoLetterISOLanguageName;

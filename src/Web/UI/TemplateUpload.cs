@@ -113,7 +113,7 @@ namespace Telerik.Cms.Web.UI
 			// CreateChildControls has run.
 			if (this.container != null)
 			{
-				this.container.ShowMessage(string.Empty, MessageMode.Informational);
+				this.container.ShowMessage(string.Empty, MessageMode.Info);
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace Telerik.Cms.Web.UI
 			// the cleared message from OnLoad.
 			if (this.container != null && !string.IsNullOrEmpty(this.SucceedMessage))
 			{
-				this.container.ShowMessage(this.SucceedMessage, MessageMode.Informational);
+				this.container.ShowMessage(this.SucceedMessage, MessageMode.Info);
 			}
 		}
 

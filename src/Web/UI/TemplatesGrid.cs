@@ -12,7 +12,6 @@ using System.Security.Principal;
 using System.Security.Permissions;
 using System.Web.Configuration;
 
-using Telerik.Framework.Web.UI.ControlDesign;
 using Telerik.Web.UI;
 using Telerik.Cms;
 

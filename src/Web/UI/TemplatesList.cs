@@ -11,7 +11,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Security.Permissions;
 
-using Telerik.Framework.Web.UI.ControlDesign;
 
 using Telerik.Cms;
 

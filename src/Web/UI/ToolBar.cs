@@ -17,7 +17,6 @@ using Telerik.Cms.Security;
 using Telerik.Cms.Web;
 using Telerik.Cms.Hosting;
 
-using Telerik.Cms.Web.UI.StageProvisioning;
 using Telerik.Localization;
 using Telerik.Cms.Configuration;
 using Telerik.Cms.Resources;
@@ -28,7 +27,6 @@ using Telerik.Web;
 using Telerik.Web.UI;
 using Telerik.Personalization;
 using Nolics.Engine;
-using Telerik.Cms.Web.UI.StageProvisioning.StageProgressFramework;
 
 namespace Telerik.Cms.Web.UI
 {
@@ -609,7 +607,7 @@ namespace Telerik.Cms.Web.UI
 
             //Language versions
             
-            if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.Code && this.DataMode == PageMode.CmsPage)
+            if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.None && this.DataMode == PageMode.CmsPage)
             {
                 this.languageVersions = new PageLanguageVersions();
                 this.languageVersions.Visible = false;

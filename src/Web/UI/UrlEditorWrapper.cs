@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI;
 using Telerik.Cms.Security;
-using Telerik.Cms.Web.Handlers;
 using Telerik.FileManager;
 using Telerik.Web.UI;
 using System.IO;

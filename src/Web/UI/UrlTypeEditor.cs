@@ -177,7 +177,7 @@ namespace Telerik.Cms.Web.UI
         {
             // Only one level is loaded at a time; deeper levels load on the server when a node is
             // expanded.
-            IList<ICmsPage> childPages = this.manager.GetPages(new Guid(root.Value));
+            System.Collections.IList childPages = this.manager.GetPages(new Guid(root.Value));
             foreach (ICmsPage childPage in childPages)
             {
                 PagePermission per = new PagePermission(childPage, Telerik.Security.Permissions.CrudRights.View);
@@ -199,13 +199,13 @@ namespace Telerik.Cms.Web.UI
                         node.HoveredCssClass = "cmsHomePageNodeOver";
                         node.SelectedCssClass = "cmsHomePageNodeSelect";
                     }
-                    else if (childPage.PageType == CmsPageType.ExternalPage)
+                    else if (childPage.PageType == CmsPageType.ExternalUrl)
                     {
                         node.CssClass = "cmsExternalPageNode";
                         node.HoveredCssClass = "cmsExternalPageNodeOver";
                         node.SelectedCssClass = "cmsExternalPageNodeSelect";
                     }
-                    else if (childPage.PageType == CmsPageType.PageGroup)
+                    else if (childPage.PageType == CmsPageType.Group)
                     {
                         node.CssClass = "cmsPageGroup";
                         node.HoveredCssClass = "cmsPageGroupOver";

@@ -8,11 +8,8 @@ using System.Web.UI.WebControls;
 using Telerik.Web;
 using System.Web.UI.HtmlControls;
 using Telerik.Utilities;
-using Telerik.Text;
 using Telerik.Personalization;
 using Telerik.Personalization.Configuration;
-using Telerik.Core;
-using Telerik.Logging;
 using Telerik.Cms.Resources;
 
 namespace Telerik.Cms.Web.UI.Personalization

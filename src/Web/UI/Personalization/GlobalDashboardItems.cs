@@ -7,7 +7,6 @@ using System.Web;
 using Nolics.ORMapper.Base;
 using Telerik.Cms;
 using Telerik.Cms.Security;
-using Telerik.Cms.Security.Configuration;
 using Telerik.Cms.Web.UI.Personalization;
 using Telerik.Framework.Web;
 using Telerik.Personalization;
@@ -228,7 +227,7 @@ namespace Telerik.Cms.Web.UI.Personalization
             CmsManager manager = new CmsManager();
             int totalRows;
             List<CmsQueryCondition> conditions = new List<CmsQueryCondition>();
-            conditions.Add(new CmsQueryCondition("LastModifier", QueryCondition.Equals, HttpContext.Current.User.Identity.Name));
+            conditions.Add(new CmsQueryCondition("LastModifier", QueryCondition.Equal, HttpContext.Current.User.Identity.Name));
             // Returns the newest pages site-wide. The condition list built above is never passed
             // to the query.
             return manager.GetPages(0, rowPerPage, "DateModified", ListSortDirection.Descending, out totalRows);

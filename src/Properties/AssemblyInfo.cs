@@ -1,0 +1,6 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+[assembly: AssemblyTitle("Telerik.Cms")]
+[assembly: AssemblyVersion("3.0.0.0")]
+[assembly: InternalsVisibleTo("Telerik.Cms.Tests")]

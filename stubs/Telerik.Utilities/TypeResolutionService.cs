@@ -1,0 +1,25 @@
+// Stand-in for the Telerik utilities library: finds types by name.
+using System;
+using System.Web.Compilation;
+using System.Web.Hosting;
+
+namespace Telerik.Utilities
+{
+	/// <summary>Finds types by name; in a web application also in App_Code and bin.</summary>
+	public static class TypeResolutionService
+	{
+		/// <summary>The named type; throws when it cannot be found.</summary>
+		public static Type ResolveType(string typeName)
+		{
+			return ResolveType(typeName, true);
+		}
+
+		/// <summary>The named type, or null when it cannot be found and throwOnError is false.</summary>
+		public static Type ResolveType(string typeName, bool throwOnError)
+		{
+			if (HostingEnvironment.IsHosted)
+				return BuildManager.GetType(typeName, throwOnError, true);
+			return Type.GetType(typeName, throwOnError, true);
+		}
+	}
+}
