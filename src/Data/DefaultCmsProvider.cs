@@ -557,7 +557,7 @@ namespace Telerik.Cms.Data
 		}
 
 		/// <summary>
-		/// History versions, newest first; a negative maxRows returns all from the start row on.
+		/// History versions, newest first; a maxRows of 0 or less (a grid that does not page) returns all from the start row on.
 		/// </summary>
 		internal IList<IStagedPage> GetHistory(PageBase page, int from, int maxRows, out int totalRows)
 		{
@@ -566,7 +566,7 @@ namespace Telerik.Cms.Data
 			{
 				DataRow[] rows = this.Select("Versions", "Version DESC", "PageID = '{0}' AND LangID = {1} AND Kind = 2", page.ID, page.lang);
 				totalRows = rows.Length;
-				for (int i = Math.Max(from, 0); i < rows.Length && (maxRows < 0 || i - from < maxRows); i++)
+				for (int i = Math.Max(from, 0); i < rows.Length && (maxRows <= 0 || i - from < maxRows); i++)
 					history.Add(new StagedPage(page, new Fields(rows[i])));
 			}
 			return history;
