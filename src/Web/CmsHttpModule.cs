@@ -346,12 +346,12 @@ namespace Telerik.Cms.Web
         protected virtual bool IsAuthenticated(HttpContext context,bool ensureRoleProvider)
         {
            RolePrincipal user = context.User as RolePrincipal;
-           if (user != null && user.Identity.IsAuthenticated)
+           if (user != null && context.User.Identity.IsAuthenticated)
             {
                 // With more than one role provider, the forms ticket user data names the provider
                 // to use. The principal is rebuilt with that provider, keeping the existing role
                 // cookie ticket.
-                if (ensureRoleProvider && user.Identity is FormsIdentity && Roles.Providers.Count > 1)
+                if (ensureRoleProvider && context.User.Identity is FormsIdentity && Roles.Providers.Count > 1)
                     ResetRolePrincipal(context, ((FormsIdentity)context.User.Identity).Ticket.UserData);
                 return true;
             }
