@@ -17,9 +17,11 @@ namespace Telerik.Utilities
 		/// <summary>The named type, or null when it cannot be found and throwOnError is false.</summary>
 		public static Type ResolveType(string typeName, bool throwOnError)
 		{
-			if (HostingEnvironment.IsHosted)
+			// Mono's BuildManager finds no assembly-qualified name, so the loaded assemblies come first.
+			Type type = Type.GetType(typeName, false, true);
+			if (type == null && HostingEnvironment.IsHosted)
 				return BuildManager.GetType(typeName, throwOnError, true);
-			return Type.GetType(typeName, throwOnError, true);
+			return type ?? Type.GetType(typeName, throwOnError, true);
 		}
 	}
 }
