@@ -24,8 +24,8 @@ namespace Telerik.Cms.Tests
 		{
 		}
 
-		/// <summary>A copy that <paramref name="prepare"/> changes (its folder given) before it starts.</summary>
-		public SiteFixture(Action<string> prepare)
+		/// <summary>A copy that <paramref name="prepare"/> changes (its folder given) before it starts; for fixtures that derive from this one.</summary>
+		protected SiteFixture(Action<string> prepare)
 		{
 			string repo = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(repo, "web", "start")))
