@@ -139,6 +139,12 @@ namespace Telerik.Cms.Web
             }
         }
 
+        // Mono's SiteMapNode keeps the first list it gets; the provider filters per request.
+        public override SiteMapNodeCollection ChildNodes
+        {
+            get { return this.Provider.GetChildNodes(this); }
+        }
+
         public override bool IsAccessibleToUser(HttpContext context)
         {
             // All three conditions must hold. A page that is not published is hidden even from

@@ -24,6 +24,12 @@ namespace Telerik.Cms.Web
 		{
 		}
 
+		// Mono's SiteMapNode keeps the first list it gets; the provider filters per request.
+		public override SiteMapNodeCollection ChildNodes
+		{
+			get { return this.Provider.GetChildNodes(this); }
+		}
+
 		/// <summary>
 		/// Determines whether this <see cref="SiteMapNode"/> is accessible to the user.
 		/// </summary>

@@ -527,9 +527,21 @@ namespace Telerik.Cms.Web
 					this.Response.Cache.SetETagFromFileDependencies();
 				}
 			}
-			this.Response.Cache.SetVaryByCustom("cms");
-			this.Response.Cache.VaryByParams.IgnoreParams = true;
-			this.Response.AddCacheDependency(dependency);
+			// Varies by "cms" and by no parameter; InitOutputCache also marks the response for the
+			// output cache, which Mono's output cache module needs.
+			this.InitOutputCache(cacheSettings == null ? 0 : cacheSettings.Duration, null, "cms", System.Web.UI.OutputCacheLocation.Server, "none");
+			try
+			{
+				this.Response.AddCacheDependency(dependency);
+			}
+			catch (NotImplementedException)
+			{
+				// Mono keeps no dependency with cached output, so each hit checks it instead.
+				this.Response.Cache.AddValidationCallback(delegate(HttpContext context, object data, ref HttpValidationStatus status)
+				{
+					status = ((CacheDependency)data).HasChanged ? HttpValidationStatus.Invalid : HttpValidationStatus.Valid;
+				}, dependency);
+			}
 			// This is the only place that sets the flag, so AllowCacheSubstitution is true only
 			// after the ASP.NET caching path has run.
 			allowCacheSubstitution = true;

@@ -20,7 +20,12 @@ namespace Telerik.Cms.Tests
 	{
 		private readonly Process server;
 
-		public SiteFixture()
+		public SiteFixture() : this(null)
+		{
+		}
+
+		/// <summary>A copy that <paramref name="prepare"/> changes (web.config, files) before it starts.</summary>
+		protected SiteFixture(Action<string> prepare)
 		{
 			string repo = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(repo, "web", "start")))
@@ -39,6 +44,7 @@ namespace Telerik.Cms.Tests
 			// properties screen does (the admin screens are not part of these jobs).
 			File.WriteAllText(Path.Combine(this.Root, "save.aspx"), "<%@ Page Language=\"C#\" %><% var m = new Telerik.Cms.CmsManager();"
 				+ " var p = (Telerik.Cms.ICmsPage)m.GetChildPageByName(Guid.Empty, Request[\"page\"]); p.Title = Request[\"title\"]; m.SavePage(p); %>saved");
+			prepare?.Invoke(this.Root);
 
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
