@@ -24,7 +24,7 @@ namespace Telerik.Cms.Tests
 		{
 		}
 
-		/// <summary>A copy that <paramref name="prepare"/> changes (its folder given) before it starts; for fixtures that derive from this one.</summary>
+		/// <summary>A copy that <paramref name="prepare"/> changes (web.config, files) before it starts.</summary>
 		protected SiteFixture(Action<string> prepare)
 		{
 			string repo = AppDomain.CurrentDomain.BaseDirectory;
@@ -44,7 +44,6 @@ namespace Telerik.Cms.Tests
 			// properties screen does (the admin screens are not part of these jobs).
 			File.WriteAllText(Path.Combine(this.Root, "save.aspx"), "<%@ Page Language=\"C#\" %><% var m = new Telerik.Cms.CmsManager();"
 				+ " var p = (Telerik.Cms.ICmsPage)m.GetChildPageByName(Guid.Empty, Request[\"page\"]); p.Title = Request[\"title\"]; m.SavePage(p); %>saved");
-
 			prepare?.Invoke(this.Root);
 
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
