@@ -17,7 +17,7 @@ namespace Telerik.Cms.Web
             {
                 if (Tool != null)
                 {
-                    return "tools_" + Tool.Name;
+                    return "admin_tools";
                 }
                 else
                 {
