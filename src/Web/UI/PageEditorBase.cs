@@ -160,16 +160,8 @@ namespace Telerik.Cms.Web.UI
                     
                     EnsureChildControls();
 
-                    // Root hides the whole container and returns early, so the Root case in the
-                    // switch below never runs from here.
-                    if (this.modeImpl == PageEditorMode.Root)
                     {
-                        this.mainContainer.Visible = false;
-                        return;
-                    }
-                    else
-                    {
-                        // Each non-Root mode starts from the same baseline: tabs and multipage
+                        // Each mode starts from the same baseline: tabs and multipage
                         // shown, lock and status panels and language tools hidden. DataBindPage
                         // shows the status panels again once a page is bound.
                         this.mainContainer.Visible = true;
@@ -642,9 +634,9 @@ namespace Telerik.Cms.Web.UI
             this.lockStatus.Visible = locked;
             
             this.pageViewer.EditPageLink.Enabled = !locked;
-            // A page template whose master page file is missing under ~/app_master cannot be
+            // A page template whose master page file is missing under ~/App_Master cannot be
             // edited, so its edit link is disabled.
-            if ((sourcePage is IPageTemplate) && !File.Exists(HttpContext.Current.Server.MapPath("~/app_master/" + sourcePage.MasterPage)))
+            if ((sourcePage is IPageTemplate) && !File.Exists(HttpContext.Current.Server.MapPath("~/App_Master/" + sourcePage.MasterPage)))
             {
                 this.pageViewer.EditPageLink.Enabled = false;
             }
@@ -933,12 +925,6 @@ namespace Telerik.Cms.Web.UI
 
             this.messageControl = new MessageControl();
             this.toolsDiv.Controls.Add(this.messageControl);
-
-            // In Root mode only the title, tools div and message control exist. Tab strip,
-            // multipage, lock and page status stay null, so code touching them must not run while
-            // the mode is Root.
-            if (this.Mode == PageEditorMode.Root)
-                return;
 
             if (LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None)
             {

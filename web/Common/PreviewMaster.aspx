@@ -1,0 +1,1 @@
+../sitefinity/admin/PreviewMaster.aspx
