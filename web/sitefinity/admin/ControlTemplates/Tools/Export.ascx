@@ -7,6 +7,6 @@
 		<asp:TextBox ID="templateName" runat="server" />
 		<asp:RequiredFieldValidator runat="server" ControlToValidate="templateName" ValidationGroup="templateSettings" Text="A name is needed." /></p>
 	<p><asp:Label runat="server" AssociatedControlID="templateDescription" Text="Description" />
-		<asp:TextBox ID="templateDescription" runat="server" TextMode="MultiLine" /></p>
+		<asp:TextBox ID="templateDescription" runat="server" /></p>
 	<asp:Button ID="exportButton" runat="server" CommandName="Export" Text="Export" ValidationGroup="templateSettings" />
 </fieldset>
