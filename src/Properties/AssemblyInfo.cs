@@ -2,5 +2,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 [assembly: AssemblyTitle("Telerik.Cms")]
+[assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.pagehistory.js", "text/javascript")]
+[assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.managePagesGrid.js", "text/javascript")]
 [assembly: AssemblyVersion("3.0.0.0")]
 [assembly: InternalsVisibleTo("Telerik.Cms.Tests")]

@@ -51,7 +51,7 @@ namespace Telerik.Cms.Security
         /// <summary>
         ///   Local variable for CMS access
         /// </summary>
-        [LocalRight("CmsAccess")]
+        [LocalRight("CMSAccess")]
         public static int CmsAccess
         {
             get { return 16; }

@@ -32,9 +32,14 @@ namespace Telerik.Caching
 			return this.commands == null || Array.IndexOf(this.commands, command) >= 0;
 		}
 
+		/// <summary>
+		/// Reports the change and ends the dependency, as ASP.NET does on .NET (Mono's
+		/// NotifyDependencyChanged does not dispose, so DependencyDispose would never run).
+		/// </summary>
 		internal void Notify()
 		{
 			this.NotifyDependencyChanged(this, EventArgs.Empty);
+			this.Dispose();
 		}
 
 		protected override void DependencyDispose()

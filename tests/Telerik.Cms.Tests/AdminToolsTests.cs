@@ -100,7 +100,7 @@ public class NewsModule : WebModule
 				Assert.Contains("<h1>News service</h1>", panel);
 				Assert.Contains("service settings", panel);
 
-				SetGlobalRights(admin, "editors", "CmsAccess");
+				SetGlobalRights(admin, "editors", "CMS access");
 				string perms = Admin + "CmsAdmin/Services.aspx?perms=all";
 				string page = admin.GetStringAsync(perms).Result;
 				string allow = Regex.Match(page, "<td>News</td><td>Allow <input [^>]*name=\"([^\"]+)\"").Groups[1].Value;
@@ -185,11 +185,11 @@ public class NewsModule : WebModule
 			using (HttpClient admin = this.SignedIn("admin", "password"))
 			using (HttpClient visitor = this.SignedIn("visitor", "visitor1"))
 			{
-				SetGlobalRights(admin, "editors", "CmsAccess");
+				SetGlobalRights(admin, "editors", "CMS access");
 				Assert.DoesNotContain(templates, visitor.GetStringAsync(Admin + "Default.aspx").Result);
 				Assert.Contains("You do not have the permission", visitor.GetStringAsync(Admin + "Templates.aspx").Result);
 
-				SetGlobalRights(admin, "editors", "CmsAccess", "Edit templates");
+				SetGlobalRights(admin, "editors", "CMS access", "Edit templates");
 				Assert.Contains(templates, visitor.GetStringAsync(Admin + "Default.aspx").Result);
 				HttpResponseMessage response = visitor.GetAsync(Admin + "Templates.aspx").Result;
 				Assert.Equal(HttpStatusCode.OK, response.StatusCode);

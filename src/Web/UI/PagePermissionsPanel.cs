@@ -192,6 +192,17 @@ namespace Telerik.Cms.Web.UI
         {
  	        base.OnPreRender(e);
         }
+
+		/// <summary>
+		/// The template is built as soon as the panel is in the page, so its controls ask for
+		/// control state in the same order on every request (Mono hands control state out by that
+		/// order).
+		/// </summary>
+		protected override void OnInit(EventArgs e)
+		{
+			base.OnInit(e);
+			this.EnsureChildControls();
+		}
 		/// <summary>
 		/// Resets the message on every load, so a saved notice shows only on the request where
 		/// PermSet_Changed runs.

@@ -1,0 +1,11 @@
+<%@ Control Language="C#" %>
+<%@ Register TagPrefix="cms" Namespace="Telerik.Cms.Web.UI" Assembly="Telerik.Cms" %>
+<cms:MessageControl ID="message" runat="server" />
+<asp:MultiView ID="EditPermissionsMultiView" runat="server" ActiveViewIndex="0">
+	<asp:View runat="server">
+		<cms:PermissionSet ID="PermissionSet1" runat="server" Caption="Permissions" />
+	</asp:View>
+	<asp:View runat="server">
+		<p>You are not allowed to change the permissions of this page.</p>
+	</asp:View>
+</asp:MultiView>
