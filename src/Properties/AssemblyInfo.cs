@@ -1,5 +1,8 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
+[assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.pages.js", "text/javascript")]
+[assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.SiteMapPanel.js", "text/javascript")]
+[assembly: System.Web.UI.WebResource("Telerik.Cms.Web.UI.Resources.common.js", "text/javascript")]
 
 [assembly: AssemblyTitle("Telerik.Cms")]
 [assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.pagehistory.js", "text/javascript")]
