@@ -273,6 +273,8 @@ namespace Telerik.Cms.Web.UI
         /// </summary>
         public override void Select(IPage page)
         {
+            // The title and the tabs are bound here, so a first request builds them first.
+            this.EnsureChildControls();
             base.Select(page);
 
             if (this.langBar != null)

@@ -9,7 +9,7 @@
 	<asp:PlaceHolder ID="extCont0" runat="server"><p><label>External URL</label> <asp:TextBox ID="ExternalURL" runat="server" /></p></asp:PlaceHolder>
 	<asp:PlaceHolder ID="normCont0" runat="server">
 		<p><label>Title</label> <asp:TextBox ID="Title" runat="server" /></p>
-		<p><label>Description</label> <asp:TextBox ID="Description" runat="server" TextMode="MultiLine" /></p>
+		<p><label>Description</label> <asp:TextBox ID="Description" runat="server" /></p>
 		<p><label>Keywords</label> <asp:TextBox ID="Keywords" runat="server" /></p>
 	</asp:PlaceHolder>
 	<asp:PlaceHolder ID="comCont0" runat="server">
