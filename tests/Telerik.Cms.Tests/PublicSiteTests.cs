@@ -330,7 +330,8 @@ public class Stamp : Literal
 				Assert.Contains("Welcome home", home);
 				Assert.Equal(news, PublicSite.Body(client, "/news.aspx"));
 				Assert.Equal(home, PublicSite.Body(client, "/home.aspx"));
-				Assert.Equal("saved", PublicSite.Body(client, "/save.aspx?page=news&title=Latest+news"));
+				using (AdminTabs admin = new AdminTabs(this.site))
+					AdminPagesTests.Save(admin, AdminPagesTests.News, "Title", "Latest news");
 				string fresh = PublicSite.Body(client, "/news.aspx");
 				Assert.Matches(@"<title>\s*Latest news\s*</title>", fresh);
 				Assert.NotEqual(news, fresh);

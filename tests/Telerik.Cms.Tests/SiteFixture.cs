@@ -40,10 +40,6 @@ namespace Telerik.Cms.Tests
 			Directory.CreateDirectory(Path.Combine(this.Root, "App_Data"));
 			File.Copy(Path.Combine(data, "site.xml"), Path.Combine(this.Root, "App_Data", "Cms.xml"), true);
 			File.Copy(Path.Combine(data, "users.xml"), Path.Combine(this.Root, "App_Data", "Users.xml"), true);
-			// Test-only page: saves a page through CmsManager in the site's process, as the page
-			// properties screen does (the admin screens are not part of these jobs).
-			File.WriteAllText(Path.Combine(this.Root, "save.aspx"), "<%@ Page Language=\"C#\" %><% var m = new Telerik.Cms.CmsManager();"
-				+ " var p = (Telerik.Cms.ICmsPage)m.GetChildPageByName(Guid.Empty, Request[\"page\"]); p.Title = Request[\"title\"]; m.SavePage(p); %>saved");
 			prepare?.Invoke(this.Root);
 
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

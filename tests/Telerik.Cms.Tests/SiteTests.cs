@@ -120,24 +120,5 @@ namespace Telerik.Cms.Tests
 				Assert.Equal(HttpStatusCode.OK, this.Get(client, "/hidden.aspx").StatusCode);
 			}
 		}
-
-		[Fact]
-		public void CachedPageIsServedFromCacheUntilSaved()
-		{
-			using (HttpClient client = this.site.Client())
-			{
-				this.Get(client, "/news.aspx");
-				HttpResponseMessage cached = this.Get(client, "/news.aspx");
-				Assert.NotNull(cached.Headers.ETag);
-				Assert.Contains("News text", Body(cached));
-				Assert.Equal("saved", Body(this.Get(client, "/save.aspx?page=news&title=Latest+news")));
-				HttpResponseMessage fresh = this.Get(client, "/news.aspx");
-				Assert.Null(fresh.Headers.ETag);
-				Assert.Matches(@"<title>\s*Latest news\s*</title>", Body(fresh));
-				cached = this.Get(client, "/news.aspx");
-				Assert.NotNull(cached.Headers.ETag);
-				Assert.Contains("Latest news", Body(cached));
-			}
-		}
 	}
 }

@@ -365,6 +365,9 @@ namespace Telerik.Cms.Web.UI
 			
 			this.managePagesGrid.Visible = false;
 			container.Controls.Add(this.managePagesGrid);
+			// Built now, in whichever mode a request starts, so that its controls register their
+			// control state in the same order on every request (Mono hands it out by that order).
+			this.managePagesGrid.FindControl("GridView1");
 			return this.managePagesGrid;
 		}
 

@@ -396,7 +396,7 @@ namespace Telerik.Cms.Web.UI
 
                 if ((parameters.Length >= 3) && (parameters[2] == SiteMapPanel.BELOW_STRING))
                 {
-                    if (src.Parent != trg.Parent)
+                    if (src.ParentID != trg.ParentID)
                     {
                         this.SetPage(src, trg.Parent, trg.Ordinal + 1);
                         if (trg.Parent != null)
@@ -404,12 +404,13 @@ namespace Telerik.Cms.Web.UI
                     }
                     else
                     {
-                        this.manager.SetPageOrdinal(src, trg.Ordinal + 1);
+                        // Dragged downward, the page leaves its place above the target first.
+                        this.manager.SetPageOrdinal(src, trg.Ordinal + (src.Ordinal < trg.Ordinal ? 0 : 1));
                     }
                 }
                 else if ((parameters.Length >= 3) && (parameters[2] == ABOVE_STRING))
                 {
-                    if (src.Parent != trg.Parent)
+                    if (src.ParentID != trg.ParentID)
                     {
                         this.SetPage(src, trg.Parent, trg.Ordinal);
                         if (trg.Parent != null)
@@ -417,7 +418,7 @@ namespace Telerik.Cms.Web.UI
                     }
                     else
                     {
-                        this.manager.SetPageOrdinal(src, trg.Ordinal);
+                        this.manager.SetPageOrdinal(src, trg.Ordinal - (src.Ordinal < trg.Ordinal ? 1 : 0));
                     }
                 }
                 else
