@@ -92,7 +92,7 @@ namespace Telerik.Cms.Tests
 		internal static string Save(AdminTabs admin, string page, params string[] fields)
 		{
 			admin.Open(page, "Properties");
-			return admin.Post(admin.Target("<strong>Save"), "", fields.Select((f, i) => i % 2 == 0 ? Field(admin, f) : f).ToArray());
+			return admin.Post(admin.Target("<strong>Save<"), "", fields.Select((f, i) => i % 2 == 0 ? Field(admin, f) : f).ToArray());
 		}
 
 		private static string Id(string html, string name)
@@ -105,7 +105,7 @@ namespace Telerik.Cms.Tests
 		{
 			Select(admin, parent);
 			admin.Post(Tools + "newPage", "");
-			admin.Post(admin.Target("<strong>Create"), "", new[] { "PageName", name, "MenuLabel", name, "PageTypeOptions", type }.Concat(fields)
+			admin.Post(admin.Target("<strong>Create<"), "", new[] { "PageName", name, "MenuLabel", name, "PageTypeOptions", type }.Concat(fields)
 				.Select((f, i) => i % 2 == 0 ? Field(admin, f) : f).ToArray());
 			return admin.Response.Headers.Location == null ? null : admin.Response.Headers.Location.OriginalString;
 		}
@@ -206,7 +206,7 @@ namespace Telerik.Cms.Tests
 				admin.Open(page, "Properties");
 				admin.Post(admin.Target("meta"), "");
 				admin.Post(admin.Target("Add a URL"), "");
-				admin.Post(admin.Target("<strong>Save"), "", Field(admin, "MenuLabel"), "Props menu", Field(admin, "Title"), "Props title",
+				admin.Post(admin.Target("<strong>Save<"), "", Field(admin, "MenuLabel"), "Props menu", Field(admin, "Title"), "Props title",
 					Field(admin, "Description"), "Props text", Field(admin, "Keywords"), "p1, p2", Field(admin, "Navigable"), "0",
 					Field(admin, "AttrValue"), "author", Field(admin, "ctl03\\$AttrValue"), "Ann", Field(admin, "UrlText"), "~/props-alias.aspx");
 				Assert.Contains("The properties were saved.", admin.Html);
@@ -225,7 +225,7 @@ namespace Telerik.Cms.Tests
 					Assert.EndsWith("/props.aspx", anonymous.GetAsync("/props-alias.aspx").Result.Headers.Location.OriginalString);
 				}
 				admin.Open(page, "Properties");
-				admin.Post(admin.Target("<strong>Save"), "", Field(admin, "PageTypeOptions"), "1", Field(admin, "Title").Replace("Title", "ExternalURL"), "http://example.org/", Field(admin, "DenyAnonymous"), "0");
+				admin.Post(admin.Target("<strong>Save<"), "", Field(admin, "PageTypeOptions"), "1", Field(admin, "Title").Replace("Title", "ExternalURL"), "http://example.org/", Field(admin, "DenyAnonymous"), "0");
 				Assert.Equal("http://example.org/", admin.Client.GetAsync("/props.aspx").Result.Headers.Location.OriginalString);
 			}
 		}
@@ -237,7 +237,7 @@ namespace Telerik.Cms.Tests
 			{
 				admin.Open(News, "Properties");
 				admin.Post(admin.Target("Add a URL"), "");
-				admin.Post(admin.Target("<strong>Save"), "", Field(admin, "UrlText"), "~/company.aspx");
+				admin.Post(admin.Target("<strong>Save<"), "", Field(admin, "UrlText"), "~/company.aspx");
 				Assert.Contains("Each URL must be unique.", admin.Html);
 				Assert.Contains("About us", admin.Client.GetStringAsync("/company.aspx").Result);
 			}

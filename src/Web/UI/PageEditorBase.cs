@@ -144,6 +144,11 @@ namespace Telerik.Cms.Web.UI
             {
                 if (this.modeImpl != value)
                 {
+                    //Clearing the controls by setting ChildControlCreated to false
+                    //to avoid control nesting when previous mode is Root.
+                    if (this.modeImpl == PageEditorMode.Root)
+                        this.ChildControlsCreated = false;
+
                     ChangeModeEventArgs args = new ChangeModeEventArgs( );
                     args.OldMode = this.modeImpl;
                     args.NewMode = value;
@@ -992,7 +997,8 @@ namespace Telerik.Cms.Web.UI
         protected override void CreateChildControls()
         {
             // Clearing first keeps a rebuild from nesting a second set of child controls under the
-            // old ones.
+            // old ones. The Mode setter forces such a rebuild when it leaves Root by resetting
+            // ChildControlsCreated.
             this.Controls.Clear();
             this.CreateDefaultViewControls();
         }
