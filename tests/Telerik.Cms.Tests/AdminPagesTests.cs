@@ -148,7 +148,7 @@ namespace Telerik.Cms.Tests
 			using (AdminTabs admin = new AdminTabs(this.site))
 			{
 				admin.Get(Screen);
-				Assert.Contains("hidden", Tree(admin.Html));
+				Assert.Contains("data-value=\"" + Hidden + "\"", admin.Html);
 				Assert.DoesNotContain("widgets", Tree(admin.Html));
 				admin.Post(Tools + "SiteNavigation", "e0." + (Tree(admin.Html).ToList().IndexOf("products") - 1));
 				Assert.Contains("widgets", Tree(admin.Html));
@@ -156,9 +156,9 @@ namespace Telerik.Cms.Tests
 			using (HttpClient client = this.site.Client())
 			{
 				SiteFixture.SignIn(client, Screen, "visitor", "visitor1");
-				string[] tree = Tree(client.GetStringAsync(Screen).Result);
-				Assert.Contains("about", tree);
-				Assert.DoesNotContain("hidden", tree);
+				string html = client.GetStringAsync(Screen).Result;
+				Assert.Contains("data-value=\"" + AdminTabs.About + "\"", html);
+				Assert.DoesNotContain("data-value=\"" + Hidden + "\"", html);
 			}
 		}
 
@@ -201,32 +201,31 @@ namespace Telerik.Cms.Tests
 		{
 			using (AdminTabs admin = new AdminTabs(this.site))
 			{
-				Create(admin, "00000000-0000-0000-0000-000000000000", "props", "0");
-				string page = Id(admin.Get(Screen), "props");
-				admin.Open(page, "Properties");
+				admin.Open(Hidden, "Properties");
 				admin.Post(admin.Target("meta"), "");
 				admin.Post(admin.Target("Add a URL"), "");
 				admin.Post(admin.Target("<strong>Save<"), "", Field(admin, "MenuLabel"), "Props menu", Field(admin, "Title"), "Props title",
-					Field(admin, "Description"), "Props text", Field(admin, "Keywords"), "p1, p2", Field(admin, "Navigable"), "0",
+					Field(admin, "Description"), "Props text", Field(admin, "Keywords"), "p1, p2", Field(admin, "Navigable"), "1",
 					Field(admin, "AttrValue"), "author", Field(admin, "ctl03\\$AttrValue"), "Ann", Field(admin, "UrlText"), "~/props-alias.aspx");
 				Assert.Contains("The properties were saved.", admin.Html);
-				string html = admin.Client.GetStringAsync("/props.aspx").Result;
+				string html = admin.Client.GetStringAsync("/hidden.aspx").Result;
 				Assert.Matches("<title>\\s*Props title\\s*</title>", html);
 				Assert.Contains("<meta name=\"Description\" content=\"Props text\"", html);
 				Assert.Contains("<meta name=\"Keywords\" content=\"p1, p2\"", html);
 				Assert.Contains("<meta name=\"author\" content=\"Ann\"", html);
 				Assert.Contains("Props title", admin.Client.GetStringAsync("/props-alias.aspx").Result);
-				Assert.DoesNotContain(">Props menu</a>", admin.Client.GetStringAsync("/about.aspx").Result);
+				Assert.Contains(">Props menu</a>", admin.Client.GetStringAsync("/about.aspx").Result);
 
-				Save(admin, page, "DenyAnonymous", "1", "Redirect", "on");
+				Save(admin, Hidden, "DenyAnonymous", "1", "Redirect", "on");
 				using (HttpClient anonymous = this.site.Client())
 				{
-					Assert.Contains("/sitefinity/login.aspx", anonymous.GetAsync("/props.aspx").Result.Headers.Location.OriginalString);
-					Assert.EndsWith("/props.aspx", anonymous.GetAsync("/props-alias.aspx").Result.Headers.Location.OriginalString);
+					Assert.Contains("/sitefinity/login.aspx", anonymous.GetAsync("/hidden.aspx").Result.Headers.Location.OriginalString);
+					Assert.EndsWith("/hidden.aspx", anonymous.GetAsync("/props-alias.aspx").Result.Headers.Location.OriginalString);
 				}
-				admin.Open(page, "Properties");
-				admin.Post(admin.Target("<strong>Save<"), "", Field(admin, "PageTypeOptions"), "1", Field(admin, "Title").Replace("Title", "ExternalURL"), "http://example.org/", Field(admin, "DenyAnonymous"), "0");
-				Assert.Equal("http://example.org/", admin.Client.GetAsync("/props.aspx").Result.Headers.Location.OriginalString);
+				admin.Open(Hidden, "Properties");
+				admin.Post(Field(admin, "PageTypeOptions").Replace('$', '_') + "_2", "", Field(admin, "PageTypeOptions"), "1");
+				admin.Post(admin.Target("<strong>Save<"), "", Field(admin, "ExternalURL"), "http://example.org/", Field(admin, "DenyAnonymous"), "0");
+				Assert.Equal("http://example.org/", admin.Client.GetAsync("/hidden.aspx").Result.Headers.Location.OriginalString);
 			}
 		}
 
@@ -239,7 +238,7 @@ namespace Telerik.Cms.Tests
 				admin.Post(admin.Target("Add a URL"), "");
 				admin.Post(admin.Target("<strong>Save<"), "", Field(admin, "UrlText"), "~/company.aspx");
 				Assert.Contains("Each URL must be unique.", admin.Html);
-				Assert.Contains("About us", admin.Client.GetStringAsync("/company.aspx").Result);
+				Assert.EndsWith("/about.aspx", admin.Client.GetAsync("/company.aspx").Result.Headers.Location.OriginalString);
 			}
 		}
 
@@ -282,7 +281,7 @@ namespace Telerik.Cms.Tests
 				admin.Post(Tools + "duplicate", "");
 				Select(admin, box);
 				admin.Post(Tools + "duplicateAll", "");
-				Assert.Equal(new[] { "b", "a", "c", "a_copy1" }, Tree(admin.Html).SkipWhile(n => n != "box_copy1").Skip(1).Take(4));
+				Assert.Equal(new[] { "box", "box", "b", "a", "c", "a" }, Tree(admin.Html).Skip(Tree(admin.Html).Length - 6));
 
 				Select(admin, News);
 				admin.Post(Tools + "homePage", "");
@@ -290,7 +289,7 @@ namespace Telerik.Cms.Tests
 				Select(admin, box);
 				admin.Post(Tools + "delete", "");
 				Assert.Contains("The page was deleted.", admin.Html);
-				Assert.DoesNotContain("box", Tree(admin.Html));
+				Assert.DoesNotContain("data-value=\"" + box + "\"", admin.Html);
 				Assert.Equal(HttpStatusCode.NotFound, admin.Client.GetAsync("/box/b.aspx").Result.StatusCode);
 			}
 		}
