@@ -67,7 +67,7 @@ namespace Telerik.Cms.Tests
 		public string Open(string pageId, string tab, string culture = "")
 		{
 			this.Get(culture + "/sitefinity/admin/pages.aspx?select=" + pageId);
-			Match link = Regex.Match(this.Html, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;(\\d+)&#39;\\)\">" + tab + "<");
+			Match link = Regex.Match(this.Html, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;(\\d+)&#39;\\)\"[^>]*>" + tab + "<");
 			return this.Post(link.Groups[1].Value, link.Groups[2].Value);
 		}
 

@@ -167,7 +167,7 @@ namespace Telerik.Cms.Tests
 		{
 			using (AdminTabs admin = new AdminTabs(this.site))
 			{
-				string html = Select(admin, AdminTabs.About);
+				string html = admin.Get(Screen + "?select=" + AdminTabs.About);
 				Assert.Contains("src=\"/about.aspx?cmspagemode=preview&amp;locknavigation=true\"", html);
 				Assert.Contains("href=\"/about.aspx?cmspagemode=edit\"", html);
 				Assert.Contains("Owner: admin", html);
