@@ -288,10 +288,10 @@ namespace Telerik.Cms.Web
             }
 
             string masterFile;
-            // Only a staged copy with a parent takes its master page; otherwise the master file
-            // name stays empty and the placeholder master is used.
+            // Only a staged copy with a parent takes its master page (its own, else its template's);
+            // otherwise the master file name stays empty and the placeholder master is used.
             if (this.stgPage.Parent != null)
-                masterFile = this.stgPage.MasterPage;
+                masterFile = string.IsNullOrEmpty(this.stgPage.MasterPage) && this.stgPage.Template != null ? this.stgPage.Template.MasterPage : this.stgPage.MasterPage;
             else
                 masterFile = string.Empty; // The Edit.master will be used
 
@@ -342,7 +342,7 @@ function RemoveNavigation(){
 				el.href = ""javascript:void(0)"";
 		}
 	}
-	var form = document.getElementById(""aspnetForm"");
+	var form = document.forms[0];
 	if (document.all && form.attachEvent){	
 		form.attachEvent (""onsubmit"", SubmitHandler);
 	} 

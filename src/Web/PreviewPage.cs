@@ -185,7 +185,7 @@ function RemoveNavigation(){
         }
 		el.href = ""javascript:void(0)"";
 	}
-	var form = document.getElementById(""aspnetForm"");
+	var form = document.forms[0];
 	if (document.all && form.attachEvent){	
 		form.attachEvent (""onsubmit"", SubmitHandler);
 	} 

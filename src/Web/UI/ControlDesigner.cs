@@ -269,7 +269,8 @@ namespace Telerik.Cms.Web.UI
             }
         }
         /// <summary>
-        /// Returns false only when no DesignerHost is stored in the request items under "cmshost".
+        /// Returns false when no DesignerHost is stored in the request items under "cmshost", or when
+        /// the host has no designer for the control (as under Mono); the live control is shown then.
         /// </summary>
         private bool RenderWithHost()
         {
@@ -278,6 +279,8 @@ namespace Telerik.Cms.Web.UI
             {
                 controlToRender = host.CreateComponent(cmsControl, (System.Web.UI.Page)this.Page);
                 System.Web.UI.Design.ControlDesigner cd = (System.Web.UI.Design.ControlDesigner)host.GetDesigner(controlToRender);
+                if (cd == null)
+                    return false;
                 string designTimeHtml;
                 try
                 {
