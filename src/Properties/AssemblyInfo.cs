@@ -2,5 +2,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 [assembly: AssemblyTitle("Telerik.Cms")]
+[assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.toolbox.js", "text/javascript")]
+[assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.controldesigner.js", "text/javascript")]
 [assembly: AssemblyVersion("3.0.0.0")]
 [assembly: InternalsVisibleTo("Telerik.Cms.Tests")]

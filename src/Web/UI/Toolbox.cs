@@ -261,6 +261,9 @@ namespace Telerik.Cms.Web.UI
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
+            // On a first request the list was filled while the toolbar was still being given its page.
+            if (this.zones.Items.Count == 0)
+                this.LoadZones();
             HtmlLink cssLink = new HtmlLink();
             cssLink.Href = this.ResolveUrl("~/Sitefinity/Admin/Themes/Default/AddControls.css");
             cssLink.Attributes.Add("rel", "stylesheet");
