@@ -634,6 +634,9 @@ RemoveNavigation();
                         if (contentHolder.ID.Equals(ctrl.ContainerID, StringComparison.OrdinalIgnoreCase))
                         {
                             Control control = CmsHelper.LoadWebControl(ctrl, this);
+                            // On a reload the unwrapped designer already brought this template control.
+                            if (des.MasterControls.Exists(c => c.ID == control.ID))
+                                continue;
 
                             if (this.host != null && !string.IsNullOrEmpty(control.ID))
                             {

@@ -55,10 +55,13 @@ var OverlayUI = {
 };
 
 OverlayUI.UI = function (wrapperId, everythingId, mode) {
+	// The chosen mode's stylesheet loses its title, which makes it apply always; the other is off.
 	var links = document.getElementsByTagName("link");
 	for (var i = 0; i < links.length; i++)
-		if (links[i].title == "Classic" || links[i].title == "Overlay")
-			links[i].disabled = links[i].title != mode;
+		if (links[i].title == mode)
+			links[i].removeAttribute("title");
+		else if (links[i].title == "Classic" || links[i].title == "Overlay")
+			links[i].disabled = true;
 	document.getElementById(wrapperId).className = "theWrapper " + mode;
 
 	function hover(el) {
