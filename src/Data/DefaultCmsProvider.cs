@@ -734,6 +734,9 @@ namespace Telerik.Cms.Data
 					row["Services"] = page.p["Services"] = services;
 					commands.Add("PageUrlRewriteServiceChange");
 				}
+				// Under approval the stored status follows the workflow, which publishes last.
+				if (page is CmsPage && row != null && this.allowPageWorkflow)
+					row["WorkflowStatus"] = page.p["WorkflowStatus"] = ApprovalStatus.Published.ToString();
 				this.Save();
 				if (page.lang == lang)
 					page.l["Status"] = PageStatus.Published.ToString();
