@@ -67,7 +67,7 @@ namespace Telerik.Cms.Tests
 		public string Open(string pageId, string tab, string culture = "")
 		{
 			this.Get(culture + "/sitefinity/admin/pages.aspx?select=" + pageId);
-			Match link = Regex.Match(this.Html, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;(\\d+)&#39;\\)\">" + tab + "<");
+			Match link = Regex.Match(this.Html, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;(\\d+)&#39;\\)\"[^>]*>" + tab + "<");
 			return this.Post(link.Groups[1].Value, link.Groups[2].Value);
 		}
 
@@ -86,7 +86,7 @@ namespace Telerik.Cms.Tests
 				Dictionary<string, string> a = Attributes(input.Groups[1].Value);
 				string type = a.ContainsKey("type") ? a["type"] : "text";
 				if (a.ContainsKey("name") && !a.ContainsKey("disabled") && type != "submit" && (type != "checkbox" && type != "radio" || a.ContainsKey("checked")))
-					form[a["name"]] = a.ContainsKey("value") ? a["value"] : "on";
+					form[a["name"]] = a.ContainsKey("value") ? a["value"] : type == "checkbox" ? "on" : "";
 			}
 			foreach (Match select in Regex.Matches(this.Html, "<select ([^>]*)>(.*?)</select>", RegexOptions.Singleline))
 			{
@@ -249,6 +249,58 @@ namespace Telerik.Cms.Tests
 				Assert.Contains("All pages - 7 pages found", admin.Html);
 				Assert.DoesNotContain("widgets", Names(admin));
 				Assert.Equal(HttpStatusCode.NotFound, admin.Client.GetAsync("/products/widgets.aspx").Result.StatusCode);
+			}
+		}
+	}
+
+	public class AdminLanguageVersionsTests : IClassFixture<LocalizedAdminSite>
+	{
+		private readonly SiteFixture site;
+
+		public AdminLanguageVersionsTests(LocalizedAdminSite site)
+		{
+			this.site = site;
+		}
+
+		private static string[] Cultures(AdminTabs admin, string list)
+		{
+			string items = Regex.Match(admin.Html, "<ul id=\"[^\"]*" + list + "\"[^>]*>(.*?)</ul>", RegexOptions.Singleline).Groups[1].Value;
+			return Regex.Matches(items, "data-culture=\"([^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+		}
+
+		private static string Field(AdminTabs admin, string id)
+		{
+			return Regex.Match(admin.Html, "name=\"([^\"]+\\$" + id + ")\"").Groups[1].Value;
+		}
+
+		[Fact]
+		public void LanguageBarAddsAVersionThroughTheAddLanguageFormAndTheViewDeletesIt()
+		{
+			string select = "/sitefinity/admin/pages.aspx?select=" + AdminTabs.About;
+			using (AdminTabs admin = new AdminTabs(this.site))
+			{
+				admin.Get(select);
+				Assert.Equal(new[] { "en", "de" }, Cultures(admin, "availableLangList"));
+				Assert.Equal(new[] { "fr" }, Cultures(admin, "newLangList"));
+
+				// LanguageBar.js posts the bar's "add:<culture>" to the culture's address.
+				string bar = Regex.Match(admin.Html, "__doPostBack\\('([^']+)','add:cult'\\)").Groups[1].Value;
+				admin.Url = "/fr" + select;
+				admin.Post(bar, "add:fr");
+				Assert.Contains("New language version of", admin.Html);
+				admin.Post(admin.Target("Create this language version"), "", Field(admin, "Title"), "A propos", Field(admin, "Description"), "La societe");
+				Assert.Equal("/fr/about.aspx?cmspagemode=edit", admin.Response.Headers.Location.OriginalString);
+				string page = admin.Client.GetStringAsync("/fr/about.aspx").Result;
+				Assert.Contains("A propos", page);
+				Assert.Contains("content=\"La societe\"", page);
+
+				admin.Get("/fr" + select);
+				Assert.Equal(new[] { "en", "de", "fr" }, Cultures(admin, "availableLangList"));
+				admin.Post(Regex.Match(admin.Html, "__doPostBack\\(&#39;([^&]+deleteVersionButton)&#39;").Groups[1].Value, "");
+				Assert.Equal(select, admin.Response.Headers.Location.OriginalString);
+				admin.Get(select);
+				Assert.Equal(new[] { "en", "de" }, Cultures(admin, "availableLangList"));
+				Assert.Equal(new[] { "fr" }, Cultures(admin, "newLangList"));
 			}
 		}
 	}
