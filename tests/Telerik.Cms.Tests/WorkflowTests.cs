@@ -80,22 +80,90 @@ namespace Telerik.Cms.Tests
 			return SiteFixture.PostBack(client, url, new Dictionary<string, string> { { "__EVENTTARGET", target } });
 		}
 
-		private string Status(string pageId)
+		/// <summary>Posts the form of the page the browser holds, with its hidden fields and the given ones.</summary>
+		private static string Post(HttpClient client, string html, IDictionary<string, string> fields)
 		{
-			string store = File.ReadAllText(Path.Combine(this.site.Root, "App_Data", "Cms.xml"));
-			return Regex.Match(store, "<ID>" + pageId + "</ID>.*?<WorkflowStatus>(\\w*)</WorkflowStatus>", RegexOptions.Singleline).Groups[1].Value;
+			Dictionary<string, string> form = new Dictionary<string, string>(fields);
+			foreach (Match hidden in Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+				if (!form.ContainsKey(hidden.Groups[1].Value))
+					form[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
+			HttpResponseMessage response = client.PostAsync(Pages, new FormUrlEncodedContent(form)).Result;
+			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+			return response.Content.ReadAsStringAsync().Result;
 		}
+
+		/// <summary>Clicks the all-pages grid's link with the text (a status filter or a workflow command).</summary>
+		private static string Click(HttpClient client, string html, string text, IDictionary<string, string> fields = null)
+		{
+			string target = Regex.Match(html, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;&#39;\\)\">" + text + "<").Groups[1].Value;
+			Assert.NotEmpty(target);
+			return Post(client, html, new Dictionary<string, string>(fields ?? new Dictionary<string, string>()) { { "__EVENTTARGET", target } });
+		}
+
+		/// <summary>The grid's rows by page name: the name of the row's check box and the status shown.</summary>
+		private static Dictionary<string, string[]> Rows(string html)
+		{
+			Dictionary<string, string[]> rows = new Dictionary<string, string[]>();
+			foreach (string row in html.Split(new[] { "<tr" }, StringSplitOptions.None))
+			{
+				Match m = Regex.Match(row, "name=\"([^\"]+\\$rowCheck)\".*?(\\w+)</a></td>(?:<td>[^<]*</td>){3}<td>([^<]*)</td>", RegexOptions.Singleline);
+				if (m.Success)
+					rows[m.Groups[2].Value] = new[] { m.Groups[1].Value, m.Groups[3].Value };
+			}
+			return rows;
+		}
+
+		private const string Pages = "/sitefinity/admin/pages.aspx", Admin = Pages + "?select=";
+		private const string Home = "df719e54-4893-465d-ab34-0ae214a76883";
 
 		[Fact]
 		public void CheckInLeavesThePageUnpublished()
 		{
-			HttpResponseMessage saved = CheckIn(this.SignedIn("author"), "/about.aspx");
+			HttpClient author = this.SignedIn("author");
+			HttpResponseMessage saved = CheckIn(author, "/home.aspx");
 			Assert.Equal(HttpStatusCode.Redirect, saved.StatusCode);
-			Assert.StartsWith("/sitefinity/admin/pages.aspx?select=b8532931-7df3-48d1-b13a-a0d89ef4d4ba&action=saved", saved.Headers.Location.OriginalString);
-			Assert.Equal("Draft", this.Status("b8532931-7df3-48d1-b13a-a0d89ef4d4ba"));
-			string live = this.site.Client().GetStringAsync("/about.aspx").Result;
-			Assert.Contains("About text", live);
+			Assert.StartsWith(Admin + Home + "&action=saved", saved.Headers.Location.OriginalString);
+			Assert.Equal("Draft", Rows(author.GetStringAsync(Pages).Result)["home"][1]);
+			string live = this.site.Client().GetStringAsync("/home.aspx").Result;
+			Assert.Contains("Welcome home", live);
 			Assert.DoesNotContain("Label1", live);
+		}
+
+		[Fact]
+		public void GridFiltersByStatusAndRunsACommandOnCheckedRows()
+		{
+			HttpClient author = this.SignedIn("author");
+			CheckIn(author, "/news.aspx");
+			CheckIn(author, "/products/widgets.aspx");
+			string html = Click(author, author.GetStringAsync(Pages).Result, "Draft");
+			Dictionary<string, string[]> rows = Rows(html);
+			Assert.Contains("news", rows.Keys);
+			Assert.Contains("widgets", rows.Keys);
+			Assert.All(rows.Values, row => Assert.Equal("Draft", row[1]));
+
+			html = Click(author, html, "Send for approval", new Dictionary<string, string> { { rows["news"][0], "on" }, { rows["widgets"][0], "on" } });
+			rows = Rows(Click(author, html, "For approval"));
+			Assert.Equal("For approval", rows["news"][1]);
+			Assert.Equal("For approval", rows["widgets"][1]);
+			Assert.All(rows.Values, row => Assert.Equal("For approval", row[1]));
+		}
+
+		[Fact]
+		public void WorkflowStateOutlastsARestart()
+		{
+			HttpClient author = this.SignedIn("author");
+			CheckIn(author, "/members.aspx");
+			string html = Click(author, author.GetStringAsync(Pages).Result, "Draft");
+			Click(author, html, "Send for approval", new Dictionary<string, string> { { Rows(html)["members"][0], "on" } });
+			Assert.True(File.Exists(Path.Combine(this.site.Root, "App_Data", "Workflows.xml")));
+
+			// A changed web.config makes the host start the application again.
+			File.SetLastWriteTimeUtc(Path.Combine(this.site.Root, "web.config"), DateTime.UtcNow);
+			System.Threading.Thread.Sleep(3000);
+			HttpClient approver = this.SignedIn("approver");
+			html = Click(approver, approver.GetStringAsync(Pages).Result, "For approval");
+			Assert.Equal("For approval", Rows(html)["members"][1]);
+			Assert.Matches("workflowActions\\$Approve&#39;,&#39;&#39;\\)\">Approve<", html);
 		}
 	}
 }

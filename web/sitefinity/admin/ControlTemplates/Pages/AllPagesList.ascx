@@ -1,5 +1,6 @@
 <%@ Control Language="C#" %>
 <%@ Register TagPrefix="cms" Namespace="Telerik.Cms.Web.UI" Assembly="Telerik.Cms" %>
+<%@ Register TagPrefix="wf" Namespace="Telerik.Workflow.WebControls" Assembly="Telerik.Stubs" %>
 <h2 id="gridTitle" runat="server"></h2>
 <cms:MessageControl ID="message" runat="server" />
 <p>
@@ -13,6 +14,11 @@
 	<asp:TextBox ID="searchWords" runat="server" />
 	<asp:Button ID="searchButton" runat="server" Text="Search" />
 </p>
+<p id="toolsPanel" runat="server">
+	<asp:LinkButton ID="viewAll" runat="server" Text="All pages" />
+	<asp:Repeater ID="workflowFilter" runat="server"><ItemTemplate><asp:LinkButton runat="server" CommandArgument='<%# Eval("Value") %>' Text='<%# Eval("Text") %>' /></ItemTemplate></asp:Repeater>
+</p>
+<p id="gridActionsPanel" runat="server">With the checked pages: <wf:WorkflowActionCommnads ID="workflowActions" runat="server" /></p>
 <asp:GridView ID="GridView1" runat="server" AutoGenerateColumns="false" AllowPaging="true" AllowSorting="true" PageSize="10" GridLines="None" CssClass="listing">
 	<Columns>
 		<asp:TemplateField>
