@@ -80,6 +80,27 @@ namespace Telerik.Cms.Tests
 			return SiteFixture.PostBack(client, url, new Dictionary<string, string> { { "__EVENTTARGET", target } });
 		}
 
+		/// <summary>The page's view in the page editor, with the workflow commands the user is offered.</summary>
+		private static string Viewer(HttpClient client, string pageId, out List<string> commands)
+		{
+			string html = client.GetStringAsync(Admin + pageId).Result;
+			commands = new List<string>();
+			foreach (Match m in Regex.Matches(html, "__doPostBack\\(&#39;[^&]*\\$workflow\\$(\\w+)&#39;"))
+				commands.Add(m.Groups[1].Value);
+			return html;
+		}
+
+		/// <summary>Clicks the workflow menu's command in the page's view.</summary>
+		private static string Run(HttpClient client, string pageId, string command)
+		{
+			string html = client.GetStringAsync(Admin + pageId).Result;
+			string target = Regex.Match(html, "__doPostBack\\(&#39;([^&]*\\$workflow\\$" + command + ")&#39;").Groups[1].Value;
+			Assert.NotEmpty(target);
+			HttpResponseMessage response = SiteFixture.PostBack(client, Admin + pageId, new Dictionary<string, string> { { "__EVENTTARGET", target } });
+			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+			return response.Content.ReadAsStringAsync().Result;
+		}
+
 		/// <summary>Posts the form of the page the browser holds, with its hidden fields and the given ones.</summary>
 		private static string Post(HttpClient client, string html, IDictionary<string, string> fields)
 		{
@@ -114,7 +135,8 @@ namespace Telerik.Cms.Tests
 		}
 
 		private const string Pages = "/sitefinity/admin/pages.aspx", Admin = Pages + "?select=";
-		private const string Home = "df719e54-4893-465d-ab34-0ae214a76883";
+		private const string Home = "df719e54-4893-465d-ab34-0ae214a76883", About = "b8532931-7df3-48d1-b13a-a0d89ef4d4ba",
+			Hidden = "e8c3200a-6ec7-44e0-9635-b466f9f8cd25";
 
 		[Fact]
 		public void CheckInLeavesThePageUnpublished()
@@ -127,6 +149,41 @@ namespace Telerik.Cms.Tests
 			string live = this.site.Client().GetStringAsync("/home.aspx").Result;
 			Assert.Contains("Welcome home", live);
 			Assert.DoesNotContain("Label1", live);
+		}
+
+		[Fact]
+		public void EachStepIsOfferedToTheUserWithItsRight()
+		{
+			HttpClient author = this.SignedIn("author"), approver = this.SignedIn("approver"), publisher = this.SignedIn("publisher");
+			string saved = CheckIn(author, "/about.aspx").Headers.Location.OriginalString;
+			List<string> commands;
+			Assert.Matches("saved as a draft.*\\$workflow\\$SendForApproval.*<span>or</span>", Regex.Replace(Viewer(author, saved.Substring(Admin.Length), out commands), "\\s+", " "));
+			Viewer(approver, About, out commands);
+			Assert.Empty(commands);
+			Viewer(author, About, out commands);
+			Assert.Equal(new[] { "SendForApproval" }, commands);
+			Assert.Contains("This page waits for approval.", Run(author, About, "SendForApproval"));
+
+			Viewer(author, About, out commands);
+			Assert.Empty(commands);
+			Viewer(approver, About, out commands);
+			Assert.Equal(new[] { "Approve", "Decline" }, commands);
+			Assert.Contains("This page is approved and waits to be published.", Run(approver, About, "Approve"));
+
+			Viewer(approver, About, out commands);
+			Assert.Empty(commands);
+			Viewer(publisher, About, out commands);
+			Assert.Equal(new[] { "Publish" }, commands);
+			Assert.DoesNotContain("Label1", this.site.Client().GetStringAsync("/about.aspx").Result);
+			Assert.Contains("This page is published.", Run(publisher, About, "Publish"));
+			Assert.Contains("Label1", this.site.Client().GetStringAsync("/about.aspx").Result);
+
+			CheckIn(author, "/hidden.aspx");
+			Run(author, Hidden, "SendForApproval");
+			Assert.Contains("This page was declined.", Run(approver, Hidden, "Decline"));
+			Viewer(author, Hidden, out commands);
+			Assert.Equal(new[] { "SendForApproval" }, commands);
+			Assert.DoesNotContain("Label1", this.site.Client().GetStringAsync("/hidden.aspx").Result);
 		}
 
 		[Fact]

@@ -830,9 +830,9 @@ namespace Telerik.Cms.Web.UI
             this.pageViewer = new PageViewer(this);
             pageViewer.ID = "pageViewer";
             pageView.Controls.Add(this.pageViewer);            
-            // The viewer starts hidden. Select mode shows it, and Root mode shows the root grid in
-            // this same page view.
-            pageViewer.Visible = false;
+            // The viewer starts shown in Select mode (the default, which the Mode setter then never
+            // changes), hidden otherwise; Root mode shows the root grid in this same page view.
+            pageViewer.Visible = this.modeImpl == PageEditorMode.Select;
 
             this.rootGrid = this.CreateRootGrid(pageView);
             if (this.rootGrid != null)
