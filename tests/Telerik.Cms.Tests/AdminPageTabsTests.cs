@@ -142,7 +142,7 @@ namespace Telerik.Cms.Tests
 		{
 			admin.Open(pageId, "Permissions");
 			string roles = Regex.Match(admin.Html, "name=\"([^\"]+rolesList)\"").Groups[1].Value;
-			Assert.Equal(new[] { "administrators", "editors", "everyone", "owner" }, Regex.Matches(admin.Html, "<option[^>]*value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
+			Assert.Equal(new[] { "administrators", "editors", "everyone", "owner" }, Regex.Matches(Regex.Match(admin.Html, "rolesList\".*?</select>", RegexOptions.Singleline).Value, "<option[^>]*value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
 			admin.Post(roles, "", roles, "editors");
 			Match view = Regex.Match(admin.Html, "<th>View</th><td>.*?name=\"([^\"]+)\".*?</td><td>.*?name=\"([^\"]+)\"");
 			admin.Post(admin.Target("<strong class=\"CmsButRight dark\">"), "", view.Groups[1].Value, allow ? "on" : null, view.Groups[2].Value, allow ? null : "on");
