@@ -99,11 +99,34 @@ namespace Telerik.Cms.Web.UI
         public override void RenderBeginTag(HtmlTextWriter writer) { }
         public override void RenderEndTag(HtmlTextWriter writer) { }
 
+        /// <summary>
+        /// The list is built once, as soon as the control is in the page, and data binding only
+        /// binds its grid again: so the grid asks for control state at the same place on every
+        /// request (Mono hands control state out by that order).
+        /// </summary>
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
             if (this.Page != null)
+            {
                 this.Page.RegisterRequiresControlState(this);
+                this.CreateChildControls(new object[0], false);
+                this.ChildControlsCreated = true;
+            }
+        }
+
+        protected override void PerformDataBinding(IEnumerable data)
+        {
+            if (this.listCnt == null)
+            {
+                base.PerformDataBinding(data);
+                return;
+            }
+            IEnumerator enumerator = data == null ? null : data.GetEnumerator();
+            if (enumerator != null && enumerator.MoveNext())
+                this.sourcePage = (IPage)enumerator.Current;
+            if (this.sourcePage != null)
+                this.listCnt.Grid.DataBind();
         }
 
         /// <summary>
