@@ -171,7 +171,7 @@ namespace Telerik.Cms.Web
         {
             if (e.CommandName == "Publish")
             {
-                ICmsPage page = sender as ICmsPage;
+                ICmsPage page = e.Data as ICmsPage;
                 if (page != null)
                 {
                     if (startingNodeId != Guid.Empty)

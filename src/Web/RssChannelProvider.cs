@@ -276,11 +276,11 @@ namespace Telerik.Cms.Web
         }
 
         /// <summary>
-        /// Any site-map change invalidates the cached feed.
+        /// Any site-map change, and any publication of a page, invalidates the cached feed.
         /// </summary>
         public CacheDependency[] GetDependencies()
         {
-            return new CacheDependency[] { new SiteMapCacheDependency() };
+            return new CacheDependency[] { new SiteMapCacheDependency(), new CmsCommandCacheDependency("Publish") };
         }
         #endregion
     }

@@ -239,6 +239,8 @@ namespace Telerik.Cms.Web.UI
         public void InitSettings(IDictionary<string, string> indexSettings)
         {
             settings = indexSettings;
+            if (settings != null && startingNodeId == null)
+                settings.TryGetValue("StartingNodeId", out startingNodeId);
         }
 
         /// <summary>
