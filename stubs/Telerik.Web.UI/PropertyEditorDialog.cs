@@ -63,7 +63,8 @@ namespace Telerik.Web.UI
 			string typeName = (string)ViewState["Editor"];
 			if (string.IsNullOrEmpty(typeName))
 				return;
-			editor = (IWebUITypeEditor)Activator.CreateInstance(BuildManager.GetType(typeName, true));
+			// Mono's BuildManager.GetType does not take assembly-qualified names; Type.GetType does.
+			editor = (IWebUITypeEditor)Activator.CreateInstance(Type.GetType(typeName) ?? BuildManager.GetType(typeName, true));
 			editor.TypeContainer = TypeContainer;
 			editor.HostControl = this;
 			((Control)editor).ID = "editor";

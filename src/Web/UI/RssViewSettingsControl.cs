@@ -197,19 +197,19 @@ namespace Telerik.Cms.Web.UI
 						{
 							switch (value)
 							{
-								case "Full":
+								case "Content":
 									{
 										return Telerik.Cms.Resources.Messages.FullDD;
 									}
-								case "TitleAndUrl":
+								case "LinkOnly":
 									{
 										return Telerik.Cms.Resources.Messages.TitleAndUrlDD;
 									}
-								case "TitleAndDescription":
+								case "PageDescription":
 									{
 										return Telerik.Cms.Resources.Messages.TitleAndDescription;
 									}
-								case "TitleOnly":
+								case "PageOnly":
 									{
 										return Telerik.Cms.Resources.Messages.TitleOnly;
 									}

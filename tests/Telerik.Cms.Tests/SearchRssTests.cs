@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Telerik.Cms.Tests
+{
+	/// <summary>
+	/// A site copy with a test-only page that publishes a page (with a new title when one is given),
+	/// as the page editor's Done does, two more RSS channels, and the external page pointed at this
+	/// site so that indexing stays on this machine.
+	/// </summary>
+	public class SearchSite : SiteFixture
+	{
+		public const string About = "b8532931-7df3-48d1-b13a-a0d89ef4d4ba", News = "5be8ebfb-609f-46bc-af13-0c2b7e83f0bc";
+
+		public SearchSite() : this(null)
+		{
+		}
+
+		protected SearchSite(Action<string> prepare) : base(root =>
+		{
+			File.WriteAllText(Path.Combine(root, "publish.aspx"), "<%@ Page Language=\"C#\" %><% var m = new Telerik.Cms.CmsManager();"
+				+ " var p = (Telerik.Cms.ICmsPage)m.GetPage(new Guid(Request[\"id\"])); if (Request[\"title\"] != null) { p.Title = Request[\"title\"]; m.SavePage(p); }"
+				+ " p.Staged.CheckOut().CheckIn(); %>published");
+			PublicSite.Edit(root, "App_Data/Cms.xml", "http://example.com/", "/about.aspx?elsewhere");
+			string channel = "<add type=\"Telerik.Cms.Web.RssChannelProvider, Telerik.Cms\" settingsControl=\"Telerik.Cms.Web.UI.RssSettingsControl, Telerik.Cms\""
+				+ " viewControl=\"Telerik.Cms.Web.UI.RssViewSettingsControl, Telerik.Cms\" ";
+			PublicSite.Edit(root, "web.config", "</channels>", channel + "name=\"chosen\" ItemCount=\"1\" SyndicationType=\"Content\" SelectedPages=\"" + News + ";\"/>"
+				+ channel + "name=\"edited\" ItemCount=\"10\" SyndicationType=\"LinkOnly\" SelectedPages=\"\"/></channels>");
+			prepare?.Invoke(root);
+		})
+		{
+		}
+
+		public static void Publish(HttpClient client, string id, string title = null)
+		{
+			Assert.Equal("published", client.GetStringAsync("/publish.aspx?id=" + id + (title == null ? "" : "&title=" + title)).Result);
+		}
+
+		/// <summary>Posts the form of <paramref name="page"/> (or of a fresh GET) back with the given fields.</summary>
+		public static string Post(HttpClient client, string url, string page, IDictionary<string, string> fields)
+		{
+			page = page ?? client.GetStringAsync(url).Result;
+			Dictionary<string, string> form = new Dictionary<string, string>(fields);
+			foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+				if (!form.ContainsKey(hidden.Groups[1].Value))
+					form[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
+			HttpResponseMessage response = client.PostAsync(url, new FormUrlEncodedContent(form)).Result;
+			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+			return response.Content.ReadAsStringAsync().Result;
+		}
+
+		public static HttpClient Admin(SiteFixture site)
+		{
+			HttpClient client = site.Client();
+			SignIn(client, "/sitefinity/admin/", "admin", "password");
+			return client;
+		}
+
+		/// <summary>The URLs the search module's query answers for the word.</summary>
+		public static string[] Find(HttpClient client, string word)
+		{
+			string page = Post(client, SearchTests.Url, null, new Dictionary<string, string> { { SearchTests.Panel + "query", word }, { SearchTests.Panel + "find", "Find" } });
+			string list = Regex.Match(page, "<ul id=\"searchResults\">(.*?)</ul>").Groups[1].Value;
+			return Regex.Matches(list, "<li><a href=\"([^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+		}
+
+		public static XElement[] Feed(HttpClient client, string channel)
+		{
+			HttpResponseMessage response = client.GetAsync("/" + channel + ".rss").Result;
+			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+			XDocument feed = XDocument.Parse(response.Content.ReadAsStringAsync().Result);
+			Assert.Equal("2.0", (string)feed.Root.Attribute("version"));
+			return feed.Root.Element("channel").Elements("item").ToArray();
+		}
+	}
+
+	/// <summary>The same site with the push-only client registered in place of PageIndexProvider.</summary>
+	public class PushSite : SearchSite
+	{
+		public PushSite() : base(root => PublicSite.Edit(root, "web.config",
+			"client=\"Telerik.Cms.Search.PageIndexProvider, Telerik.Cms\"", "client=\"Telerik.Cms.Web.PageIndexingClient, Telerik.Cms\""))
+		{
+		}
+	}
+
+	[CollectionDefinition("SearchSite")]
+	public class SearchSiteCollection : ICollectionFixture<SearchSite>
+	{
+	}
+
+	[CollectionDefinition("PushSite")]
+	public class PushSiteCollection : ICollectionFixture<PushSite>
+	{
+	}
+
+	[Collection("SearchSite")]
+	public class SearchTests
+	{
+		public const string Url = "/sitefinity/admin/Modules.aspx?module=search", Panel = "ctl00$Content$ctl00$", Settings = Panel + "settings$ctl01$ctl00$";
+		private readonly SearchSite site;
+
+		public SearchTests(SearchSite site)
+		{
+			this.site = site;
+		}
+
+		[Fact]
+		public void FullRunIndexesThePublishedPublicPagesAndAQueryFindsTheOneWithTheWord()
+		{
+			using (HttpClient client = SearchSite.Admin(this.site))
+			{
+				string page = SearchSite.Post(client, Url, null, new Dictionary<string, string> { { Panel + "index", "Index all pages" } });
+				Assert.Contains("<td>/products/widgets.aspx</td>", page);
+				Assert.Contains("<td>/about.aspx?elsewhere</td>", page);
+				Assert.DoesNotContain("<td>/members.aspx</td>", page);
+				Assert.Equal(new[] { "/home.aspx" }, SearchSite.Find(client, "Welcome"));
+
+				SearchSite.Post(client, Url, null, new Dictionary<string, string>
+				{
+					{ Settings + "indexNonPublicPages", "on" }, { Settings + "fireIndexEventOnPagePublished", "on" }, { Settings + "rootPageToIndex", "" }, { Panel + "save", "Save settings" }
+				});
+				page = SearchSite.Post(client, Url, null, new Dictionary<string, string> { { Panel + "index", "Index all pages" } });
+				Assert.Contains("<td>/members.aspx</td>", page);
+			}
+		}
+
+		[Fact]
+		public void PublishingAPageIndexesItsNewWordWithoutAFullRun()
+		{
+			using (HttpClient client = SearchSite.Admin(this.site))
+			{
+				SearchSite.Publish(client, SearchSite.About, "Zebra");
+				Assert.Equal(new[] { "/about.aspx" }, SearchSite.Find(client, "zebra"));
+			}
+		}
+
+		[Fact]
+		public void FeedsHoldTheProvidersItemsAndShowAPageOncePublishedAgain()
+		{
+			using (HttpClient client = SearchSite.Admin(this.site))
+			{
+				Func<XElement, bool> news = item => ((string)item.Element("link") ?? "").EndsWith("/news.aspx");
+				Assert.DoesNotContain(SearchSite.Feed(client, "pages"), item => news(item));
+				SearchSite.Publish(client, SearchSite.News);
+				XElement[] items = SearchSite.Feed(client, "pages");
+				Assert.Equal("news", (string)items.Single(news).Element("description"));
+
+				SearchSite.Publish(client, SearchSite.News);
+				items = SearchSite.Feed(client, "chosen");
+				Assert.Contains("News text", (string)Assert.Single(items).Element("description"));
+			}
+		}
+
+		[Fact]
+		public void RssSettingsControlShowsAndSavesTheChannelsSettings()
+		{
+			using (HttpClient client = SearchSite.Admin(this.site))
+			{
+				SearchSite.Publish(client, SearchSite.About);
+				Assert.All(SearchSite.Feed(client, "edited"), item => Assert.Contains("<a href='", (string)item.Element("description")));
+
+				const string url = "/sitefinity/admin/Modules.aspx?module=rss&channel=edited", settings = Panel + "settings$ctl00$ctl00$";
+				string page = client.GetStringAsync(url).Result;
+				Assert.Contains("selected=\"selected\" value=\"LinkOnly\"", page);
+				string box = Regex.Match(page, "<input type=\"checkbox\" name=\"([^\"]+)\" value=\"([^\"]+)\" /><a data-value=\"" + SearchSite.About + "\"").Groups[2].Value;
+				page = SearchSite.Post(client, url, page, new Dictionary<string, string>
+				{
+					{ settings + "itemCount", "3" }, { settings + "pageSyndicationType", "PageDescription" }, { "pages", "chosen" },
+					{ settings + "selectedPages", box }, { Panel + "save", "Save" }
+				});
+				Assert.Contains("_itemCount\">3</span>", page);
+				Assert.Contains("_selectedPages\">about, </span>", page);
+				Assert.Contains("selected=\"selected\" value=\"PageDescription\"", page);
+				XElement[] items = SearchSite.Feed(client, "edited");
+				Assert.NotEmpty(items);
+				Assert.All(items, item => Assert.Equal("About the company", (string)item.Element("description")));
+			}
+		}
+	}
+
+	[Collection("PushSite")]
+	public class PushTests
+	{
+		private readonly PushSite site;
+
+		public PushTests(PushSite site)
+		{
+			this.site = site;
+		}
+
+		[Fact]
+		public void PageIndexingClientPushesThePublishedPagesUrl()
+		{
+			using (HttpClient client = SearchSite.Admin(this.site))
+			{
+				SearchSite.Publish(client, "1628d2be-2d17-4188-870f-f9b864f20418", "Quokka");
+				Assert.Equal(new[] { "http://127.0.0.1:" + this.site.Port + "/products/widgets.aspx" }, SearchSite.Find(client, "quokka"));
+			}
+		}
+
+		[Fact]
+		public void TheStartingNodeIsPickedThroughTheEditorAndKeptWhenSavedAgain()
+		{
+			using (HttpClient client = SearchSite.Admin(this.site))
+			{
+				string settings = SearchTests.Settings, tree = SearchTests.Panel + "settings$ctl00$editor$ctl00$ctl00$siteMap";
+				Dictionary<string, string> keep = new Dictionary<string, string> { { settings + "fireIndexEventOnPagePublished", "on" } };
+				string page = SearchSite.Post(client, SearchTests.Url, null, new Dictionary<string, string>(keep) { { settings + "urlPicker", "Pick..." } });
+				string path = Regex.Match(page, "data-value=\"42c3ec8a-5451-4f9f-9cf7-676abe3f86eb\"[^>]*href=\"javascript:__doPostBack\\(&#39;[^&]+&#39;,&#39;s([\\d.]+)&#39;").Groups[1].Value;
+				page = SearchSite.Post(client, SearchTests.Url, page, new Dictionary<string, string>(keep) { { "__EVENTTARGET", tree }, { "__EVENTARGUMENT", "s" + path } });
+				page = SearchSite.Post(client, SearchTests.Url, page, new Dictionary<string, string>(keep) { { "__EVENTTARGET", SearchTests.Panel + "settings$ctl00$OK" } });
+				Assert.Contains("value=\"~/products.aspx\"", page);
+				page = SearchSite.Post(client, SearchTests.Url, page, new Dictionary<string, string>(keep) { { settings + "rootPageToIndex", "~/products.aspx" }, { SearchTests.Panel + "save", "Save settings" } });
+				Assert.Contains("_startingNodeUrl\">~/products.aspx</span>", page);
+
+				SearchSite.Post(client, SearchTests.Url, null, new Dictionary<string, string>(keep) { { settings + "rootPageToIndex", "~/products.aspx" }, { SearchTests.Panel + "save", "Save settings" } });
+				Assert.Contains("key=\"StartingNodeId\" value=\"42c3ec8a-5451-4f9f-9cf7-676abe3f86eb\"", File.ReadAllText(Path.Combine(this.site.Root, "App_Data", "Search.xml")));
+			}
+		}
+	}
+}
