@@ -40,7 +40,8 @@ namespace Telerik.Framework.Search
 
 		void IHttpModule.Init(HttpApplication application)
 		{
-			application.BeginRequest += delegate { SearchService.Start(); };
+			if (SearchService.Config != null)
+				application.BeginRequest += delegate { SearchService.Start(); };
 		}
 
 		void IHttpModule.Dispose()

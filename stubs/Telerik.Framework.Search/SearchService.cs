@@ -5,7 +5,7 @@
 //        client="Telerik.Cms.Search.PageIndexProvider, Telerik.Cms"
 //        settingsControl="Telerik.Cms.Web.UI.PageIndexSettings, Telerik.Cms"
 //        viewControl="Telerik.Cms.Web.UI.SearchViewControl, Telerik.Cms"
-//        IndexNonPublicPages="False" FireIndexEventOnPagePublished="True" StartingNodeUrl=""/>
+//        IndexNonPublicPages="False" FireIndexEventOnPagePublished="False" StartingNodeUrl=""/>
 // Settings saved from the admin panel and the index (words of each indexed URL) are kept in
 // ~/App_Data/Search.xml.
 using System;
@@ -41,10 +41,14 @@ namespace Telerik.Framework.Search
 			public HashSet<string> Words;
 		}
 
-		/// <summary>The search module's entry in the framework section.</summary>
+		/// <summary>The search module's entry in the framework section, or null.</summary>
 		public static ProviderSettings Config
 		{
-			get { return FrameworkSection.Current.Modules[SearchModule.ModuleName]; }
+			get
+			{
+				FrameworkSection section = FrameworkSection.Current;
+				return section == null ? null : section.Modules[SearchModule.ModuleName];
+			}
 		}
 
 		private static string File

@@ -12,8 +12,8 @@ namespace Telerik.Cms.Tests
 {
 	/// <summary>
 	/// A site copy with a test-only page that publishes a page (with a new title when one is given),
-	/// as the page editor's Done does, two more RSS channels, and the external page pointed at this
-	/// site so that indexing stays on this machine.
+	/// as the page editor's Done does, pages indexed when published, two more RSS channels, and the
+	/// external page pointed at this site so that indexing stays on this machine.
 	/// </summary>
 	public class SearchSite : SiteFixture
 	{
@@ -29,6 +29,7 @@ namespace Telerik.Cms.Tests
 				+ " var p = (Telerik.Cms.ICmsPage)m.GetPage(new Guid(Request[\"id\"])); if (Request[\"title\"] != null) { p.Title = Request[\"title\"]; m.SavePage(p); }"
 				+ " p.Staged.CheckOut().CheckIn(); %>published");
 			PublicSite.Edit(root, "App_Data/Cms.xml", "http://example.com/", "/about.aspx?elsewhere");
+			PublicSite.Edit(root, "web.config", "FireIndexEventOnPagePublished=\"False\"", "FireIndexEventOnPagePublished=\"True\"");
 			string channel = "<add type=\"Telerik.Cms.Web.RssChannelProvider, Telerik.Cms\" settingsControl=\"Telerik.Cms.Web.UI.RssSettingsControl, Telerik.Cms\""
 				+ " viewControl=\"Telerik.Cms.Web.UI.RssViewSettingsControl, Telerik.Cms\" ";
 			PublicSite.Edit(root, "web.config", "</channels>", channel + "name=\"chosen\" ItemCount=\"1\" SyndicationType=\"Content\" SelectedPages=\"" + News + ";\"/>"
