@@ -30,8 +30,8 @@ public class NewsModule : WebModule
 
 		public AdminToolsSite() : base(root =>
 		{
-			PublicSite.Edit(root, "web.config", "<framework>",
-				"<framework><modules><add name=\"news\" type=\"NewsModule\"/></modules><services><add name=\"news\" type=\"NewsModule\"/></services>");
+			PublicSite.Edit(root, "web.config", "<modules>", "<modules><add name=\"news\" type=\"NewsModule\"/>",
+				"<tools>", "<services><add name=\"news\" type=\"NewsModule\"/></services><tools>");
 			PublicSite.Edit(root, "App_Data/Users.xml", "</users>", "<role name=\"editors\"><member>visitor</member></role></users>");
 			Directory.CreateDirectory(Path.Combine(root, "App_Code"));
 			File.WriteAllText(Path.Combine(root, "App_Code", "News.cs"), Module);
