@@ -88,6 +88,7 @@ namespace Telerik.Cms.Web
 
             context.BeginRequest += new EventHandler(BeginRequest);
             context.PostAuthenticateRequest += new EventHandler(context_PostAuthenticateRequest);
+            context.AcquireRequestState += new EventHandler(context_AcquireRequestState);
 
             // Cached output is looked up after authentication, so protected pages are checked
             // before any cached copy is served.

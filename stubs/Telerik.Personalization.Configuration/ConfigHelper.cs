@@ -1,5 +1,6 @@
 // Stand-in for the Telerik.Personalization library: its web.config section "telerik/personalization"
-// (attribute dataFile; <dashboardVisibilitySettings><add key="..." visible="false"/></dashboardVisibilitySettings>).
+// (attribute dataFile; <dashboardVisibilitySettings><add key="..." visible="false"/></dashboardVisibilitySettings>;
+// <panels><add name="..." type="..." templatePath="..."/></panels>, the panels of the settings screen).
 using System.Configuration;
 
 namespace Telerik.Personalization.Configuration
@@ -35,6 +36,53 @@ namespace Telerik.Personalization.Configuration
 		public DashboardVisibilitySettings DashboardVisibilitySettings
 		{
 			get { return (DashboardVisibilitySettings)this["dashboardVisibilitySettings"]; }
+		}
+
+		/// <summary>
+		/// The panels of the user's settings screen, in the order listed.
+		/// </summary>
+		[ConfigurationProperty("panels")]
+		public SettingPanelCollection Panels
+		{
+			get { return (SettingPanelCollection)this["panels"]; }
+		}
+	}
+
+	[ConfigurationCollection(typeof(SettingPanelElement))]
+	public class SettingPanelCollection : ConfigurationElementCollection
+	{
+		protected override ConfigurationElement CreateNewElement()
+		{
+			return new SettingPanelElement();
+		}
+
+		protected override object GetElementKey(ConfigurationElement element)
+		{
+			return ((SettingPanelElement)element).Name;
+		}
+	}
+
+	/// <summary>
+	/// A PersonalizationSettingPanel type and the .ascx of its layout.
+	/// </summary>
+	public class SettingPanelElement : ConfigurationElement
+	{
+		[ConfigurationProperty("name", IsRequired = true, IsKey = true)]
+		public string Name
+		{
+			get { return (string)this["name"]; }
+		}
+
+		[ConfigurationProperty("type", IsRequired = true)]
+		public string Type
+		{
+			get { return (string)this["type"]; }
+		}
+
+		[ConfigurationProperty("templatePath")]
+		public string TemplatePath
+		{
+			get { return (string)this["templatePath"]; }
 		}
 	}
 

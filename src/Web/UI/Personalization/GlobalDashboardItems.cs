@@ -154,9 +154,8 @@ namespace Telerik.Cms.Web.UI.Personalization
             {
                 // Pages are filtered by the current identity name, compared ignoring case.
                 string userName = HttpContext.Current.User.Identity.Name;
-                // Only the newest rowPerPage pages overall are fetched, so the user's own pages
-                // among them can be fewer than rowPerPage.
-                IList pages = this.GetRecentPages(rowPerPage);
+                // The newest rowPerPage pages the user modified.
+                IList pages = this.GetRecentPages(rowPerPage, true);
                 List<CmsPageInfo> currentUserPages = new List<CmsPageInfo>();
 
                 if (pages != null && pages.Count > 0)
@@ -222,15 +221,14 @@ namespace Telerik.Cms.Web.UI.Personalization
             return result;
         }
 
-        private IList GetRecentPages(int rowPerPage)
+        private IList GetRecentPages(int rowPerPage, bool own = false)
         {
             CmsManager manager = new CmsManager();
             int totalRows;
             List<CmsQueryCondition> conditions = new List<CmsQueryCondition>();
             conditions.Add(new CmsQueryCondition("LastModifier", QueryCondition.Equal, HttpContext.Current.User.Identity.Name));
-            // Returns the newest pages site-wide. The condition list built above is never passed
-            // to the query.
-            return manager.GetPages(0, rowPerPage, "DateModified", ListSortDirection.Descending, out totalRows);
+            // The newest pages site-wide, or the current user's own.
+            return manager.GetPages(0, rowPerPage, "DateModified", ListSortDirection.Descending, own ? conditions : null, out totalRows);
         }
 
         private IEnumerable GetNewUsers(int rowPerPage)
