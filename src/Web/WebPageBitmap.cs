@@ -101,6 +101,11 @@ namespace Telerik.Cms.Web
         {
             // A fresh browser is created on every call because DrawBitmap disposes it and sets the
             // field to null.
+            // Mono's WebBrowser has no engine on Linux (it needs gluezilla and XULRunner, which are
+            // not packaged): without a display its failed construction ends the host from its
+            // finalizer, and under Xvfb it never leaves Uninitialized, so GetIt would never return.
+            if (System.Type.GetType("Mono.Runtime") != null)
+                throw new System.NotSupportedException("WebBrowser cannot render pages under Mono.");
             this.myBrowser = new WebBrowser();
             this.myBrowser.ScrollBarsEnabled = false;
             this.myBrowser.Size = new Size(this.ScreenWidth, this.ScreenHeight);

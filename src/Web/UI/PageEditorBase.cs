@@ -564,6 +564,7 @@ namespace Telerik.Cms.Web.UI
 
         private void DataBindPage()
         {
+            this.EnsureChildControls();
             IPage sourcePage = this.sourcePage;
             // Without view rights the editor falls back to the root listing with an error message,
             // and no page data is bound.

@@ -347,7 +347,7 @@ namespace Telerik.Cms.Web.UI
             string libraryPath = Page.Server.MapPath("~/App_Master/Library");
             // The command argument is a file name taken from the posted data, so the resulting
             // path is checked before use.
-            FileInfo fileInfo = new FileInfo(libraryPath + "\\" + (string) e.CommandArgument);
+            FileInfo fileInfo = new FileInfo(libraryPath + Path.DirectorySeparatorChar + (string) e.CommandArgument);
             if (!IsInLibraryFolder(fileInfo, libraryPath))
             {
                 return;
@@ -421,7 +421,7 @@ namespace Telerik.Cms.Web.UI
 
             this.messageP.InnerText = String.Format(Messages.SuccessfulyAddedTemplate, pageTemplate.Name);
             this.messageP.Visible = true;
-            editIt.Attributes.Add("href", Page.ResolveUrl("~/") + pageTemplate.Name + ".template?cmspagemode=edit");
+            editIt.Attributes.Add("href", Page.ResolveUrl("~/") + pageTemplate.Name + UrlHelper.TemplateExtension + "?cmspagemode=edit");
             this.editIt.Visible = true;                       
 
         }

@@ -238,6 +238,10 @@ namespace Telerik.Cms.Web.UI
         private void doTemplateThumbnail(object _data)
         {
             ThumbData data = _data as ThumbData;
+            // The thread is the caller's own: an exception here (no display for the browser) would
+            // end the host, so it is traced as the caller traces its own, and Default.gif is shown.
+            try
+            {
 
             WebPageBitmap wpi = new WebPageBitmap(data.url, data.cookies, 1024, 768, 320, 240);
 
@@ -258,6 +262,11 @@ namespace Telerik.Cms.Web.UI
             string thumbPath = Page.Server.MapPath("~/App_Master/Library/Thumbs/") + data.file.Name.Remove(data.file.Name.IndexOf(".master")) + ".bmp";
 
             img.Save(thumbPath);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(string.Format(Messages.ThumbnailException, ex.Message));
+            }
         }
 
         private void button_Command(object sender, CommandEventArgs e)

@@ -163,6 +163,10 @@ namespace Telerik.Cms.Web.UI
 			{
 				this.container.ShowMessage(this.SucceedMessage, MessageMode.Info);
 			}
+			if (this.container != null && !string.IsNullOrEmpty(this.error))
+			{
+				this.container.ShowMessage(this.error, MessageMode.Error);
+			}
 		}
 
 		/// <summary>
