@@ -182,6 +182,14 @@ namespace Telerik.Cms.Web.UI
 		/// Raises the <see cref="E:System.Web.UI.Control.Load"></see> event.
 		/// </summary>
 		/// <param name="e">An <see cref="T:System.EventArgs"></see> object that contains the event data.</param>
+		protected override void OnInit( EventArgs e )
+		{
+			base.OnInit( e );
+			// Built at once, so that the grid asks for its control state at the same point of every
+			// request: Mono hands control state out by the order in which controls ask for it.
+			this.EnsureChildControls();
+		}
+
 		protected override void OnLoad( EventArgs e )
 		{
 			base.OnLoad( e );
