@@ -169,6 +169,21 @@ namespace Telerik.Cms.Tests
 		}
 
 		[Fact]
+		public void GridDeleteRemovesUnusedMaster()
+		{
+			using (HttpClient client = this.SignedIn())
+			{
+				this.Upload(client, "Zed", "Zed.master");
+				string page = client.GetStringAsync(Screen).Result;
+				string delete = Regex.Match(page, ">Zed</a></td>.*?__doPostBack\\(&#39;([^&]+\\$cmdDelete)&#39;", RegexOptions.Singleline).Groups[1].Value;
+				page = Event(client, page, delete);
+				Assert.Contains("The template was deleted.", page);
+				Assert.Empty(Link(page, "Zed"));
+				Assert.False(File.Exists(Path.Combine(this.site.Root, "App_Master", "Zed.master")));
+			}
+		}
+
+		[Fact]
 		public void LibraryPickCopiesMasterClearedAndNamesCopies()
 		{
 			using (HttpClient client = this.SignedIn())

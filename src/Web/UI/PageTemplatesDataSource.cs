@@ -114,10 +114,10 @@ namespace Telerik.Cms.Web.UI
                     GlobalPermission permission = new GlobalPermission( Telerik.Cms.Security.GlobalRights.EditTemplates );
                     permission.Demand();
                     IPageTemplate template = Manager.GetTemplate( id );
+                    // delete the master if nobody is using it (read before the template is gone)
+                    string masterPage = template.MasterPage;
                     Manager.DeleteTemplate( template );
 
-                    // delete the master if nobody is using it
-                    string masterPage = template.MasterPage;
                     // The template is deleted before the usage count is taken, so it does not
                     // count itself. A count of 0 means no other template refers to the master
                     // file.
