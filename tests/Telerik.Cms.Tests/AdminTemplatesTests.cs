@@ -133,7 +133,8 @@ namespace Telerik.Cms.Tests
 				string copy = Regex.Match(page, "value=\"(Copy\\(\\d+\\) of [^\"]+)\" name=\"" + Regex.Escape(List) + "tmpList\\$templateNameTxt\"").Groups[1].Value;
 				Assert.NotEmpty(copy);
 
-				page = Post(client, client.GetStringAsync(Screen + "?select=" + Main).Result, new Dictionary<string, string> { { "__EVENTTARGET", "ctl00$Content$templateEditor$tabStrip1" }, { "__EVENTARGUMENT", "1" } });
+				page = Event(client, client.GetStringAsync(Screen).Result, List + "tmpList$" + Main);
+				page = Post(client, page, new Dictionary<string, string> { { "__EVENTTARGET", "ctl00$Content$templateEditor$tabStrip1" }, { "__EVENTARGUMENT", "1" } });
 				string name = Regex.Match(page, "name=\"([^\"]+\\$PageName)\"").Groups[1].Value;
 				string save = Regex.Match(page, "__doPostBack\\(&#39;([^&]+\\$saveButton)&#39;").Groups[1].Value;
 				string refused = Post(client, page, new Dictionary<string, string> { { "__EVENTTARGET", save }, { "__EVENTARGUMENT", string.Empty }, { name, copy } });

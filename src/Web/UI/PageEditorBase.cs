@@ -147,7 +147,10 @@ namespace Telerik.Cms.Web.UI
                     //Clearing the controls by setting ChildControlCreated to false
                     //to avoid control nesting when previous mode is Root.
                     if (this.modeImpl == PageEditorMode.Root)
+                    {
+                        this.ReleaseControlState(this);
                         this.ChildControlsCreated = false;
+                    }
 
                     ChangeModeEventArgs args = new ChangeModeEventArgs( );
                     args.OldMode = this.modeImpl;
@@ -1002,6 +1005,21 @@ namespace Telerik.Cms.Web.UI
             // ChildControlsCreated.
             this.Controls.Clear();
             this.CreateDefaultViewControls();
+        }
+
+        /// <summary>
+        /// Mono hands control state out by the order in which controls asked for it, the removed
+        /// ones included, so the controls of a view about to be rebuilt give up their place first.
+        /// </summary>
+        protected void ReleaseControlState(Control control)
+        {
+            if (this.Page == null || !control.HasControls())
+                return;
+            foreach (Control child in control.Controls)
+            {
+                this.Page.UnregisterRequiresControlState(child);
+                this.ReleaseControlState(child);
+            }
         }
 
         protected override void OnPreRender(EventArgs e)

@@ -206,6 +206,7 @@ namespace Telerik.Cms.Web.UI
                     {
                         this.modeImpl = PageEditorMode.None;
                     }
+                    this.ReleaseControlState(this);
                     this.ChildControlsCreated = false;
                 }
             }
