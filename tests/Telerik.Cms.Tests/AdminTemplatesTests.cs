@@ -121,6 +121,8 @@ namespace Telerik.Cms.Tests
 				page = Event(client, page, List + "tmpList$" + Main);
 				Assert.Matches("<iframe id=\"[^\"]*_viewport\" [^>]*src=\"/[^\"/]+\\.template\\.aspx\\?cmspagemode=preview&amp;locknavigation=true\"", page);
 				Assert.Matches("<a id=\"[^\"]*_editPage\" class=\"CmsButLeft dark\" href=\"[^\"]+\\.template\\.aspx\\?cmspagemode=edit\"", page);
+				page = Post(client, page, new Dictionary<string, string> { { "__EVENTTARGET", "ctl00$Content$templateEditor$tabStrip1" }, { "__EVENTARGUMENT", "1" } });
+				Assert.Contains(">7 pages use this template</span>", page);
 			}
 		}
 

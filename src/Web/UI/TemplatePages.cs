@@ -230,6 +230,10 @@ namespace Telerik.Cms.Web.UI
 
             // create the item container control
             this.itemContainer = new ItemContainer(this);
+			// The container is added even when empty, which keeps the control tree the same shape
+			// between binding and postback; it is added before binding, so the bound values are
+			// kept in view state.
+			this.Controls.Add( itemContainer );
 
 			if (itemsCount > 0)
 			{
@@ -266,10 +270,6 @@ namespace Telerik.Cms.Web.UI
             {
                 this.alternativeTemplate.InstantiateIn(this.itemContainer);
             }
-
-			// The container is added even when empty, which keeps the control tree the same shape
-			// between binding and postback.
-			this.Controls.Add( itemContainer );
 
 			// The count is 0 or 1 and records whether the item template was used; it is not the
 			// number of pages.
