@@ -8,13 +8,9 @@ using Xunit;
 
 namespace Telerik.Cms.Tests
 {
-	/// <summary>A site copy for the templates screen: the history tab is off (its template comes with the history screen).</summary>
+	/// <summary>A site copy of its own for the templates screen, whose tests change the templates.</summary>
 	public class TemplatesSiteFixture : SiteFixture
 	{
-		public TemplatesSiteFixture()
-			: base(root => PublicSite.Edit(root, "web.config", "allowPageHistory=\"true\"", "allowPageHistory=\"false\""))
-		{
-		}
 	}
 
 	[CollectionDefinition("Templates")]
