@@ -1009,12 +1009,14 @@ namespace Telerik.Cms.Web.UI
 
         /// <summary>
         /// Mono hands control state out by the order in which controls asked for it, the removed
-        /// ones included, so the controls of a view about to be rebuilt give up their place first.
+        /// ones included, so the controls of a view about to be rebuilt give up their place first,
+        /// and the rebuilt ones take no state saved for others.
         /// </summary>
         protected void ReleaseControlState(Control control)
         {
             if (this.Page == null || !control.HasControls())
                 return;
+            this.ClearChildControlState();
             foreach (Control child in control.Controls)
             {
                 this.Page.UnregisterRequiresControlState(child);
