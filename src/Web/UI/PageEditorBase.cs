@@ -147,7 +147,10 @@ namespace Telerik.Cms.Web.UI
                     //Clearing the controls by setting ChildControlCreated to false
                     //to avoid control nesting when previous mode is Root.
                     if (this.modeImpl == PageEditorMode.Root)
+                    {
+                        this.ReleaseControlState(this);
                         this.ChildControlsCreated = false;
+                    }
 
                     ChangeModeEventArgs args = new ChangeModeEventArgs( );
                     args.OldMode = this.modeImpl;
@@ -564,6 +567,7 @@ namespace Telerik.Cms.Web.UI
 
         private void DataBindPage()
         {
+            this.EnsureChildControls();
             IPage sourcePage = this.sourcePage;
             // Without view rights the editor falls back to the root listing with an error message,
             // and no page data is bound.
@@ -1001,6 +1005,23 @@ namespace Telerik.Cms.Web.UI
             // ChildControlsCreated.
             this.Controls.Clear();
             this.CreateDefaultViewControls();
+        }
+
+        /// <summary>
+        /// Mono hands control state out by the order in which controls asked for it, the removed
+        /// ones included, so the controls of a view about to be rebuilt give up their place first,
+        /// and the rebuilt ones take no state saved for others.
+        /// </summary>
+        protected void ReleaseControlState(Control control)
+        {
+            if (this.Page == null || !control.HasControls())
+                return;
+            this.ClearChildControlState();
+            foreach (Control child in control.Controls)
+            {
+                this.Page.UnregisterRequiresControlState(child);
+                this.ReleaseControlState(child);
+            }
         }
 
         protected override void OnPreRender(EventArgs e)
