@@ -6,3 +6,4 @@ using System.Runtime.CompilerServices;
 [assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.controldesigner.js", "text/javascript")]
 [assembly: AssemblyVersion("3.0.0.0")]
 [assembly: InternalsVisibleTo("Telerik.Cms.Tests")]
+[assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.ctrlUpl.js", "text/javascript")]

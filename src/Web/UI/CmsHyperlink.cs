@@ -39,15 +39,14 @@ namespace Telerik.Cms.Web.UI
         }
 
 		/// <summary>
-		/// A page ID only takes effect when NavigateUrl is non-empty; with no NavigateUrl the
-		/// anchor gets no href at all.
+		/// A page ID wins over NavigateUrl; with neither the anchor gets no href at all.
 		/// </summary>
 		protected override void Render(HtmlTextWriter writer)
 		{
             System.Web.UI.WebControls.HyperLink ctrl = this as System.Web.UI.WebControls.HyperLink;
 
 			writer.Write("<a");
-			if (!String.IsNullOrEmpty(ctrl.NavigateUrl))
+			if (!String.IsNullOrEmpty(ctrl.NavigateUrl) || new Guid(this.TargetCmsPageID) != Guid.Empty)
 			{
                 // Throws FormatException if the stored ID is not a valid Guid string.
                 Guid id = new Guid(this.TargetCmsPageID);

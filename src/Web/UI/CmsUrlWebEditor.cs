@@ -47,6 +47,7 @@ namespace Telerik.Cms.Web.UI
             get
             {
                 Guid currentPageID = System.Guid.Empty;
+                this.EnsureChildControls();
                 
                 //returns the ID of the selected page
                 if (this.container.Tree.SelectedNode != null)

@@ -331,7 +331,15 @@ namespace Telerik.Cms.Web.UI
                     if ((att != null) && (att.ToolboxItemType != null))
                     {
                         item = (ToolboxItem)Activator.CreateInstance(att.ToolboxItemType);
-                        item.Initialize(type);
+                        try
+                        {
+                            item.Initialize(type);
+                        }
+                        catch (NotImplementedException)
+                        {
+                            // Mono's WebControlToolboxItem does not implement Initialize.
+                            item = new ToolboxItem(type);
+                        }
                     }
                     else item = new ToolboxItem(type);
 
@@ -469,10 +477,32 @@ namespace Telerik.Cms.Web.UI
                 }
             }
 
+            /// <summary>
+            /// Writes the toolbox list into the file in place: Mono's Configuration.Save drops the
+            /// section's other settings (the providers' attributes) that it did not change.
+            /// </summary>
             public void Save()
             {
-                if (cfg != null)
-                    cfg.Save();
+                if (cfg == null)
+                    return;
+                System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                doc.PreserveWhitespace = true;
+                doc.Load(cfg.FilePath);
+                System.Xml.XmlNode cms = doc.SelectSingleNode("/configuration/telerik/cms");
+                System.Xml.XmlNode list = cms.SelectSingleNode("toolboxControls") ?? cms.AppendChild(doc.CreateElement("toolboxControls"));
+                list.RemoveAll();
+                foreach (ToolboxControlElement element in cmsHandler.ToolboxControls)
+                {
+                    System.Xml.XmlElement add = doc.CreateElement("add");
+                    foreach (PropertyInformation property in element.ElementInformation.Properties)
+                    {
+                        string value = Convert.ToString(property.Value, System.Globalization.CultureInfo.InvariantCulture);
+                        if (property.IsRequired || value != Convert.ToString(property.DefaultValue, System.Globalization.CultureInfo.InvariantCulture))
+                            add.SetAttribute(property.Name, value);
+                    }
+                    list.AppendChild(add);
+                }
+                doc.Save(cfg.FilePath);
             }
         }
     }

@@ -1,0 +1,3 @@
+<%@ Control Language="C#" %>
+<%@ Register TagPrefix="telerik" Namespace="Telerik.Web.UI" Assembly="Telerik.Stubs" %>
+<telerik:RadTreeView ID="tree" runat="server" />
