@@ -13,7 +13,8 @@ namespace Telerik.Cms.Tests
 	/// <summary>
 	/// A copy whose "about" page also holds a CmsHyperlink, a DynamicHyperLink, a control of a type
 	/// that does not exist and a user control (LinkBox.ascx) with a URL and a page property; "hidden"
-	/// holds two links already set to "news". move.aspx (test only) renames and moves a page.
+	/// holds two links already set to "news". move.aspx (test only) renames and moves a page. The
+	/// "writer" may enter the administration (CmsAccess) but holds no page rights.
 	/// </summary>
 	public class ControlsSite : SiteFixture
 	{
@@ -30,7 +31,11 @@ namespace Telerik.Cms.Tests
 			foreach (string owner in new[] { "6d02ff34-68fd-4237-94f4-6c220d7681f5", "a981ecff-df31-4337-84fa-1734b2322860" })
 				rows += Control("5", owner, "newsLink", "Telerik.Cms.Web.UI.CmsHyperlink, Telerik.Cms", "Text=News&TargetCmsPageID=" + News)
 					+ Control("6", owner, "newsDyn", "Telerik.Cms.Web.UI.DynamicHyperLink, Telerik.Cms", "Text=News&PageId=" + News + "&NavigateUrl=%7e%2fnews.aspx");
-			PublicSite.Edit(root, "App_Data/Cms.xml", "</Cms>", rows + "</Cms>");
+			PublicSite.Edit(root, "App_Data/Cms.xml", "</Cms>", rows + "<Variables><Name>SecurityRootID</Name><Value>" + EditorSite.RootId + "</Value></Variables></Cms>");
+			string visitor = Regex.Match(File.ReadAllText(Path.Combine(root, "App_Data", "Users.xml")), "<user name=\"visitor\"[^>]*/>").Value;
+			PublicSite.Edit(root, "App_Data/Users.xml", "</users>", visitor.Replace("\"visitor\"", "\"writer\"") + "<role name=\"writers\"><member>writer</member></role></users>");
+			File.WriteAllText(Path.Combine(root, "App_Data", "Permissions.xml"), "<permissions><object id=\"" + EditorSite.RootId
+				+ "\"><role provider=\"Roles\" role=\"writers\" grant=\"16\" deny=\"0\"/></object></permissions>");
 			File.WriteAllText(Path.Combine(root, "LinkBox.ascx"), "<%@ Control Language=\"C#\" %><script runat=\"server\">"
 				+ "[Telerik.Web.UI.WebEditor(\"Telerik.Cms.Web.UI.UrlEditorWrapper, Telerik.Cms\")] public string Link { get; set; }"
 				+ "[Telerik.Web.UI.WebEditor(\"Telerik.Cms.Web.UI.UrlTypeEditor, Telerik.Cms\")] public Guid Target { get; set; }"
@@ -128,10 +133,15 @@ namespace Telerik.Cms.Tests
 		/// <summary>Clicks the dialog's Done; the dialog then asks the editor to refresh.</summary>
 		private static void Submit(HttpClient client, string url, string page, params string[] values)
 		{
-			string target = Regex.Match(page, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;&#39;\\)\"><strong class=\"CmsButRight light\">Done").Groups[1].Value;
-			string result = Click(client, url, page, target, string.Empty, values);
+			string result = Done(client, url, page, values);
 			Assert.Contains("parent.controlManager.Refresh();", result);
 			Assert.DoesNotContain("p_Text", result);
+		}
+
+		private static string Done(HttpClient client, string url, string page, params string[] values)
+		{
+			string target = Regex.Match(page, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;&#39;\\)\"><strong class=\"CmsButRight light\">Done").Groups[1].Value;
+			return Click(client, url, page, target, string.Empty, values);
 		}
 
 		/// <summary>Publishes the page from the page editor's toolbar.</summary>
@@ -161,6 +171,22 @@ namespace Telerik.Cms.Tests
 			string live = client.GetStringAsync("/about.aspx").Result;
 			Assert.Contains("Edited about text", live);
 			Assert.DoesNotContain("About text", live);
+		}
+
+		[Fact]
+		public void WithoutPageRightsSubmitIsRefusedAndNoFilesArePicked()
+		{
+			HttpClient client = this.site.Client();
+			SiteFixture.SignIn(client, "/sitefinity/", "writer", "visitor1");
+			string url = Dialog("2");
+			string result = Done(client, url, client.GetStringAsync(url).Result, "editor$ctl01$p_Text", "Refused");
+			Assert.Contains("<span>The current user does not have the rights requested.</span>", result);
+			Assert.DoesNotContain("parent.controlManager.Refresh();", result);
+			Assert.Contains(">Dynamic</a>", this.SignedIn().GetStringAsync("/about.aspx?cmspagemode=edit").Result);
+
+			string picker = client.GetStringAsync(Dialog("4")).Result;
+			Assert.Contains("cmsUrlWebEditor1", picker);
+			Assert.DoesNotContain(">Files</a>", picker);
 		}
 
 		[Fact]
