@@ -112,7 +112,9 @@ namespace Telerik.Cms.Tests
 			Assert.Equal(HttpStatusCode.Redirect, other.StatusCode);
 			Assert.Equal("/hidden.aspx?cmspagemode=preview", other.Headers.Location.OriginalString);
 
-			HttpResponseMessage writer = this.SignedIn("writer", "visitor1").GetAsync("/hidden.aspx?cmspagemode=edit").Result;
+			HttpClient writerClient = this.SignedIn("writer", "visitor1");
+			Assert.Equal(HttpStatusCode.OK, writerClient.GetAsync("/sitefinity/admin/Default.aspx").Result.StatusCode);
+			HttpResponseMessage writer = writerClient.GetAsync("/hidden.aspx?cmspagemode=edit").Result;
 			Assert.NotEqual(HttpStatusCode.OK, writer.StatusCode);
 			Assert.DoesNotContain("CmsPageToolBar", Body(writer));
 		}
