@@ -22,12 +22,8 @@ ToolBox.Box = function (id, refresh, appPath) {
 	function post(button, item, zone, index) {
 		el("sel").value = item;
 		el("tIdx").value = index == null ? "" : index;
-		if (zone) {
-			var zones = el("addCtrl_zns");
-			zones.value = zone;
-			if (zones.value != zone)
-				zones.options[zones.options.length] = new Option(zone, zone, true, true);
-		}
+		if (zone)
+			el("addCtrl_zns").value = zone;
 		cmscancelsubmit = false;
 		needToConfirm = false;
 		el(button).click();
