@@ -198,6 +198,7 @@ namespace Telerik.Cms.Tests
 				Assert.Contains("pageHistory.PreviewVersion(&#39;about.aspx&#39;,&#39;2&#39;)", admin.Html);
 				Assert.Equal("", Button(admin, 3, "Rollback"));
 				Assert.Contains("PageHistory.Create(\"/\",\"cmspagemode\",\"pageversion\"", admin.Html);
+				Assert.Contains("First", admin.Client.GetStringAsync("/about.aspx?cmspagemode=preview&pageversion=2").Result);
 
 				admin.Post(Button(admin, 2, "Restore"), "");
 				Assert.Equal(new[] { "4", "3", "2" }, Versions(admin));
