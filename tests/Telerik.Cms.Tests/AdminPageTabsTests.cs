@@ -142,7 +142,7 @@ namespace Telerik.Cms.Tests
 		{
 			admin.Open(pageId, "Permissions");
 			string roles = Regex.Match(admin.Html, "name=\"([^\"]+rolesList)\"").Groups[1].Value;
-			Assert.Equal(new[] { "administrators", "editors", "everyone", "owner" }, Regex.Matches(admin.Html, "<option[^>]*value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
+			Assert.Equal(new[] { "administrators", "editors", "everyone", "owner" }, Regex.Matches(Regex.Match(admin.Html, "rolesList\".*?</select>", RegexOptions.Singleline).Value, "<option[^>]*value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
 			admin.Post(roles, "", roles, "editors");
 			Match view = Regex.Match(admin.Html, "<th>View</th><td>.*?name=\"([^\"]+)\".*?</td><td>.*?name=\"([^\"]+)\"");
 			admin.Post(admin.Target("<strong class=\"CmsButRight dark\">"), "", view.Groups[1].Value, allow ? "on" : null, view.Groups[2].Value, allow ? null : "on");
@@ -198,6 +198,7 @@ namespace Telerik.Cms.Tests
 				Assert.Contains("pageHistory.PreviewVersion(&#39;about.aspx&#39;,&#39;2&#39;)", admin.Html);
 				Assert.Equal("", Button(admin, 3, "Rollback"));
 				Assert.Contains("PageHistory.Create(\"/\",\"cmspagemode\",\"pageversion\"", admin.Html);
+				Assert.Contains("First", admin.Client.GetStringAsync("/about.aspx?cmspagemode=preview&pageversion=2").Result);
 
 				admin.Post(Button(admin, 2, "Restore"), "");
 				Assert.Equal(new[] { "4", "3", "2" }, Versions(admin));

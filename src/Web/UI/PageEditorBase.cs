@@ -564,6 +564,7 @@ namespace Telerik.Cms.Web.UI
 
         private void DataBindPage()
         {
+            this.EnsureChildControls();
             IPage sourcePage = this.sourcePage;
             // Without view rights the editor falls back to the root listing with an error message,
             // and no page data is bound.
@@ -1001,6 +1002,23 @@ namespace Telerik.Cms.Web.UI
             // ChildControlsCreated.
             this.Controls.Clear();
             this.CreateDefaultViewControls();
+        }
+
+        /// <summary>
+        /// Mono hands control state out by the order in which controls asked for it, the removed
+        /// ones included, so the controls of a view about to be rebuilt give up their place first,
+        /// and the rebuilt ones take no state saved for others.
+        /// </summary>
+        protected void ReleaseControlState(Control control)
+        {
+            if (this.Page == null || !control.HasControls())
+                return;
+            this.ClearChildControlState();
+            foreach (Control child in control.Controls)
+            {
+                this.Page.UnregisterRequiresControlState(child);
+                this.ReleaseControlState(child);
+            }
         }
 
         protected override void OnPreRender(EventArgs e)
