@@ -5,8 +5,6 @@ using System.Runtime.CompilerServices;
 [assembly: System.Web.UI.WebResource("Telerik.Cms.Web.UI.Resources.common.js", "text/javascript")]
 
 [assembly: AssemblyTitle("Telerik.Cms")]
-[assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.toolbox.js", "text/javascript")]
-[assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.controldesigner.js", "text/javascript")]
 [assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.pagehistory.js", "text/javascript")]
 [assembly: System.Web.UI.WebResource("Telerik.Cms.Resources.managePagesGrid.js", "text/javascript")]
 [assembly: AssemblyVersion("3.0.0.0")]
