@@ -86,6 +86,7 @@ namespace Telerik.Workflow.WebControls
 					button.CommandName = command.CommandName;
 					button.CommandArgument = command.CommandName;
 					this.Controls.Add(button);
+					this.Controls.Add(new LiteralControl(" "));
 					this.commandsCount++;
 				}
 			}

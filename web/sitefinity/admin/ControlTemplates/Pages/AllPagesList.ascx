@@ -16,7 +16,7 @@
 </p>
 <p id="toolsPanel" runat="server">
 	<asp:LinkButton ID="viewAll" runat="server" Text="All pages" />
-	<asp:Repeater ID="workflowFilter" runat="server"><ItemTemplate><asp:LinkButton runat="server" CommandArgument='<%# Eval("Value") %>' Text='<%# Eval("Text") %>' /></ItemTemplate></asp:Repeater>
+	<asp:Repeater ID="workflowFilter" runat="server"><ItemTemplate><asp:LinkButton runat="server" CommandArgument='<%# Eval("Value") %>' Text='<%# Eval("Text") %>' /></ItemTemplate><SeparatorTemplate> | </SeparatorTemplate></asp:Repeater>
 </p>
 <p id="gridActionsPanel" runat="server">With the checked pages: <wf:WorkflowActionCommnads ID="workflowActions" runat="server" /></p>
 <asp:GridView ID="GridView1" runat="server" AutoGenerateColumns="false" AllowPaging="true" AllowSorting="true" PageSize="10" GridLines="None" CssClass="listing">
