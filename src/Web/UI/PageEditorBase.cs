@@ -128,7 +128,8 @@ namespace Telerik.Cms.Web.UI
 
         #region Mode Handling
 
-        protected PageEditorMode modeImpl = PageEditorMode.Select;
+        // None until a first selection, so that it runs the Mode setter and shows that mode's views.
+        protected PageEditorMode modeImpl = PageEditorMode.None;
 
         /// <summary>
         /// Represents the mode in which the page editor is working.
