@@ -90,10 +90,15 @@ namespace Telerik.Cms.Tests
 			}
 			foreach (Match select in Regex.Matches(this.Html, "<select ([^>]*)>(.*?)</select>", RegexOptions.Singleline))
 			{
+				// A browser sends the selected option, or the first one.
 				Match option = Regex.Match(select.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+				if (!option.Success)
+					option = Regex.Match(select.Groups[2].Value, "<option value=\"([^\"]*)\"");
 				if (option.Success)
 					form[Attributes(select.Groups[1].Value)["name"]] = WebUtility.HtmlDecode(option.Groups[1].Value);
 			}
+			foreach (Match area in Regex.Matches(this.Html, "<textarea ([^>]*)>(.*?)</textarea>", RegexOptions.Singleline))
+				form[Attributes(area.Groups[1].Value)["name"]] = WebUtility.HtmlDecode(area.Groups[2].Value);
 			form["__EVENTTARGET"] = target;
 			form["__EVENTARGUMENT"] = argument;
 			for (int i = 0; i < fields.Length; i += 2)
