@@ -148,7 +148,10 @@ namespace Telerik.Cms.Web.UI
                     //Clearing the controls by setting ChildControlCreated to false
                     //to avoid control nesting when previous mode is Root.
                     if (this.modeImpl == PageEditorMode.Root)
+                    {
+                        this.ReleaseControlState(this);
                         this.ChildControlsCreated = false;
+                    }
 
                     ChangeModeEventArgs args = new ChangeModeEventArgs( );
                     args.OldMode = this.modeImpl;
