@@ -128,7 +128,8 @@ namespace Telerik.Cms.Web.UI
 
         #region Mode Handling
 
-        protected PageEditorMode modeImpl = PageEditorMode.Select;
+        // None until a first selection, so that it runs the Mode setter and shows that mode's views.
+        protected PageEditorMode modeImpl = PageEditorMode.None;
 
         /// <summary>
         /// Represents the mode in which the page editor is working.
@@ -147,7 +148,10 @@ namespace Telerik.Cms.Web.UI
                     //Clearing the controls by setting ChildControlCreated to false
                     //to avoid control nesting when previous mode is Root.
                     if (this.modeImpl == PageEditorMode.Root)
+                    {
+                        this.ReleaseControlState(this);
                         this.ChildControlsCreated = false;
+                    }
 
                     ChangeModeEventArgs args = new ChangeModeEventArgs( );
                     args.OldMode = this.modeImpl;
