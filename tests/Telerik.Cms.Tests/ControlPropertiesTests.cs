@@ -265,10 +265,10 @@ namespace Telerik.Cms.Tests
 
 			string result = Upload(client, true, "greeting.ascx", System.Text.Encoding.UTF8.GetBytes("<%@ Control Language=\"C#\" %><b>Hello</b>"),
 				"uploader$ControlName", "Greeting", "uploader$CategoryName", "My Stuff");
-			Assert.Contains("parent.toolbox.RefreshNeeded = true;", result);
+			Assert.True(result.Contains("parent.toolbox.RefreshNeeded = true;"), "ascx upload answered: " + result);
 			Toolbox(client, "Greeting");
 			result = Upload(client, false, "UplTest.dll", File.ReadAllBytes(Path.Combine(dir, "UplTest.dll")));
-			Assert.Contains("parent.toolbox.RefreshNeeded = true;", result);
+			// The dll in bin restarts the site, which may end this request before it answers: the toolbox below tells.
 			Directory.Delete(dir, true);
 
 			Assert.True(File.Exists(Path.Combine(this.site.Root, "UserControls", "My_Stuff", "greeting.ascx")));
