@@ -86,14 +86,19 @@ namespace Telerik.Cms.Tests
 				Dictionary<string, string> a = Attributes(input.Groups[1].Value);
 				string type = a.ContainsKey("type") ? a["type"] : "text";
 				if (a.ContainsKey("name") && !a.ContainsKey("disabled") && type != "submit" && (type != "checkbox" && type != "radio" || a.ContainsKey("checked")))
-					form[a["name"]] = a.ContainsKey("value") ? a["value"] : "on";
+					form[a["name"]] = a.ContainsKey("value") ? a["value"] : type == "checkbox" ? "on" : "";
 			}
 			foreach (Match select in Regex.Matches(this.Html, "<select ([^>]*)>(.*?)</select>", RegexOptions.Singleline))
 			{
+				// A browser sends the selected option, or the first one.
 				Match option = Regex.Match(select.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+				if (!option.Success)
+					option = Regex.Match(select.Groups[2].Value, "<option value=\"([^\"]*)\"");
 				if (option.Success)
 					form[Attributes(select.Groups[1].Value)["name"]] = WebUtility.HtmlDecode(option.Groups[1].Value);
 			}
+			foreach (Match area in Regex.Matches(this.Html, "<textarea ([^>]*)>(.*?)</textarea>", RegexOptions.Singleline))
+				form[Attributes(area.Groups[1].Value)["name"]] = WebUtility.HtmlDecode(area.Groups[2].Value);
 			form["__EVENTTARGET"] = target;
 			form["__EVENTARGUMENT"] = argument;
 			for (int i = 0; i < fields.Length; i += 2)
@@ -142,7 +147,7 @@ namespace Telerik.Cms.Tests
 		{
 			admin.Open(pageId, "Permissions");
 			string roles = Regex.Match(admin.Html, "name=\"([^\"]+rolesList)\"").Groups[1].Value;
-			Assert.Equal(new[] { "administrators", "editors", "everyone", "owner" }, Regex.Matches(admin.Html, "<option[^>]*value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
+			Assert.Equal(new[] { "administrators", "editors", "everyone", "owner" }, Regex.Matches(Regex.Match(admin.Html, "rolesList\".*?</select>", RegexOptions.Singleline).Value, "<option[^>]*value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
 			admin.Post(roles, "", roles, "editors");
 			Match view = Regex.Match(admin.Html, "<th>View</th><td>.*?name=\"([^\"]+)\".*?</td><td>.*?name=\"([^\"]+)\"");
 			admin.Post(admin.Target("<strong class=\"CmsButRight dark\">"), "", view.Groups[1].Value, allow ? "on" : null, view.Groups[2].Value, allow ? null : "on");
@@ -198,6 +203,7 @@ namespace Telerik.Cms.Tests
 				Assert.Contains("pageHistory.PreviewVersion(&#39;about.aspx&#39;,&#39;2&#39;)", admin.Html);
 				Assert.Equal("", Button(admin, 3, "Rollback"));
 				Assert.Contains("PageHistory.Create(\"/\",\"cmspagemode\",\"pageversion\"", admin.Html);
+				Assert.Contains("First", admin.Client.GetStringAsync("/about.aspx?cmspagemode=preview&pageversion=2").Result);
 
 				admin.Post(Button(admin, 2, "Restore"), "");
 				Assert.Equal(new[] { "4", "3", "2" }, Versions(admin));
@@ -249,6 +255,58 @@ namespace Telerik.Cms.Tests
 				Assert.Contains("All pages - 7 pages found", admin.Html);
 				Assert.DoesNotContain("widgets", Names(admin));
 				Assert.Equal(HttpStatusCode.NotFound, admin.Client.GetAsync("/products/widgets.aspx").Result.StatusCode);
+			}
+		}
+	}
+
+	public class AdminLanguageVersionsTests : IClassFixture<LocalizedAdminSite>
+	{
+		private readonly SiteFixture site;
+
+		public AdminLanguageVersionsTests(LocalizedAdminSite site)
+		{
+			this.site = site;
+		}
+
+		private static string[] Cultures(AdminTabs admin, string list)
+		{
+			string items = Regex.Match(admin.Html, "<ul id=\"[^\"]*" + list + "\"[^>]*>(.*?)</ul>", RegexOptions.Singleline).Groups[1].Value;
+			return Regex.Matches(items, "data-culture=\"([^\"]+)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+		}
+
+		private static string Field(AdminTabs admin, string id)
+		{
+			return Regex.Match(admin.Html, "name=\"([^\"]+\\$" + id + ")\"").Groups[1].Value;
+		}
+
+		[Fact]
+		public void LanguageBarAddsAVersionThroughTheAddLanguageFormAndTheViewDeletesIt()
+		{
+			string select = "/sitefinity/admin/pages.aspx?select=" + AdminTabs.About;
+			using (AdminTabs admin = new AdminTabs(this.site))
+			{
+				admin.Get(select);
+				Assert.Equal(new[] { "en", "de" }, Cultures(admin, "availableLangList"));
+				Assert.Equal(new[] { "fr" }, Cultures(admin, "newLangList"));
+
+				// LanguageBar.js posts the bar's "add:<culture>" to the culture's address.
+				string bar = Regex.Match(admin.Html, "__doPostBack\\('([^']+)','add:cult'\\)").Groups[1].Value;
+				admin.Url = "/fr" + select;
+				admin.Post(bar, "add:fr");
+				Assert.Contains("New language version of", admin.Html);
+				admin.Post(admin.Target("Create this language version"), "", Field(admin, "Title"), "A propos", Field(admin, "Description"), "La societe");
+				Assert.Equal("/fr/about.aspx?cmspagemode=edit", admin.Response.Headers.Location.OriginalString);
+				string page = admin.Client.GetStringAsync("/fr/about.aspx").Result;
+				Assert.Contains("A propos", page);
+				Assert.Contains("content=\"La societe\"", page);
+
+				admin.Get("/fr" + select);
+				Assert.Equal(new[] { "en", "de", "fr" }, Cultures(admin, "availableLangList"));
+				admin.Post(Regex.Match(admin.Html, "__doPostBack\\(&#39;([^&]+deleteVersionButton)&#39;").Groups[1].Value, "");
+				Assert.Equal(select, admin.Response.Headers.Location.OriginalString);
+				admin.Get(select);
+				Assert.Equal(new[] { "en", "de" }, Cultures(admin, "availableLangList"));
+				Assert.Equal(new[] { "fr" }, Cultures(admin, "newLangList"));
 			}
 		}
 	}

@@ -128,7 +128,8 @@ namespace Telerik.Cms.Web.UI
 
         #region Mode Handling
 
-        protected PageEditorMode modeImpl = PageEditorMode.Select;
+        // None until a first selection, so that it runs the Mode setter and shows that mode's views.
+        protected PageEditorMode modeImpl = PageEditorMode.None;
 
         /// <summary>
         /// Represents the mode in which the page editor is working.
@@ -147,7 +148,10 @@ namespace Telerik.Cms.Web.UI
                     //Clearing the controls by setting ChildControlCreated to false
                     //to avoid control nesting when previous mode is Root.
                     if (this.modeImpl == PageEditorMode.Root)
+                    {
+                        this.ReleaseControlState(this);
                         this.ChildControlsCreated = false;
+                    }
 
                     ChangeModeEventArgs args = new ChangeModeEventArgs( );
                     args.OldMode = this.modeImpl;
@@ -564,6 +568,7 @@ namespace Telerik.Cms.Web.UI
 
         private void DataBindPage()
         {
+            this.EnsureChildControls();
             IPage sourcePage = this.sourcePage;
             // Without view rights the editor falls back to the root listing with an error message,
             // and no page data is bound.
@@ -830,9 +835,9 @@ namespace Telerik.Cms.Web.UI
             this.pageViewer = new PageViewer(this);
             pageViewer.ID = "pageViewer";
             pageView.Controls.Add(this.pageViewer);            
-            // The viewer starts hidden. Select mode shows it, and Root mode shows the root grid in
-            // this same page view.
-            pageViewer.Visible = false;
+            // The viewer starts shown in Select mode (the default, which the Mode setter then never
+            // changes), hidden otherwise; Root mode shows the root grid in this same page view.
+            pageViewer.Visible = this.modeImpl == PageEditorMode.Select;
 
             this.rootGrid = this.CreateRootGrid(pageView);
             if (this.rootGrid != null)
@@ -1001,6 +1006,23 @@ namespace Telerik.Cms.Web.UI
             // ChildControlsCreated.
             this.Controls.Clear();
             this.CreateDefaultViewControls();
+        }
+
+        /// <summary>
+        /// Mono hands control state out by the order in which controls asked for it, the removed
+        /// ones included, so the controls of a view about to be rebuilt give up their place first,
+        /// and the rebuilt ones take no state saved for others.
+        /// </summary>
+        protected void ReleaseControlState(Control control)
+        {
+            if (this.Page == null || !control.HasControls())
+                return;
+            this.ClearChildControlState();
+            foreach (Control child in control.Controls)
+            {
+                this.Page.UnregisterRequiresControlState(child);
+                this.ReleaseControlState(child);
+            }
         }
 
         protected override void OnPreRender(EventArgs e)
