@@ -273,11 +273,6 @@ namespace Telerik.Cms.Web.UI
         /// </summary>
         public override void Select(IPage page)
         {
-            // The title and the tabs are bound here, so a first request builds them first. The
-            // editor starts in Select mode with its viewer hidden: a first selection sets it up.
-            this.EnsureChildControls();
-            if (this.modeImpl == PageEditorMode.Select && !this.pageViewer.Visible)
-                this.modeImpl = PageEditorMode.None;
             base.Select(page);
 
             if (this.langBar != null)
