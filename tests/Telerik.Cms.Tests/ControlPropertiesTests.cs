@@ -237,7 +237,7 @@ namespace Telerik.Cms.Tests
 			Assert.Contains("To page</a>", live);
 		}
 
-		private static string Upload(HttpClient client, bool ascx, string file, byte[] content, params string[] values)
+		private static HttpResponseMessage Upload(HttpClient client, bool ascx, string file, byte[] content, params string[] values)
 		{
 			const string url = "/sitefinity/admin/UploadControls.aspx";
 			string page = client.GetStringAsync(url).Result;
@@ -251,7 +251,7 @@ namespace Telerik.Cms.Tests
 			foreach (KeyValuePair<string, string> field in fields)
 				form.Add(new StringContent(field.Value), field.Key);
 			form.Add(new ByteArrayContent(content), ascx ? "uploader$UploadASCX$file0" : "uploader$UploadDLL$file0", file);
-			return client.PostAsync(url, form).Result.Content.ReadAsStringAsync().Result;
+			return client.PostAsync(url, form).Result;
 		}
 
 		[Fact]
@@ -263,12 +263,10 @@ namespace Telerik.Cms.Tests
 			File.WriteAllText(Path.Combine(dir, "Shout.cs"), "namespace UplTest { public class Shout : System.Web.UI.WebControls.Label { } }");
 			Process.Start(new ProcessStartInfo("mcs", "-t:library -r:System.Web.dll -out:UplTest.dll Shout.cs") { WorkingDirectory = dir, UseShellExecute = false }).WaitForExit();
 
-			string result = Upload(client, true, "greeting.ascx", System.Text.Encoding.UTF8.GetBytes("<%@ Control Language=\"C#\" %><b>Hello</b>"),
-				"uploader$ControlName", "Greeting", "uploader$CategoryName", "My Stuff");
-			Assert.True(result.Contains("parent.toolbox.RefreshNeeded = true;"), "ascx upload answered: " + result);
+			Answered(Upload(client, true, "greeting.ascx", System.Text.Encoding.UTF8.GetBytes("<%@ Control Language=\"C#\" %><b>Hello</b>"),
+				"uploader$ControlName", "Greeting", "uploader$CategoryName", "My Stuff"));
 			Toolbox(client, "Greeting");
-			result = Upload(client, false, "UplTest.dll", File.ReadAllBytes(Path.Combine(dir, "UplTest.dll")));
-			// The dll in bin restarts the site, which may end this request before it answers: the toolbox below tells.
+			Answered(Upload(client, false, "UplTest.dll", File.ReadAllBytes(Path.Combine(dir, "UplTest.dll"))));
 			Directory.Delete(dir, true);
 
 			Assert.True(File.Exists(Path.Combine(this.site.Root, "UserControls", "My_Stuff", "greeting.ascx")));
@@ -278,6 +276,17 @@ namespace Telerik.Cms.Tests
 			Assert.Contains("<add name=\"Shout\" section=\"\" type=\"UplTest.Shout,UplTest, Version=0.0.0.0", config);
 			Assert.Contains("dataFile=\"~/App_Data/Cms.xml\"", config);
 			Assert.Matches("controlId=\"[^\"]+\"[^>]*>Greeting<", Toolbox(client, "Shout"));
+		}
+
+		/// <summary>
+		/// The upload's answer: the restart that its change to web.config or bin causes may end the
+		/// request (an empty body, or an error cut short); when the dialog answers, the toolbox is to refresh.
+		/// </summary>
+		private static void Answered(HttpResponseMessage response)
+		{
+			string result = response.Content.ReadAsStringAsync().Result;
+			if (response.StatusCode == HttpStatusCode.OK && result.Length > 0)
+				Assert.True(result.Contains("parent.toolbox.RefreshNeeded = true;"), "upload answered: " + result);
 		}
 
 		/// <summary>

@@ -260,10 +260,18 @@ namespace Telerik.Cms.Web.UI
         {
             try
             {
-                if (this.rbUploadAscx.Checked)
-                    this.UploadControlFromASCX();
-                else
-                    this.UploadControlFromDLL();
+                // A change to bin or web.config restarts the site, and Mono then aborts the requests in
+                // flight, this one too: the abort waits for a finally block, so the job is done whole.
+                try
+                {
+                }
+                finally
+                {
+                    if (this.rbUploadAscx.Checked)
+                        this.UploadControlFromASCX();
+                    else
+                        this.UploadControlFromDLL();
+                }
 
                 this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "hasChanged", "parent.toolbox.RefreshNeeded = true;", true);
             }
