@@ -280,12 +280,13 @@ namespace Telerik.Cms.Tests
 
 		/// <summary>
 		/// The upload's answer: the restart that its change to web.config or bin causes may end the
-		/// request (an empty body, or an error cut short); when the dialog answers, the toolbox is to refresh.
+		/// request (an empty body, a page or an error cut short); when the dialog answers whole, the
+		/// toolbox is to refresh.
 		/// </summary>
 		private static void Answered(HttpResponseMessage response)
 		{
 			string result = response.Content.ReadAsStringAsync().Result;
-			if (response.StatusCode == HttpStatusCode.OK && result.Length > 0)
+			if (response.StatusCode == HttpStatusCode.OK && result.TrimEnd().EndsWith("</html>"))
 				Assert.True(result.Contains("parent.toolbox.RefreshNeeded = true;"), "upload answered: " + result);
 		}
 

@@ -258,26 +258,26 @@ namespace Telerik.Cms.Web.UI
 
         private void btnUpload_Command(object sender, CommandEventArgs e)
         {
+            // A change to bin or web.config restarts the site, and Mono then aborts the requests in
+            // flight, this one too: the abort waits for a finally block, so the job is done whole.
             try
             {
-                // A change to bin or web.config restarts the site, and Mono then aborts the requests in
-                // flight, this one too: the abort waits for a finally block, so the job is done whole.
+            }
+            finally
+            {
                 try
-                {
-                }
-                finally
                 {
                     if (this.rbUploadAscx.Checked)
                         this.UploadControlFromASCX();
                     else
                         this.UploadControlFromDLL();
-                }
 
-                this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "hasChanged", "parent.toolbox.RefreshNeeded = true;", true);
-            }
-            catch (Exception ex)
-            {
-                this.message = ex.Message;
+                    this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "hasChanged", "parent.toolbox.RefreshNeeded = true;", true);
+                }
+                catch (Exception ex)
+                {
+                    this.message = ex.Message;
+                }
             }
         }
 
