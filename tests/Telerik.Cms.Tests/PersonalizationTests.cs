@@ -7,9 +7,8 @@ using Xunit;
 namespace Telerik.Cms.Tests
 {
 	/// <summary>
-	/// A copy with the languages en and de, admin access for every signed-in user, a page that
-	/// shows the admin's UI culture, and a page with the site export panel, whose FAQ box follows
-	/// the user's setting.
+	/// A copy with the languages en and de, admin access for every signed-in user, and a page that
+	/// shows the admin's UI culture.
 	/// </summary>
 	public class PersonalizationSite : SiteFixture
 	{
@@ -26,9 +25,6 @@ namespace Telerik.Cms.Tests
 				"<permissions><object id=\"" + GlobalId + "\"><role provider=\"Roles\" role=\"everyone\" grant=\"16\" deny=\"0\"/></object></permissions>");
 			File.WriteAllText(Path.Combine(root, "sitefinity", "admin", "culture.aspx"),
 				"<%@ Page Language=\"C#\" %>\nUI culture <%= System.Threading.Thread.CurrentThread.CurrentUICulture.Name %>.");
-			File.WriteAllText(Path.Combine(root, "faq.ascx"), "<%@ Control Language=\"C#\" %>\n<div id=\"divFaq\" runat=\"server\">FAQ box</div>");
-			File.WriteAllText(Path.Combine(root, "faq.aspx"), "<%@ Page Language=\"C#\" %>\n<script runat=\"server\">\nprotected override void OnInit(EventArgs e) { base.OnInit(e);"
-				+ " Form.Controls.Add(new Telerik.Cms.Tools.WebControls.SiteExporterPanel(new Telerik.Cms.Tools.SiteExporter()) { ItemTemplatePath = \"~/faq.ascx\" }); }\n</script>\n<form runat=\"server\"></form>");
 		})
 		{
 		}
@@ -73,7 +69,7 @@ namespace Telerik.Cms.Tests
 		{
 			HttpClient client = this.SignIn();
 			Assert.Contains("UI culture en.", client.GetStringAsync("/sitefinity/admin/culture.aspx").Result);
-			Assert.Contains("FAQ box", client.GetStringAsync("/faq.aspx").Result);
+			Assert.Contains("Where is the export?", client.GetStringAsync("/sitefinity/admin/CmsAdmin/Tools.aspx").Result);
 
 			string saved = Save(client, new Dictionary<string, string>
 			{
@@ -90,11 +86,11 @@ namespace Telerik.Cms.Tests
 			Assert.Contains("UI culture de.", client.GetStringAsync("/sitefinity/admin/culture.aspx").Result);
 			Assert.Contains("UI culture en.", client.GetStringAsync("/sitefinity/admin/culture.aspx?sfopl=true").Result);
 			Assert.Contains("UI culture en.", client.GetStringAsync("/sitefinity/admin/culture.aspx").Result);
-			Assert.DoesNotContain("FAQ box", client.GetStringAsync("/faq.aspx").Result);
+			Assert.DoesNotContain("Where is the export?", client.GetStringAsync("/sitefinity/admin/CmsAdmin/Tools.aspx").Result);
 			Assert.Contains("UI culture de.", this.SignIn().GetStringAsync("/sitefinity/admin/culture.aspx").Result);
 
 			Save(client, new Dictionary<string, string> { { General + "LanguageDropDownList", "en" }, { General + "FaqCheckBox", "on" }, { General + "SaveGeneralButton", "Save" } });
-			Assert.Contains("FAQ box", client.GetStringAsync("/faq.aspx").Result);
+			Assert.Contains("Where is the export?", client.GetStringAsync("/sitefinity/admin/CmsAdmin/Tools.aspx").Result);
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 <%@ Control Language="C#" %>
 <%@ Register TagPrefix="sf" Namespace="Telerik.Cms.Web.UI" Assembly="Telerik.Cms" %>
 <sf:MessageControl ID="message" runat="server" />
+<div id="divFaq" runat="server" class="faq"><p><b>Which URL does a page answer to?</b> Its name under its parents' names, and each additional URL listed below.</p></div>
 <fieldset class="pageProperties">
 	<p><label>Name</label> <asp:TextBox ID="PageName" runat="server" /><asp:Literal ID="pageExtension" runat="server" /></p>
 	<p><label>Menu name</label> <asp:TextBox ID="MenuLabel" runat="server" /></p>

@@ -1,6 +1,7 @@
 <%@ Control Language="C#" %>
 <%@ Register TagPrefix="cms" Namespace="Telerik.Cms.Web.UI" Assembly="Telerik.Cms" %>
 <cms:MessageControl ID="message" runat="server" />
+<div id="divFaq" runat="server" class="faq"><p><b>Where is the export?</b> In App_Data/Sitefinity_Exports, a zip named after it.</p></div>
 <fieldset>
 	<p>Packs the site's files, its pages and roles and a copy of web.config into App_Data/Sitefinity_Exports/<em>name</em>.zip.</p>
 	<p><asp:Label runat="server" AssociatedControlID="templateName" Text="Name" />
