@@ -68,7 +68,7 @@ namespace Telerik.Cms.Tests
 	{
 		public const string Hidden = "e8c3200a-6ec7-44e0-9635-b466f9f8cd25", Products = "42c3ec8a-5451-4f9f-9cf7-676abe3f86eb",
 			News = "5be8ebfb-609f-46bc-af13-0c2b7e83f0bc", Elsewhere = "b2352905-f656-4a1b-93e8-334e44fde82f";
-		private const string Screen = "/sitefinity/admin/pages.aspx", Panel = "ctl00$Content$siteMap$", Tools = Panel + "ctl02$ctl00$";
+		internal const string Screen = "/sitefinity/admin/pages.aspx", Panel = "ctl00$Content$siteMap$", Tools = Panel + "ctl02$ctl00$";
 		private readonly SiteFixture site;
 
 		public AdminPagesTests(AdminPagesSite site)
@@ -77,7 +77,7 @@ namespace Telerik.Cms.Tests
 		}
 
 		/// <summary>Clicks the tree node of the page, as SiteMapPanel.js posts it.</summary>
-		private static string Select(AdminTabs admin, string id)
+		internal static string Select(AdminTabs admin, string id)
 		{
 			admin.Get(Screen);
 			return admin.Post(Panel + "ctl01", "", Panel + "ctl00", id);

@@ -13,8 +13,8 @@ namespace Telerik.Cms.Tests
 	/// <summary>
 	/// A copy whose "about" page also holds a CmsHyperlink, a DynamicHyperLink, a control of a type
 	/// that does not exist and a user control (LinkBox.ascx) with a URL and a page property; "hidden"
-	/// holds two links already set to "news". move.aspx (test only) renames and moves a page. The
-	/// "writer" may enter the administration (CmsAccess) but holds no page rights.
+	/// holds two links already set to "news". The "writer" may enter the administration (CmsAccess)
+	/// but holds no page rights.
 	/// </summary>
 	public class ControlsSite : SiteFixture
 	{
@@ -40,9 +40,6 @@ namespace Telerik.Cms.Tests
 				+ "[Telerik.Web.UI.WebEditor(\"Telerik.Cms.Web.UI.UrlEditorWrapper, Telerik.Cms\")] public string Link { get; set; }"
 				+ "[Telerik.Web.UI.WebEditor(\"Telerik.Cms.Web.UI.UrlTypeEditor, Telerik.Cms\")] public Guid Target { get; set; }"
 				+ "</script><a id=\"box\" href=\"<%= Link %>\"><%= Target %></a>");
-			File.WriteAllText(Path.Combine(root, "move.aspx"), "<%@ Page Language=\"C#\" %><% var m = new Telerik.Cms.CmsManager();"
-				+ " var p = (Telerik.Cms.ICmsPage)m.GetPage(new Guid(Request[\"id\"])); p.Name = Request[\"name\"];"
-				+ " p.Parent = (Telerik.Cms.ICmsPage)m.GetPage(new Guid(Request[\"parent\"])); m.SavePage(p); %>moved");
 		})
 		{
 		}
@@ -220,7 +217,12 @@ namespace Telerik.Cms.Tests
 			Assert.Contains("<a href=\"news.aspx\">News</a>", live);
 			Assert.Contains("<a id=\"ctl00_Content_newsDyn\" href=\"news.aspx\">News</a>", live);
 
-			Assert.Equal("moved", client.GetStringAsync("/move.aspx?id=" + ControlsSite.News + "&name=updates&parent=" + ControlsSite.Products).Result);
+			using (AdminTabs admin = new AdminTabs(this.site))
+			{
+				AdminPagesTests.Save(admin, ControlsSite.News, "PageName", "updates");
+				AdminPagesTests.Select(admin, ControlsSite.News);
+				admin.Post(AdminPagesTests.Panel + "ctl01", "", AdminPagesTests.Panel + "ctl00", ControlsSite.News + "," + ControlsSite.Products);
+			}
 			live = client.GetStringAsync("/hidden.aspx").Result;
 			Assert.Contains("<a href=\"products/updates.aspx\">News</a>", live);
 			Assert.Contains("<a id=\"ctl00_Content_newsDyn\" href=\"products/updates.aspx\">News</a>", live);

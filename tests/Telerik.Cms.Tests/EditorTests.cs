@@ -90,7 +90,7 @@ namespace Telerik.Cms.Tests
 			return found;
 		}
 
-		private static HttpResponseMessage Command(HttpClient client, string url, string text)
+		internal static HttpResponseMessage Command(HttpClient client, string url, string text)
 		{
 			string page = client.GetStringAsync(url).Result;
 			string target = Regex.Match(page, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;&#39;\\)\">(<strong[^>]*>)?" + text).Groups[1].Value;

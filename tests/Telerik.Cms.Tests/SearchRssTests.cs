@@ -11,8 +11,7 @@ using Xunit;
 namespace Telerik.Cms.Tests
 {
 	/// <summary>
-	/// A site copy with a test-only page that publishes a page (with a new title when one is given),
-	/// as the page editor's Done does, pages indexed when published, two more RSS channels, and the
+	/// A site copy with pages indexed when published, two more RSS channels, and the
 	/// external page pointed at this site so that indexing stays on this machine.
 	/// </summary>
 	public class SearchSite : SiteFixture
@@ -25,9 +24,6 @@ namespace Telerik.Cms.Tests
 
 		protected SearchSite(Action<string> prepare) : base(root =>
 		{
-			File.WriteAllText(Path.Combine(root, "publish.aspx"), "<%@ Page Language=\"C#\" %><% var m = new Telerik.Cms.CmsManager();"
-				+ " var p = (Telerik.Cms.ICmsPage)m.GetPage(new Guid(Request[\"id\"])); if (Request[\"title\"] != null) { p.Title = Request[\"title\"]; m.SavePage(p); }"
-				+ " p.Staged.CheckOut().CheckIn(); %>published");
 			PublicSite.Edit(root, "App_Data/Cms.xml", "http://example.com/", "/about.aspx?elsewhere");
 			PublicSite.Edit(root, "web.config", "FireIndexEventOnPagePublished=\"False\"", "FireIndexEventOnPagePublished=\"True\"");
 			string channel = "<add type=\"Telerik.Cms.Web.RssChannelProvider, Telerik.Cms\" settingsControl=\"Telerik.Cms.Web.UI.RssSettingsControl, Telerik.Cms\""
@@ -39,9 +35,16 @@ namespace Telerik.Cms.Tests
 		{
 		}
 
-		public static void Publish(HttpClient client, string id, string title = null)
+		/// <summary>Saves the page's new title (when one is given) on its properties tab, then publishes it from the page editor opened from the pages screen.</summary>
+		public static void Publish(SiteFixture site, string id, string title = null)
 		{
-			Assert.Equal("published", client.GetStringAsync("/publish.aspx?id=" + id + (title == null ? "" : "&title=" + title)).Result);
+			using (AdminTabs admin = new AdminTabs(site))
+			{
+				if (title != null)
+					AdminPagesTests.Save(admin, id, "Title", title);
+				string edit = Regex.Match(admin.Get(AdminPagesTests.Screen + "?select=" + id), "href=\"([^\"]+\\?cmspagemode=edit)\"").Groups[1].Value;
+				Assert.Equal(HttpStatusCode.Redirect, EditorTests.Command(admin.Client, edit, "Publish").StatusCode);
+			}
 		}
 
 		/// <summary>Posts the form of <paramref name="page"/> (or of a fresh GET) back with the given fields.</summary>
@@ -137,7 +140,7 @@ namespace Telerik.Cms.Tests
 		{
 			using (HttpClient client = SearchSite.Admin(this.site))
 			{
-				SearchSite.Publish(client, SearchSite.About, "Zebra");
+				SearchSite.Publish(this.site, SearchSite.About, "Zebra");
 				Assert.Equal(new[] { "/about.aspx" }, SearchSite.Find(client, "zebra"));
 			}
 		}
@@ -149,11 +152,11 @@ namespace Telerik.Cms.Tests
 			{
 				Func<XElement, bool> news = item => ((string)item.Element("link") ?? "").EndsWith("/news.aspx");
 				Assert.DoesNotContain(SearchSite.Feed(client, "pages"), item => news(item));
-				SearchSite.Publish(client, SearchSite.News);
+				SearchSite.Publish(this.site, SearchSite.News);
 				XElement[] items = SearchSite.Feed(client, "pages");
 				Assert.Equal("news", (string)items.Single(news).Element("description"));
 
-				SearchSite.Publish(client, SearchSite.News);
+				SearchSite.Publish(this.site, SearchSite.News);
 				items = SearchSite.Feed(client, "chosen");
 				Assert.Contains("News text", (string)Assert.Single(items).Element("description"));
 			}
@@ -164,7 +167,7 @@ namespace Telerik.Cms.Tests
 		{
 			using (HttpClient client = SearchSite.Admin(this.site))
 			{
-				SearchSite.Publish(client, SearchSite.About);
+				SearchSite.Publish(this.site, SearchSite.About);
 				Assert.All(SearchSite.Feed(client, "edited"), item => Assert.Contains("<a href='", (string)item.Element("description")));
 
 				const string url = "/sitefinity/admin/Modules.aspx?module=rss&channel=edited", settings = Panel + "settings$ctl00$ctl00$";
@@ -201,7 +204,7 @@ namespace Telerik.Cms.Tests
 		{
 			using (HttpClient client = SearchSite.Admin(this.site))
 			{
-				SearchSite.Publish(client, "1628d2be-2d17-4188-870f-f9b864f20418", "Quokka");
+				SearchSite.Publish(this.site, "1628d2be-2d17-4188-870f-f9b864f20418", "Quokka");
 				Assert.Equal(new[] { "http://127.0.0.1:" + this.site.Port + "/products/widgets.aspx" }, SearchSite.Find(client, "quokka"));
 			}
 		}
