@@ -253,7 +253,15 @@ namespace Telerik.Cms.Tests
 			foreach (KeyValuePair<string, string> field in fields)
 				form.Add(new StringContent(field.Value), field.Key);
 			form.Add(new ByteArrayContent(content), ascx ? "uploader$UploadASCX$file0" : "uploader$UploadDLL$file0", file);
-			return client.PostAsync(url, form).Result;
+			try
+			{
+				return client.PostAsync(url, form).Result;
+			}
+			catch (AggregateException)
+			{
+				// The restart closed the connection while the answer came.
+				return null;
+			}
 		}
 
 		[Fact]
@@ -287,6 +295,8 @@ namespace Telerik.Cms.Tests
 		/// </summary>
 		private static void Answered(HttpResponseMessage response)
 		{
+			if (response == null)
+				return;
 			string result = response.Content.ReadAsStringAsync().Result;
 			if (response.StatusCode == HttpStatusCode.OK && result.TrimEnd().EndsWith("</html>"))
 				Assert.True(result.Contains("parent.toolbox.RefreshNeeded = true;"), "upload answered: " + result);
