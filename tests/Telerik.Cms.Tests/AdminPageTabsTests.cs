@@ -10,8 +10,8 @@ using Xunit;
 namespace Telerik.Cms.Tests
 {
 	/// <summary>
-	/// A copy with a role "editors" (the user visitor), a page "team" below "members", a page that
-	/// checks in a new version of a page with a given text, and four rows a page in the all-pages grid.
+	/// A copy with a role "editors" (the user visitor), a page "team" below "members", and four rows
+	/// a page in the all-pages grid.
 	/// </summary>
 	public class AdminTabsSite : SiteFixture
 	{
@@ -20,8 +20,6 @@ namespace Telerik.Cms.Tests
 			PublicSite.Edit(root, "App_Data/Users.xml", "</users>", "<role name=\"editors\"><member>visitor</member></role></users>");
 			PublicSite.Edit(root, "App_Data/Cms.xml", "</Cms>", AdminTabs.Team + "</Cms>");
 			PublicSite.Edit(root, "sitefinity/admin/ControlTemplates/Pages/AllPagesList.ascx", "PageSize=\"10\"", "PageSize=\"4\"");
-			File.WriteAllText(Path.Combine(root, "checkin.aspx"), "<%@ Page Language=\"C#\" %><% var p = (Telerik.Cms.ICmsPage)new Telerik.Cms.CmsManager().GetChildPageByName(Guid.Empty, Request[\"page\"]);"
-				+ " var s = p.Staged.CheckOut(); while (s.Controls.Count > 0) s.RemoveControl(s.Controls[0]); s.AddControl(\"Content\", new Literal { Text = Request[\"text\"] }); s.CheckIn(); %>checked in");
 		})
 		{
 		}
@@ -190,14 +188,23 @@ namespace Telerik.Cms.Tests
 			return admin.Target(text, Regex.Match(admin.Html, "<td>" + version + "</td>.*?</tr>", RegexOptions.Singleline).Value);
 		}
 
+		/// <summary>Sets the text of the page's first text control in the page editor and publishes the page.</summary>
+		private static void CheckIn(AdminTabs admin, string path, string text)
+		{
+			string editor = admin.Client.GetStringAsync(path + "?cmspagemode=edit").Result;
+			string url = WebUtility.HtmlDecode(Regex.Match(editor, "controlManager.EditControl\\(&#39;([^&]+&amp;sfdefclid=Text[^&]*&amp;[^&]+)&#39;").Groups[1].Value);
+			ControlPropertiesTests.Submit(admin.Client, url, admin.Client.GetStringAsync(url).Result, "editor$ctl01$p_Text", text);
+			Assert.Equal(HttpStatusCode.Redirect, EditorTests.Command(admin.Client, path + "?cmspagemode=edit", "Publish").StatusCode);
+		}
+
 		[Fact]
 		public void HistoryTabListsCheckedInVersionsPreviewsThemAndRestoresOrRollsBackToOne()
 		{
 			using (AdminTabs admin = new AdminTabs(this.site))
 			using (HttpClient visitor = this.site.Client())
 			{
-				admin.Get("/checkin.aspx?page=about&text=First");
-				admin.Get("/checkin.aspx?page=about&text=Second");
+				CheckIn(admin, "/about.aspx", "First");
+				CheckIn(admin, "/about.aspx", "Second");
 				admin.Open(AdminTabs.About, "History");
 				Assert.Equal(new[] { "3", "2" }, Versions(admin));
 				Assert.Contains("pageHistory.PreviewVersion(&#39;about.aspx&#39;,&#39;2&#39;)", admin.Html);
@@ -225,7 +232,7 @@ namespace Telerik.Cms.Tests
 		{
 			using (AdminTabs admin = new AdminTabs(this.site))
 			{
-				admin.Get("/checkin.aspx?page=news&text=News");
+				CheckIn(admin, "/news.aspx", "News");
 				admin.Get("/sitefinity/admin/pages.aspx");
 				Assert.Contains("All pages - 9 pages found", admin.Html);
 				Assert.Equal(new[] { "home", "about", "products", "widgets" }, Names(admin));

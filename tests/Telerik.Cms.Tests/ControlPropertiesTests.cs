@@ -128,7 +128,7 @@ namespace Telerik.Cms.Tests
 		}
 
 		/// <summary>Clicks the dialog's Done; the dialog then asks the editor to refresh.</summary>
-		private static void Submit(HttpClient client, string url, string page, params string[] values)
+		internal static void Submit(HttpClient client, string url, string page, params string[] values)
 		{
 			string result = Done(client, url, page, values);
 			Assert.Contains("parent.controlManager.Refresh();", result);
