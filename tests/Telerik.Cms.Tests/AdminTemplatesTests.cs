@@ -48,10 +48,7 @@ namespace Telerik.Cms.Tests
 		/// <summary>Posts the form of <paramref name="page"/> back with its hidden fields, the given ones and an optional file.</summary>
 		private static string Post(HttpClient client, string page, IDictionary<string, string> fields, string fileField = null, string fileName = null, string file = null)
 		{
-			Dictionary<string, string> form = new Dictionary<string, string>(fields);
-			foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-				if (!form.ContainsKey(hidden.Groups[1].Value))
-					form[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
+			Dictionary<string, string> form = SiteFixture.Form(page, fields);
 			string url = WebUtility.HtmlDecode(Regex.Match(page, "<form method=\"post\" action=\"([^\"]*)\"").Groups[1].Value);
 			HttpContent content = new FormUrlEncodedContent(form);
 			if (fileField != null)

@@ -68,10 +68,7 @@ public class NewsModule : WebModule
 		/// <summary>Posts the form of the page back with its hidden fields and the given ones.</summary>
 		private static string Post(HttpClient client, string url, string page, Dictionary<string, string> fields)
 		{
-			foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-				if (!fields.ContainsKey(hidden.Groups[1].Value))
-					fields[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
-			return Body(client.PostAsync(url, new FormUrlEncodedContent(fields)).Result);
+			return Body(client.PostAsync(url, new FormUrlEncodedContent(SiteFixture.Form(page, fields))).Result);
 		}
 
 		/// <summary>Gives the role just the global rights named (by their labels) on the permissions screen.</summary>

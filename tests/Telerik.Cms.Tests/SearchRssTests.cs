@@ -51,10 +51,7 @@ namespace Telerik.Cms.Tests
 		public static string Post(HttpClient client, string url, string page, IDictionary<string, string> fields)
 		{
 			page = page ?? client.GetStringAsync(url).Result;
-			Dictionary<string, string> form = new Dictionary<string, string>(fields);
-			foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-				if (!form.ContainsKey(hidden.Groups[1].Value))
-					form[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
+			Dictionary<string, string> form = SiteFixture.Form(page, fields);
 			HttpResponseMessage response = client.PostAsync(url, new FormUrlEncodedContent(form)).Result;
 			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 			return response.Content.ReadAsStringAsync().Result;

@@ -93,11 +93,18 @@ namespace Telerik.Cms.Tests
 		public static HttpResponseMessage PostBack(HttpClient client, string url, IDictionary<string, string> fields)
 		{
 			string page = client.GetStringAsync(url).Result;
+			Dictionary<string, string> form = Form(page, fields);
+			return client.PostAsync(url, new FormUrlEncodedContent(form)).Result;
+		}
+
+		/// <summary>The given fields, with the hidden fields of <paramref name="page"/>'s form that they leave out.</summary>
+		public static Dictionary<string, string> Form(string page, IDictionary<string, string> fields)
+		{
 			Dictionary<string, string> form = new Dictionary<string, string>(fields);
 			foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
 				if (!form.ContainsKey(hidden.Groups[1].Value))
 					form[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
-			return client.PostAsync(url, new FormUrlEncodedContent(form)).Result;
+			return form;
 		}
 
 		/// <summary>Signs in through the login page's Login control.</summary>

@@ -104,10 +104,7 @@ namespace Telerik.Cms.Tests
 		/// <summary>Posts the form of the page the browser holds, with its hidden fields and the given ones.</summary>
 		private static string Post(HttpClient client, string html, IDictionary<string, string> fields)
 		{
-			Dictionary<string, string> form = new Dictionary<string, string>(fields);
-			foreach (Match hidden in Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-				if (!form.ContainsKey(hidden.Groups[1].Value))
-					form[hidden.Groups[1].Value] = WebUtility.HtmlDecode(hidden.Groups[2].Value);
+			Dictionary<string, string> form = SiteFixture.Form(html, fields);
 			HttpResponseMessage response = client.PostAsync(Pages, new FormUrlEncodedContent(form)).Result;
 			Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 			return response.Content.ReadAsStringAsync().Result;
