@@ -265,6 +265,7 @@ namespace Telerik.Cms
                     // needs no check and passes.
                     switch (activity.ApprovalStatus)
                     {
+                        case ApprovalStatus.Draft:
                         case ApprovalStatus.Declined:  
                             permissionsCheck = permission.CheckDemand(CrudRights.Modify);
                             break;

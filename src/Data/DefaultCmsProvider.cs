@@ -659,7 +659,14 @@ namespace Telerik.Cms.Data
 				this.Publish(page, content.LangID);
 			else
 			{
-				// The new version goes through a fresh approval workflow, kept under the page's WorkflowID.
+				// The new version goes through a fresh approval workflow, kept under the page's WorkflowID;
+				// a page stored without one gets its own now.
+				if (((CmsPage)page).WorkflowID == Guid.Empty)
+					lock (this.syncRoot)
+					{
+						page.p["WorkflowID"] = this.Find("Pages", page.ID)["WorkflowID"] = Guid.NewGuid();
+						this.Save();
+					}
 				WorkflowInstance workflow = WorkflowRuntime.Instance.CreateWorkflow(typeof(PageWorkflow), ((CmsPage)page).WorkflowID);
 				this.UpdateStatus((CmsPage)page, ((ApprovalWorkflow)workflow.Activity).ApprovalStatus);
 			}

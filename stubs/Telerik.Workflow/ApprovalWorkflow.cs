@@ -5,8 +5,8 @@ namespace Telerik.Workflow
 {
 	/// <summary>
 	/// A workflow that takes an item through approval. Subclasses build its steps in
-	/// LoadActivities. A new workflow starts as Draft; once its last step has run it starts over,
-	/// so the item can go through approval again.
+	/// LoadActivities. A new workflow starts as Draft; once its last step has run it ends, and the
+	/// item goes through approval again in a new workflow.
 	/// </summary>
 	public abstract class ApprovalWorkflow : Activity
 	{

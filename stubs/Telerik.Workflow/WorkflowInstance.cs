@@ -61,7 +61,7 @@ namespace Telerik.Workflow
 
 		/// <summary>
 		/// Goes on after a step has completed, climbing to the enclosing steps; when the root has
-		/// completed the workflow starts over.
+		/// completed the workflow ends and waits for nothing.
 		/// </summary>
 		internal void Resume(Activity completed, WorkflowRuntime runtime)
 		{
@@ -70,7 +70,6 @@ namespace Telerik.Workflow
 				if (step.Parent.Continue(step, runtime))
 					return;
 			}
-			this.activity.Run(runtime);
 		}
 
 		internal void Save(XmlElement element)

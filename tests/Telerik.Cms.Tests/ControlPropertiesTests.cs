@@ -13,7 +13,7 @@ namespace Telerik.Cms.Tests
 	/// <summary>
 	/// A copy whose "about" page also holds a CmsHyperlink, a DynamicHyperLink, a control of a type
 	/// that does not exist and a user control (LinkBox.ascx) with a URL and a page property; "hidden"
-	/// holds two links already set to "news". The "writer" may enter the administration (CmsAccess)
+	/// holds two links already set to "news", and its draft alone a Label. The "writer" may enter the administration (CmsAccess)
 	/// but holds no page rights.
 	/// </summary>
 	public class ControlsSite : SiteFixture
@@ -31,6 +31,7 @@ namespace Telerik.Cms.Tests
 			foreach (string owner in new[] { "6d02ff34-68fd-4237-94f4-6c220d7681f5", "a981ecff-df31-4337-84fa-1734b2322860" })
 				rows += Control("5", owner, "newsLink", "Telerik.Cms.Web.UI.CmsHyperlink, Telerik.Cms", "Text=News&TargetCmsPageID=" + News)
 					+ Control("6", owner, "newsDyn", "Telerik.Cms.Web.UI.DynamicHyperLink, Telerik.Cms", "Text=News&PageId=" + News + "&NavigateUrl=%7e%2fnews.aspx");
+			rows += Control("7", "6d02ff34-68fd-4237-94f4-6c220d7681f5", "draftLabel", "System.Web.UI.WebControls.Label, System.Web", "Text=Draft+only");
 			PublicSite.Edit(root, "App_Data/Cms.xml", "</Cms>", rows + "<Variables><Name>SecurityRootID</Name><Value>" + EditorSite.RootId + "</Value></Variables></Cms>");
 			string visitor = Regex.Match(File.ReadAllText(Path.Combine(root, "App_Data", "Users.xml")), "<user name=\"visitor\"[^>]*/>").Value;
 			PublicSite.Edit(root, "App_Data/Users.xml", "</users>", visitor.Replace("\"visitor\"", "\"writer\"") + "<role name=\"writers\"><member>writer</member></role></users>");
@@ -75,7 +76,7 @@ namespace Telerik.Cms.Tests
 			return client;
 		}
 
-		/// <summary>The fields a browser posts: inputs with a name (checked ones only for boxes), selected options.</summary>
+		/// <summary>The fields a browser posts: inputs with a name (checked ones only for boxes, empty text boxes empty), selected options.</summary>
 		private static Dictionary<string, string> Fields(string page)
 		{
 			Dictionary<string, string> fields = new Dictionary<string, string>();
@@ -86,7 +87,7 @@ namespace Telerik.Cms.Tests
 					a[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
 				string type = a.ContainsKey("type") ? a["type"] : "text";
 				if (a.ContainsKey("name") && type != "submit" && type != "file" && (type != "checkbox" && type != "radio" || a.ContainsKey("checked")))
-					fields[a["name"]] = a.ContainsKey("value") ? a["value"] : "on";
+					fields[a["name"]] = a.ContainsKey("value") ? a["value"] : type == "text" ? string.Empty : "on";
 			}
 			foreach (Match select in Regex.Matches(page, "<select name=\"([^\"]+)\".*?<option selected=\"selected\" value=\"([^\"]*)\"", RegexOptions.Singleline))
 				fields[select.Groups[1].Value] = WebUtility.HtmlDecode(select.Groups[2].Value);
@@ -175,11 +176,24 @@ namespace Telerik.Cms.Tests
 		{
 			HttpClient client = this.site.Client();
 			SiteFixture.SignIn(client, "/sitefinity/", "writer", "visitor1");
-			string url = Dialog("2");
-			string result = Done(client, url, client.GetStringAsync(url).Result, "editor$ctl01$p_Text", "Refused");
-			Assert.Contains("<span>The current user does not have the rights requested.</span>", result);
-			Assert.DoesNotContain("parent.controlManager.Refresh();", result);
-			Assert.Contains(">Dynamic</a>", this.SignedIn().GetStringAsync("/about.aspx?cmspagemode=edit").Result);
+			const string draft = "/sitefinity/admin/CtrlProps.aspx?sfctrlid=c0000000-0000-0000-0000-000000000007&sfdefclid=x&sfpageid=e8c3200a-6ec7-44e0-9635-b466f9f8cd25";
+			// A published control, one in a page's draft alone, and the template's banner.
+			foreach (string url in new[] { Dialog("2"), draft, "/sitefinity/admin/CtrlProps.aspx?sfctrlid=4108bafa-16c8-40b9-acd6-5591479c6725&sfdefclid=x&sfpageid=560a8194-7396-43b0-9b78-e6b6548cf5d2" })
+			{
+				string result = Done(client, url, client.GetStringAsync(url).Result, "editor$ctl01$p_Text", "Refused");
+				Assert.Contains("<span>The current user does not have the rights requested.</span>", result);
+				Assert.DoesNotContain("parent.controlManager.Refresh();", result);
+			}
+			HttpClient admin = this.SignedIn();
+			Assert.Contains(">Dynamic</a>", admin.GetStringAsync("/about.aspx?cmspagemode=edit").Result);
+
+			// A value that the property's converter refuses is shown and nothing is saved.
+			string refused = Done(admin, draft, admin.GetStringAsync(draft).Result, "editor$ctl01$p_Text", "Refused", "editor$ctl01$p_TabIndex", "abc");
+			Assert.Matches("<span>[^<]*abc[^<]*</span>", refused);
+			Assert.DoesNotContain("parent.controlManager.Refresh();", refused);
+			Assert.Contains(">Draft only</span>", admin.GetStringAsync("/hidden.aspx?cmspagemode=edit").Result);
+			Submit(admin, draft, admin.GetStringAsync(draft).Result, "editor$ctl01$p_Text", "Saved draft");
+			Assert.Contains(">Saved draft</span>", admin.GetStringAsync("/hidden.aspx?cmspagemode=edit").Result);
 
 			string picker = client.GetStringAsync(Dialog("4")).Result;
 			Assert.Contains("cmsUrlWebEditor1", picker);

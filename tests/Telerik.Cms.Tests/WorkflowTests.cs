@@ -9,7 +9,7 @@ using Xunit;
 namespace Telerik.Cms.Tests
 {
 	/// <summary>
-	/// A copy with allowPageWorkflow="true", each page with its own workflow id, and three users
+	/// A copy with allowPageWorkflow="true", its pages stored without a workflow id, and three users
 	/// who sign in with the visitor's password: "author" (Modify), "approver" (Approve) and
 	/// "publisher" (Publish) on the page root, each with access to the administration.
 	/// </summary>
@@ -20,10 +20,7 @@ namespace Telerik.Cms.Tests
 		public WorkflowSite() : base(root =>
 		{
 			PublicSite.Edit(root, "web.config", "allowPageWorkflow=\"false\"", "allowPageWorkflow=\"true\"");
-			string store = File.ReadAllText(Path.Combine(root, "App_Data", "Cms.xml"));
-			store = Regex.Replace(store, "<Pages><ID>([^<]+)</ID>", m => m.Value + "<WorkflowID>" + Guid.NewGuid() + "</WorkflowID>");
-			File.WriteAllText(Path.Combine(root, "App_Data", "Cms.xml"), store.Replace("</Cms>",
-				"<Variables><Name>SecurityRootID</Name><Value>" + RootId + "</Value></Variables></Cms>"));
+			PublicSite.Edit(root, "App_Data/Cms.xml", "</Cms>", "<Variables><Name>SecurityRootID</Name><Value>" + RootId + "</Value></Variables></Cms>");
 			string users = File.ReadAllText(Path.Combine(root, "App_Data", "Users.xml"));
 			string visitor = Regex.Match(users, "<user name=\"visitor\"[^>]*/>").Value;
 			string added = string.Empty, global = string.Empty, pages = string.Empty;
@@ -174,13 +171,24 @@ namespace Telerik.Cms.Tests
 			Assert.DoesNotContain("Label1", this.site.Client().GetStringAsync("/about.aspx").Result);
 			Assert.Contains("This page is published.", Run(publisher, About, "Publish"));
 			Assert.Contains("Label1", this.site.Client().GetStringAsync("/about.aspx").Result);
+			// Publishing ends the workflow: nobody is offered a step, in the view or in the grid.
+			foreach (HttpClient user in new[] { author, approver, publisher })
+			{
+				Viewer(user, About, out commands);
+				Assert.Empty(commands);
+				Assert.DoesNotContain("workflowActions$", Click(user, user.GetStringAsync(Pages).Result, "Published"));
+			}
 
 			CheckIn(author, "/hidden.aspx");
 			Run(author, Hidden, "SendForApproval");
 			Assert.Contains("This page was declined.", Run(approver, Hidden, "Decline"));
 			Viewer(author, Hidden, out commands);
-			Assert.Equal(new[] { "SendForApproval" }, commands);
+			Assert.Empty(commands);
 			Assert.DoesNotContain("Label1", this.site.Client().GetStringAsync("/hidden.aspx").Result);
+			// The next check-in starts the approval again.
+			CheckIn(author, "/hidden.aspx");
+			Viewer(author, Hidden, out commands);
+			Assert.Equal(new[] { "SendForApproval" }, commands);
 		}
 
 		[Fact]
@@ -189,7 +197,12 @@ namespace Telerik.Cms.Tests
 			HttpClient author = this.SignedIn("author");
 			CheckIn(author, "/news.aspx");
 			CheckIn(author, "/products/widgets.aspx");
-			string html = Click(author, author.GetStringAsync(Pages).Result, "Draft");
+			// A draft is sent by those with Modify alone.
+			HttpClient approver = this.SignedIn("approver");
+			string html = Click(approver, approver.GetStringAsync(Pages).Result, "Draft");
+			Assert.Contains("rowCheck\" disabled=\"disabled\"", html);
+			Assert.DoesNotContain("rowCheck\" />", html);
+			html = Click(author, author.GetStringAsync(Pages).Result, "Draft");
 			Dictionary<string, string[]> rows = Rows(html);
 			Assert.Contains("news", rows.Keys);
 			Assert.Contains("widgets", rows.Keys);

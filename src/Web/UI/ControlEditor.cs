@@ -7,6 +7,7 @@ using System.ComponentModel;
 using Telerik.Cms.Resources;
 using Telerik.Framework.Web.Design;
 using Telerik.Security;
+using Telerik.Security.Permissions;
 using Telerik.Utilities;
 using Telerik.Web.UI;
 using Telerik.Cms;
@@ -411,20 +412,26 @@ namespace Telerik.Cms.Web.UI
 
 		private bool CheckPermissions(bool throwException)
 		{
-			IList<IPage> pages = this.CmsControl.GetPages();
+			// The dialog edits the draft, so the pages whose draft holds the control count too.
+			List<IPage> pages = new List<IPage>(this.CmsControl.GetPages());
+			foreach (IStagedPage staged in this.CmsControl.GetStagedPages())
+				pages.Add(staged.Parent);
 			foreach (IPage p in pages)
 			{
-				if (p is ICmsPage)
+				// A template's controls need the right that the template screens ask for.
+				if (p is ICmsPage || p is IPageTemplate)
 				{
-					PagePermission pp = new PagePermission((ICmsPage)p, Telerik.Security.Permissions.CrudRights.Modify);
+					ApplicationPermission pp = p is ICmsPage
+						? (ApplicationPermission)new PagePermission((ICmsPage)p, Telerik.Security.Permissions.CrudRights.Modify)
+						: new GlobalPermission(GlobalRights.EditTemplates);
 					if (throwException)
 					{
 						pp.Demand();
 					}
 					else
 					{
-						// The first page that denies Modify ends the check with false. Pages that
-						// are not ICmsPage are skipped.
+						// The first page that denies its right ends the check with false. Other
+						// pages are skipped.
 						if (!pp.CheckDemand())
 						{
 							return false;
@@ -459,6 +466,8 @@ namespace Telerik.Cms.Web.UI
 					}
 					else
 					{
+						// Reads the edited values again, so one that its converter refuses throws here.
+						this.propertyView.OnSaving();
 						obj = ((ControlDesignerBase)this.propertyView).DesignedControl;
 					}
 
