@@ -962,8 +962,9 @@ namespace Telerik.Cms.Web
             string languageId = null;
 
             HttpContext context = HttpContext.Current;
-            // A trailing slash is ensured so Substring below strips the whole app path prefix.
-            string applicationPath = UrlPath.AppendSlashToPathIfNeeded(context.Request.ApplicationPath);
+            // A trailing slash is ensured so Substring below strips the whole app path prefix; an
+            // app-relative path (~/de/news) keeps its "~/".
+            string applicationPath = path.StartsWith("~/") ? "~/" : UrlPath.AppendSlashToPathIfNeeded(context.Request.ApplicationPath);
 
             switch (Telerik.Localization.Configuration.ConfigHelper.Handler.PersistenceMode)
             {

@@ -70,6 +70,8 @@ namespace Telerik.Cms.Tests
 			HttpClient client = this.SignIn();
 			Assert.Contains("UI culture en.", client.GetStringAsync("/sitefinity/admin/culture.aspx").Result);
 			Assert.Contains("Where is the export?", client.GetStringAsync("/sitefinity/admin/CmsAdmin/Tools.aspx").Result);
+			Assert.Contains("What happens when I pick a master?", Library(client));
+			Assert.Equal("/sitefinity/admin/Default.aspx", client.GetAsync("/sitefinity/default.aspx").Result.Headers.Location.OriginalString);
 
 			string saved = Save(client, new Dictionary<string, string>
 			{
@@ -87,10 +89,27 @@ namespace Telerik.Cms.Tests
 			Assert.Contains("UI culture en.", client.GetStringAsync("/sitefinity/admin/culture.aspx?sfopl=true").Result);
 			Assert.Contains("UI culture en.", client.GetStringAsync("/sitefinity/admin/culture.aspx").Result);
 			Assert.DoesNotContain("Where is the export?", client.GetStringAsync("/sitefinity/admin/CmsAdmin/Tools.aspx").Result);
+			Assert.DoesNotContain("What happens when I pick a master?", Library(client));
+			// The start screen is kept without the language that its list shows, and opened in the user's language.
+			HttpClient german = this.SignIn();
+			Assert.Contains("<option selected=\"selected\" value=\"~/de/Sitefinity/Admin/Live.aspx\">", german.GetStringAsync(Settings).Result);
+			Assert.Equal("/de/Sitefinity/Admin/Live.aspx", german.GetAsync("/sitefinity/default.aspx").Result.Headers.Location.OriginalString);
+			Save(german, new Dictionary<string, string> { { General + "ScreenDropDownList", "~/de/Sitefinity/Admin/Pages.aspx" }, { General + "SaveGeneralButton", "Save" } });
+			Assert.Contains("<option selected=\"selected\" value=\"~/de/Sitefinity/Admin/Pages.aspx\">", german.GetStringAsync(Settings).Result);
+			Assert.Equal("/Sitefinity/Admin/Pages.aspx", client.GetAsync("/sitefinity/default.aspx").Result.Headers.Location.OriginalString);
 			Assert.Contains("UI culture de.", this.SignIn().GetStringAsync("/sitefinity/admin/culture.aspx").Result);
 
 			Save(client, new Dictionary<string, string> { { General + "LanguageDropDownList", "en" }, { General + "FaqCheckBox", "on" }, { General + "SaveGeneralButton", "Save" } });
 			Assert.Contains("Where is the export?", client.GetStringAsync("/sitefinity/admin/CmsAdmin/Tools.aspx").Result);
+		}
+
+		/// <summary>The template library, opened from the templates screen.</summary>
+		private static string Library(HttpClient client)
+		{
+			return SiteFixture.PostBack(client, "/sitefinity/admin/Templates.aspx", new Dictionary<string, string>
+			{
+				{ "__EVENTTARGET", "ctl00$Content$templateList$ctl00$ctl00$templatesLibrary" }
+			}).Content.ReadAsStringAsync().Result;
 		}
 
 		[Fact]
@@ -113,15 +132,18 @@ namespace Telerik.Cms.Tests
 		public void DashboardPanelHidesItems()
 		{
 			HttpClient client = this.SignIn();
-			Assert.Contains("Last modified pages</h2>", client.GetStringAsync("/sitefinity/admin/Default.aspx").Result);
+			string dashboard = client.GetStringAsync("/sitefinity/admin/Default.aspx").Result;
+			Assert.Contains("Last modified pages</h2>", dashboard);
+			Assert.Contains("<h1>Dashboard</h1>", dashboard);
 			string saved = Save(client, new Dictionary<string, string>
 			{
-				{ Dashboard + "ShowMainCheckBox", "on" }, { Dashboard + "CheckBoxContainer$ctl00$chkRecentItem", "on" },
+				{ Dashboard + "CheckBoxContainer$ctl00$chkRecentItem", "on" },
 				{ Dashboard + "CheckBoxContainer$ctl02$chkRecentItem", "on" }, { Dashboard + "SaveDashboardButton", "Save" }
 			}).Content.ReadAsStringAsync().Result;
 			Assert.Contains("Dashboard settings saved", saved);
 
-			string dashboard = client.GetStringAsync("/sitefinity/admin/Default.aspx").Result;
+			dashboard = client.GetStringAsync("/sitefinity/admin/Default.aspx").Result;
+			Assert.DoesNotContain("<h1>Dashboard</h1>", dashboard);
 			Assert.DoesNotContain("Last modified pages</h2>", dashboard);
 			Assert.Contains("My latest changes</h2>", dashboard);
 			Assert.Contains("New users</h2>", dashboard);
@@ -131,6 +153,7 @@ namespace Telerik.Cms.Tests
 				{ Dashboard + "ShowMainCheckBox", "on" }, { Dashboard + "CheckBoxContainer$ctl00$chkRecentItem", "on" }, { Dashboard + "CheckBoxContainer$ctl01$chkRecentItem", "on" },
 				{ Dashboard + "CheckBoxContainer$ctl02$chkRecentItem", "on" }, { Dashboard + "SaveDashboardButton", "Save" }
 			});
+			Assert.Contains("<h1>Dashboard</h1>", client.GetStringAsync("/sitefinity/admin/Default.aspx").Result);
 		}
 
 		[Fact]

@@ -1,4 +1,9 @@
 <%@ Page Language="C#" %>
 <script runat="server">
-	protected void Page_Load(object sender, EventArgs e) { Response.Redirect("~/sitefinity/admin/Default.aspx"); }
+	// The start screen the user saved in his settings, else the dashboard.
+	protected void Page_Load(object sender, EventArgs e)
+	{
+		string start = Telerik.Personalization.PersonalizationManager.DefaultInstance.GetGlobalValue<string>("startPage");
+		Response.Redirect(string.IsNullOrEmpty(start) ? "~/sitefinity/admin/Default.aspx" : Telerik.Cms.Web.UrlHelper.ResolveLanguageUrl(start));
+	}
 </script>

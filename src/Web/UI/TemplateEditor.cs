@@ -325,7 +325,7 @@ namespace Telerik.Cms.Web.UI
             ITemplate libraryControl = Page.LoadTemplate("~/Sitefinity/Admin/ControlTemplates/PageTemplates/TemplateLibrary.ascx");
             libraryControl.InstantiateIn(this);
 
-            HtmlGenericControl faqButton = FindControl("divFaq") as HtmlGenericControl;
+            HtmlGenericControl faqButton = ControlHelper.GetChildControl<HtmlGenericControl>(this, "divFaq");
             if (faqButton != null)
             {
                 faqButton.Visible = PersonalizationManager.DefaultInstance.GetGlobalValue("showFaq", true);

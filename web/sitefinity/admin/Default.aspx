@@ -4,11 +4,13 @@
 <script runat="server">
 	public override string MenuItemName { get { return "dashboard"; } }
 
-	// The dashboard items of the CMS and of the modules that offer some, each through its template
-	// (a Repeater "list" bound to the item's data) with its rows-per-page choice.
+	// The main section while the user's setting shows it, then the dashboard items of the CMS and of
+	// the modules that offer some, each through its template (a Repeater "list" bound to the item's
+	// data) with its rows-per-page choice.
 	protected override void OnInit(EventArgs e)
 	{
 		base.OnInit(e);
+		this.mainSection.Visible = PersonalizationManager.DefaultInstance.GetGlobalValue<bool>("showMainSection", true);
 		List<IPersonalizedDashboardItem> items = new List<IPersonalizedDashboardItem>(Telerik.Cms.Web.UI.Personalization.GlobalDashboardItems.Instance.DashboardItems);
 		foreach (Telerik.IWebModule module in Telerik.ModuleManager.WebModules.Values)
 			if (module is IPersonalizedDashboard)
@@ -42,6 +44,6 @@
 	}
 </script>
 <asp:Content ContentPlaceHolderID="Content" runat="server">
-	<h1>Dashboard</h1>
+	<asp:PlaceHolder ID="mainSection" runat="server"><h1>Dashboard</h1></asp:PlaceHolder>
 	<asp:PlaceHolder ID="dashboard" runat="server" />
 </asp:Content>

@@ -269,10 +269,11 @@ namespace Telerik.Cms.Web.UI.Personalization
                                 LoadScreens(ddlScreen, row);
                             }
                             string preferredStartPage = SettingManager.GetGlobalValue<string>("startPage");
-                            // A stored start page that no longer matches any item is ignored, and
-                            // the list keeps its default selection.
+                            // The stored start page is matched in the current language. One that no
+                            // longer matches any item is ignored, and the list keeps its default
+                            // selection.
                             if (!string.IsNullOrEmpty(preferredStartPage))
-                                SelectListByValue(ddlScreen, preferredStartPage);
+                                SelectListByValue(ddlScreen, UrlHelper.ResolveLanguageUrl(preferredStartPage));
                         }
                     }
 
