@@ -335,8 +335,8 @@ namespace Telerik.Cms
 		public static string GetPageUrl( Guid id, HttpContext context )
 		{
 			SiteMapNode node = null;
-			// With a language service the node comes from its url context; without one it comes
-			// from the default site map provider by the id as text.
+			// With a language service the node comes from the page's url context in the CMS site map;
+			// without one it comes from the default site map provider by the id as text.
 			IUrlService langService = UrlServices.GetLanguageService();
 
 			if ( langService != null )

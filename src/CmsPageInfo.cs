@@ -55,7 +55,7 @@ namespace Telerik.Cms
                 if (name == null)
                 {
                     name = GetFullName(cmsPage);
-                    // With any persistence mode other than default_, the culture name is appended,
+                    // With any persistence mode other than None, the culture name is appended,
                     // e.g. "About (en-US)", so language versions can be told apart in the grid.
                     if (LocalizationManager.PersistenceMode != Localization.Configuration.PersistenceMode.None)
                     {
@@ -87,7 +87,7 @@ namespace Telerik.Cms
             {
                 if (url == null)
                 {
-                    // External links keep their target URL as is; only internal pages get the
+                    // External URL pages keep their target URL as is; only internal pages get the
                     // preview query and language resolution.
                     if (cmsPage.PageType == CmsPageType.ExternalUrl)
                     {

@@ -150,7 +150,7 @@ namespace Telerik.Cms.Search
             }
             else
             {
-                // XML persistence produces a single entry in the default culture.
+                // With localization off there is a single entry in the default culture.
                 list.Add(GetPageIndexerInfo(page.DefaultUrl.Url, id, LocalizationManager.DefaultCulture));                
             }
         }

@@ -670,8 +670,8 @@ namespace Telerik.Cms.Web
                         // loop.
                         if (!request.Path.Equals(UrlPath.ResolveUrl(urlContext.Redirect), StringComparison.OrdinalIgnoreCase))
                         {
-                            // Page-node targets are used as stored. Other targets get a language
-                            // prefix, except when localization is kept in the database.
+                            // Group targets are used as stored. Other targets get a language
+                            // prefix, except when localization is off.
                             string redirectUrl = urlContext.PageType == CmsPageType.Group ? urlContext.Redirect :
                                 (LocalizationManager.PersistenceMode == PersistenceMode.None ? urlContext.Redirect : UrlHelper.ResolveLanguageUrl(urlContext.Redirect));
 

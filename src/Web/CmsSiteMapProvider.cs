@@ -1292,7 +1292,7 @@ namespace Telerik.Cms.Web
 
 
 			string urlWithoutExtension = this.RemoveExtension(url);
-			// A folder with no child pages gets no node, and is not recorded, so it is checked
+			// A group page with no child pages gets no node, and is not recorded, so it is checked
 			// again on every lookup.
 			if (page.PageType == CmsPageType.Group && page.Pages.Count == 0)
 			{

@@ -109,7 +109,7 @@ namespace Telerik.Cms.Web
 				}
 			}
 
-            // The language check applies only when localization is not persisted in XML files and
+            // The language check applies only when localization is on and
             // strict language versions are enabled. A culture mismatch becomes a 404.
             if ((LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None) && Telerik.Cms.Configuration.ConfigHelper.Handler.UseStrictLanguageVersions &&
                 !LocalizationHelper.GetPageCulture(page).Equals(CultureInfo.CurrentUICulture))
@@ -466,7 +466,7 @@ namespace Telerik.Cms.Web
 				// writes it out. "/A.aspx" and "/a.aspx" share one entry.
 				if (this.Manager.CachingMode == OutputCachingMode.Provider)
 				{
-					// if Cache mode -> add to cache and display.
+					// if Provider mode -> add to cache and display.
                     HtmlTextWriter internalWriter = new HtmlTextWriter(new System.IO.StringWriter());
                     base.Render(internalWriter);
                     string output = internalWriter.InnerWriter.ToString();

@@ -55,7 +55,7 @@ namespace Telerik.Cms.Web.UI
                     CmsManager mgr = new CmsManager();
                     ICmsPage page = (ICmsPage)mgr.GetPage(id);
                     string navigateUrl = string.Empty;
-                    // Redirect points link to their external address; other pages use their
+                    // External URL pages link to their external address; other pages use their
                     // default URL.
                     if (page.PageType == Telerik.Cms.CmsPageType.ExternalUrl)
                     {

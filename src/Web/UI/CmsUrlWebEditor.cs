@@ -223,7 +223,7 @@ namespace Telerik.Cms.Web.UI
                         treeNode.ExpandMode = Telerik.Web.UI.TreeNodeExpandMode.ServerSideCallBack;
                     }
 
-                    // The home page style takes precedence over the redirect and group styles.
+                    // The home page style takes precedence over the external URL and group styles.
                     if (node.PageID == UrlHelper.HomePage.ID)
                     {
                         ((System.Web.UI.WebControls.WebControl)treeNode).CssClass = "cmsHomePageNode";

@@ -528,8 +528,8 @@ namespace Telerik.Cms.Web.UI
                             PageWorkflow wfStaging = (PageWorkflow)workflow.Activity;
 
                             bool assignOk = true;
-                            // The right required depends on the current stage: Modify while in
-                            // progress, Approve during review, and Publish once approved. Any
+                            // The right required depends on the current stage: Modify for a
+                            // draft, Approve when sent for approval, and Publish once approved. Any
                             // other status needs no extra right.
                             switch (wfStaging.ApprovalStatus)
                             {

@@ -379,7 +379,7 @@ namespace Telerik.Cms.Web.UI
             base.OnPreRender(e);
         }
         /// <summary>
-        /// Only Url-type pages count as external.
+        /// Only ExternalUrl pages count as external.
         /// </summary>
         protected override bool IsExternal(IPage page)
         {

@@ -613,7 +613,7 @@ namespace Telerik.Cms.Web.UI
             {
                 string message = string.Format(Messages.PageStatus_Locked, sourcePage.Staged.Modifier);
 
-                // When localization persistence is not Default, the multilingual wording of the
+                // When localization persistence is not None, the multilingual wording of the
                 // lock message is used.
                 if (LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None)
                     message = string.Format(Messages.PageStatus_LockedML, sourcePage.Staged.Modifier);
@@ -835,8 +835,8 @@ namespace Telerik.Cms.Web.UI
             this.pageViewer = new PageViewer(this);
             pageViewer.ID = "pageViewer";
             pageView.Controls.Add(this.pageViewer);            
-            // The viewer starts shown in Select mode (the default, which the Mode setter then never
-            // changes), hidden otherwise; Root mode shows the root grid in this same page view.
+            // The viewer starts shown in Select mode, hidden otherwise; Root mode shows the root grid in
+            // this same page view.
             pageViewer.Visible = this.modeImpl == PageEditorMode.Select;
 
             this.rootGrid = this.CreateRootGrid(pageView);

@@ -185,10 +185,10 @@ namespace Telerik.Cms.Web.UI
                 else
                     url = p.DefaultUrl.Url;
 
-                // Handle normal pages and try opening the administered one first.
+                // Handle content pages and try opening the administered one first.
                 if (p.PageType == CmsPageType.ContentPage)
                 {
-                    // Only normal pages get the application-relative resolution before the general
+                    // Only content pages get the application-relative resolution before the general
                     // URL resolution.
                     url = Telerik.Web.UrlPath.ResolveUrl(UrlHelper.ResolveUrl(url));
 

@@ -753,7 +753,7 @@ namespace Telerik.Cms.Web.UI
 					PagePermission permission = new PagePermission( page, Telerik.Security.Permissions.CrudRights.Delete );
 					permission.Demand();
 					IPageContent content = null;
-					// A page with a single language version, or running with runtime persistence,
+					// A page with a single language version, or with localization off,
 					// is always deleted as a whole page.
 					if ( LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None && page.LanguageVersions.Count > 1 )
 					{

@@ -309,7 +309,7 @@ namespace Telerik.Cms.Web.UI
 
                 if (link != null)
                 {
-					// Item data items must implement IPage, and IPageContent on the file-system
+					// Item data items must implement IPage, and IPageContent on the QueryString
 					// branch below.
 					string path = "~/sitefinity/admin/pages.aspx?select=" + ((IPage)e.Item.DataItem).ID;
 
@@ -317,7 +317,7 @@ namespace Telerik.Cms.Web.UI
 					{
 						System.Globalization.CultureInfo cultureInfo = LocalizationHelper.GetPageCulture((IPageContent)e.Item.DataItem);
 						string culture = cultureInfo.TwoLetterISOLanguageName;
-						// In file-system localization mode the culture goes into the path prefix,
+						// In QueryString mode the culture goes into the path prefix,
 						// so "en" gives "~/en/sitefinity/admin/pages.aspx?select=<id>".
 						path = "~/" + culture + "/sitefinity/admin/pages.aspx?select=";
 						path += ((IPage)e.Item.DataItem).ID;
