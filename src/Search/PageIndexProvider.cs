@@ -182,8 +182,9 @@ namespace Telerik.Cms.Search
             this.indexNonPublicPages = bool.Parse(settings["IndexNonPublicPages"]);
             this.fireIndex = bool.Parse(settings["FireIndexEventOnPagePublished"]);
 
-            // A non-empty StartingNodeId from the admin UI takes precedence over StartingNodeUrl.
-            if (settings.ContainsKey("StartingNodeId") && !string.IsNullOrEmpty(settings["StartingNodeId"])) //Getting value from Admin UI settings 
+            // A StartingNodeId from the admin UI takes precedence over StartingNodeUrl, unless it is
+            // empty or the empty Guid that the editor gives for the tree's root (the whole site).
+            if (settings.ContainsKey("StartingNodeId") && !string.IsNullOrEmpty(settings["StartingNodeId"]) && settings["StartingNodeId"] != Guid.Empty.ToString()) //Getting value from Admin UI settings 
                 this.startingNodeUrl = settings["StartingNodeId"];
             else
                 this.startingNodeUrl = settings["StartingNodeUrl"];

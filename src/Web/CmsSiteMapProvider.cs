@@ -774,8 +774,7 @@ namespace Telerik.Cms.Web
 
 				string parent = GetParentPath(clearPath);
 				// Walks up from the deepest folder until an ancestor page is cached, for example
-				// "/app/a/b" then "/app/a" then appPath. Because GetParentPath returns a path
-				// without a slash unchanged, the loop relies on paths that begin with "/".
+				// "/app/a/b" then "/app/a" then appPath; a path without a slash has the root above it.
 				while (parent != appPath)
 				{
 					if (UrlTable.TryGetValue(parent + UrlHelper.PageExtension, out urlContext))
@@ -1396,12 +1395,7 @@ namespace Telerik.Cms.Web
 			{
 				return path.Substring(0, index);
 			}
-			else if (index == 0)
-			{
-				return String.Empty;
-			}
-
-			return path;
+			return String.Empty;
 		}
 
 		private void EnsureCacheDependency()

@@ -10,12 +10,12 @@ namespace Telerik.Web
 	/// </summary>
 	public static class UrlPath
 	{
-		/// <summary>"~/x" gives the application path plus "x"; any other URL is returned as it is.</summary>
+		/// <summary>"~/x" and a relative "x" give the application path plus "x"; a rooted or absolute URL is returned as it is.</summary>
 		public static string ResolveUrl(string url)
 		{
-			if (string.IsNullOrEmpty(url) || url[0] != '~')
+			if (string.IsNullOrEmpty(url) || url[0] == '/' || IsAbsolute(url))
 				return url;
-			string rest = url.Length > 1 && (url[1] == '/' || url[1] == '\\') ? url.Substring(2) : url.Substring(1);
+			string rest = url[0] != '~' ? url : url.Length > 1 && (url[1] == '/' || url[1] == '\\') ? url.Substring(2) : url.Substring(1);
 			return AppendSlashToPathIfNeeded(HttpRuntime.AppDomainAppVirtualPath ?? "/") + rest;
 		}
 

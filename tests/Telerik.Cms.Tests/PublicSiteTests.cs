@@ -144,7 +144,7 @@ public class Stamp : Literal
 	{
 		public OldRewriteSite() : base(root => PublicSite.Edit(root, "web.config",
 			"<section name=\"cms\"", "<section name=\"urlrewrites\" type=\"Telerik.Cms.Web.OldUrlRewriting.AdvancedUrlRewriter, Telerik.Cms\"/><section name=\"cms\"",
-			"</cms>", @"</cms><urlrewrites><rule><url>^/old/(\w+)\.aspx$</url><rewrite>/$1.aspx</rewrite></rule></urlrewrites>",
+			"</cms>", @"</cms><urlrewrites><rule><url>^/old/(\w+)\.aspx$</url><rewrite>~/$1.aspx</rewrite></rule></urlrewrites>",
 			"Telerik.Cms.Web.CmsHttpModule,", "Telerik.Cms.Web.OldUrlRewriting.CmsHttpModuleUrlRewrite,"))
 		{
 		}

@@ -57,6 +57,16 @@ namespace Telerik.Cms.Tests
 			return response.Content.ReadAsStringAsync().Result;
 		}
 
+		/// <summary>Picks the page (the empty Guid for the root, "All Pages") in the search settings' page tree; the settings not yet saved.</summary>
+		public static string PickStartingPage(HttpClient client, Dictionary<string, string> keep, string id)
+		{
+			string tree = SearchTests.Panel + "settings$ctl00$editor$ctl00$ctl00$siteMap";
+			string page = Post(client, SearchTests.Url, null, new Dictionary<string, string>(keep) { { SearchTests.Settings + "urlPicker", "Pick..." } });
+			string path = Regex.Match(page, "data-value=\"" + id + "\"[^>]*href=\"javascript:__doPostBack\\(&#39;[^&]+&#39;,&#39;s([\\d.]+)&#39;").Groups[1].Value;
+			page = Post(client, SearchTests.Url, page, new Dictionary<string, string>(keep) { { "__EVENTTARGET", tree }, { "__EVENTARGUMENT", "s" + path } });
+			return Post(client, SearchTests.Url, page, new Dictionary<string, string>(keep) { { "__EVENTTARGET", SearchTests.Panel + "settings$ctl00$OK" } });
+		}
+
 		public static HttpClient Admin(SiteFixture site)
 		{
 			HttpClient client = site.Client();
@@ -129,6 +139,27 @@ namespace Telerik.Cms.Tests
 				});
 				page = SearchSite.Post(client, Url, null, new Dictionary<string, string> { { Panel + "index", "Index all pages" } });
 				Assert.Contains("<td>/members.aspx</td>", page);
+			}
+		}
+
+		[Fact]
+		public void StartingPageOfRootOrUnknownPageIndexesTheWholeSiteAndARelativeUrlItsPage()
+		{
+			using (HttpClient client = SearchSite.Admin(this.site))
+			{
+				Dictionary<string, string> keep = new Dictionary<string, string> { { Settings + "fireIndexEventOnPagePublished", "on" } };
+				Func<string, string, string> run = (page, url) =>
+				{
+					SearchSite.Post(client, Url, page, new Dictionary<string, string>(keep) { { Settings + "rootPageToIndex", url }, { Panel + "save", "Save settings" } });
+					return SearchSite.Post(client, Url, null, new Dictionary<string, string> { { Panel + "index", "Index all pages" } });
+				};
+				string index = run(SearchSite.PickStartingPage(client, keep, Guid.Empty.ToString()), "");
+				Assert.Contains("<td>/about.aspx</td>", index);
+				Assert.Contains("<td>/products/widgets.aspx</td>", index);
+				index = run(null, "news.aspx");
+				Assert.Contains("<td>/news.aspx</td>", index);
+				Assert.DoesNotContain("<td>/about.aspx</td>", index);
+				Assert.Contains("<td>/about.aspx</td>", run(null, "http://example.com/nothing.aspx"));
 			}
 		}
 
@@ -211,12 +242,9 @@ namespace Telerik.Cms.Tests
 		{
 			using (HttpClient client = SearchSite.Admin(this.site))
 			{
-				string settings = SearchTests.Settings, tree = SearchTests.Panel + "settings$ctl00$editor$ctl00$ctl00$siteMap";
+				string settings = SearchTests.Settings;
 				Dictionary<string, string> keep = new Dictionary<string, string> { { settings + "fireIndexEventOnPagePublished", "on" } };
-				string page = SearchSite.Post(client, SearchTests.Url, null, new Dictionary<string, string>(keep) { { settings + "urlPicker", "Pick..." } });
-				string path = Regex.Match(page, "data-value=\"42c3ec8a-5451-4f9f-9cf7-676abe3f86eb\"[^>]*href=\"javascript:__doPostBack\\(&#39;[^&]+&#39;,&#39;s([\\d.]+)&#39;").Groups[1].Value;
-				page = SearchSite.Post(client, SearchTests.Url, page, new Dictionary<string, string>(keep) { { "__EVENTTARGET", tree }, { "__EVENTARGUMENT", "s" + path } });
-				page = SearchSite.Post(client, SearchTests.Url, page, new Dictionary<string, string>(keep) { { "__EVENTTARGET", SearchTests.Panel + "settings$ctl00$OK" } });
+				string page = SearchSite.PickStartingPage(client, keep, "42c3ec8a-5451-4f9f-9cf7-676abe3f86eb");
 				Assert.Contains("value=\"~/products.aspx\"", page);
 				page = SearchSite.Post(client, SearchTests.Url, page, new Dictionary<string, string>(keep) { { settings + "rootPageToIndex", "~/products.aspx" }, { SearchTests.Panel + "save", "Save settings" } });
 				Assert.Contains("_startingNodeUrl\">~/products.aspx</span>", page);

@@ -105,7 +105,11 @@ namespace Telerik.Cms.Web.OldUrlRewriting
 
             foreach (XmlNode node in rulelist)
             {
-                this.rules.Add(new RewriteRule(node.SelectSingleNode("rewrite/text()").Value,
+                // A "~/" target starts at the application path, as in the current rewriter.
+                string rewrite = node.SelectSingleNode("rewrite/text()").Value;
+                if (rewrite.StartsWith("~/"))
+                    rewrite = Telerik.Web.UrlPath.ResolveUrl(rewrite);
+                this.rules.Add(new RewriteRule(rewrite,
                     new Regex(node.SelectSingleNode("url/text()").Value, regOptions)));
             }
 
