@@ -103,13 +103,13 @@ namespace Telerik.Cms.Data
 		}
 
 		/// <summary>
-		/// Null unless the caching mode is Provider.
+		/// Null when the caching mode is None; the AspNet mode takes its page settings from it too.
 		/// </summary>
 		public override CachingManager Cache
 		{
 			get
 			{
-				if (this.cache == null && this.cachingMode == OutputCachingMode.Provider)
+				if (this.cache == null && this.cachingMode != OutputCachingMode.None)
 					this.cache = new CachingManager(this.cachingProviderName);
 				return this.cache;
 			}

@@ -331,10 +331,21 @@ public class Stamp : Literal
 				Assert.Equal(news, PublicSite.Body(client, "/news.aspx"));
 				Assert.Equal(home, PublicSite.Body(client, "/home.aspx"));
 				using (AdminTabs admin = new AdminTabs(this.site))
+				{
 					AdminPagesTests.Save(admin, AdminPagesTests.News, "Title", "Latest news");
-				string fresh = PublicSite.Body(client, "/news.aspx");
-				Assert.Matches(@"<title>\s*Latest news\s*</title>", fresh);
-				Assert.NotEqual(news, fresh);
+					string fresh = PublicSite.Body(client, "/news.aspx");
+					Assert.Matches(@"<title>\s*Latest news\s*</title>", fresh);
+					Assert.NotEqual(news, fresh);
+					Assert.Equal(fresh, PublicSite.Body(client, "/news.aspx"));
+					admin.Open(AdminPagesTests.News, "Properties");
+					Assert.Matches("value=\"600\"[^>]*\\$duration\"", admin.Html);
+					// Unticked the page is rendered on each request; ticked again it is cached.
+					AdminPagesTests.Save(admin, AdminPagesTests.News, "requireCaching", null);
+					Assert.NotEqual(PublicSite.Body(client, "/news.aspx"), PublicSite.Body(client, "/news.aspx"));
+					AdminPagesTests.Save(admin, AdminPagesTests.News, "requireCaching", "on", "duration", "60");
+					news = PublicSite.Body(client, "/news.aspx");
+					Assert.Equal(news, PublicSite.Body(client, "/news.aspx"));
+				}
 			}
 		}
 	}
