@@ -1380,8 +1380,8 @@ namespace Telerik.Cms.Web
 		}
 
 		/// <summary>
-		/// Gives "/a/b" for "/a/b/c", the empty string for "/a", and appPath for an empty path. A
-		/// path with no slash comes back unchanged.
+		/// Gives "/a/b" for "/a/b/c", the empty string for "/a" or a path with no slash, and appPath
+		/// for an empty path.
 		/// </summary>
 		private string GetParentPath(string path)
 		{
