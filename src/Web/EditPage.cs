@@ -358,9 +358,11 @@ RemoveNavigation();
             MonitorChanges.AssignLockedPagesScript(this, false, true, Messages.ChangesMessage, Messages.LockedPage);
         }
 
-        protected override void OnLoad(EventArgs e)
+        protected override void OnInit(EventArgs e)
         {
-            base.OnLoad(e);
+            base.OnInit(e);
+            // The form is rearranged before a postback's view state is applied to it by position.
+            this.EnsureChildControls();
         }
 
         protected override void OnPreRender(EventArgs e)

@@ -196,6 +196,15 @@ namespace Telerik.Cms.Tests
 				Assert.Contains("<asp:ContentPlaceHolder ID=\"Content\" runat=\"server\"></asp:ContentPlaceHolder>", copied);
 				Assert.Contains("<h1>Site name</h1>", client.GetStringAsync("/sitefinity/admin/PreviewMaster.aspx?masterPageFile=TwoColumns.master").Result);
 
+				// The copy's form holds a placeholder as its second child: the editor's postbacks work on it.
+				const string edit = "/TwoColumns.template.aspx?cmspagemode=edit";
+				string added = EditorTests.Toolbox(client, edit, "addCtrl", EditorTests.ToolboxKey(client, edit, "Label"), "side", "").Content.ReadAsStringAsync().Result;
+				string id = Regex.Match(added, "controlManager.AddControl\\('[^']*', '[^']*', 0, '([^']*)', 'Side'\\)").Groups[1].Value;
+				string moved = EditorTests.Toolbox(client, edit, "moveCtrl", id, "header", "0").Content.ReadAsStringAsync().Result;
+				Assert.Equal(new[] { "Header:Label1 - Label", "Header:LiteralControl", "Content:LiteralControl" }, EditorTests.Designers(moved).ToArray());
+				Assert.DoesNotContain("Header:Label1 - Label", EditorTests.Designers(EditorTests.Command(client, edit, "Delete").Content.ReadAsStringAsync().Result));
+				Assert.Equal(HttpStatusCode.Redirect, EditorTests.Command(client, edit, "Save changes").StatusCode);
+
 				page = Event(client, library, select);
 				Assert.Contains("The template Copy(1) of TwoColumns was added.", page);
 				Assert.NotEmpty(Link(page, "Copy(1) of TwoColumns"));

@@ -62,7 +62,7 @@ namespace Telerik.Cms.Tests
 		}
 
 		/// <summary>Posts the toolbox's form as toolbox.js does: the pick, the zone, the index and the button.</summary>
-		private static HttpResponseMessage Toolbox(HttpClient client, string url, string button, string item, string zone, string index)
+		internal static HttpResponseMessage Toolbox(HttpClient client, string url, string button, string item, string zone, string index)
 		{
 			string page = client.GetStringAsync(url).Result;
 			string prefix = Regex.Match(page, "name=\"([^\"]+\\$)sel\"").Groups[1].Value;
@@ -72,13 +72,13 @@ namespace Telerik.Cms.Tests
 			});
 		}
 
-		private static string ToolboxKey(HttpClient client, string url, string name)
+		internal static string ToolboxKey(HttpClient client, string url, string name)
 		{
 			return Regex.Match(client.GetStringAsync(url).Result, "controlId=\"([^\"]+)\"[^>]*>" + name + "<").Groups[1].Value;
 		}
 
 		/// <summary>The zone designers' controls as "zone:title" in page order.</summary>
-		private static List<string> Designers(string page)
+		internal static List<string> Designers(string page)
 		{
 			List<string> found = new List<string>();
 			string zone = null;
