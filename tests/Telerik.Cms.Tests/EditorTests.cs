@@ -107,6 +107,8 @@ namespace Telerik.Cms.Tests
 			Assert.Contains("class=\"CmsPageToolBar\"", page);
 			Assert.Contains("<h3>Content</h3>", page);
 			Assert.Contains("Hidden text", page);
+			// The master's menu needs no script that the toolbar's ScriptManager would replace.
+			Assert.DoesNotContain("new Sys.WebForms.Menu", page);
 
 			HttpResponseMessage other = this.SignedIn("editor", "visitor1").GetAsync("/hidden.aspx?cmspagemode=edit").Result;
 			Assert.Equal(HttpStatusCode.Redirect, other.StatusCode);
