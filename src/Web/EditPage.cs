@@ -363,6 +363,10 @@ RemoveNavigation();
             base.OnInit(e);
             // The form is rearranged before a postback's view state is applied to it by position.
             this.EnsureChildControls();
+            // Under Mono the toolbar's ScriptManager loads MicrosoftAjax.js after a list menu's
+            // script and replaces the Sys that the menu starts with; a table menu needs no script.
+            foreach (Menu menu in ControlHelper.GetChildControls(this, typeof(Menu)))
+                menu.RenderingMode = MenuRenderingMode.Table;
         }
 
         protected override void OnPreRender(EventArgs e)

@@ -174,7 +174,7 @@ public class Stamp : Literal
 				string german = PublicSite.Body(client, "/de/about.aspx");
 				Assert.Matches(@"<title>\s*Ueber uns\s*</title>", german);
 				Assert.Contains("Ueber Text", german);
-				Assert.Matches("href=\"about.aspx\"[^>]*>ueber</a>", german);
+				Assert.Contains("href=\"about.aspx\">ueber</a>", german);
 				Assert.DoesNotContain(">home</a>", german);
 				Assert.Contains("About text", PublicSite.Body(client, "/about.aspx"));
 				// The default culture's prefix is taken off: its links carry none.
@@ -182,7 +182,7 @@ public class Stamp : Literal
 				Assert.Equal(HttpStatusCode.OK, english.StatusCode);
 				string html = english.Content.ReadAsStringAsync().Result;
 				Assert.Contains("About text", html);
-				Assert.Matches("href=\"../home.aspx\"[^>]*>home</a>", html);
+				Assert.Contains("href=\"../home.aspx\">home</a>", html);
 			}
 		}
 
@@ -214,10 +214,10 @@ public class Stamp : Literal
 			{
 				string german = PublicSite.Body(client, "/about.aspx?sflang=de");
 				Assert.Contains("Ueber Text", german);
-				Assert.Matches("href=\"about.aspx\\?sflang=de\"[^>]*>ueber</a>", german);
+				Assert.Contains("href=\"about.aspx?sflang=de\">ueber</a>", german);
 				string english = PublicSite.Body(client, "/about.aspx");
 				Assert.Contains("About text", english);
-				Assert.Matches("href=\"home.aspx\\?sflang=en\"[^>]*>home</a>", english);
+				Assert.Contains("href=\"home.aspx?sflang=en\">home</a>", english);
 				HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/about.aspx");
 				request.Headers.Add("Accept-Language", "de-DE,de;q=0.8");
 				HttpResponseMessage response = client.SendAsync(request).Result;
@@ -304,7 +304,7 @@ public class Stamp : Literal
 			{
 				string html = PublicSite.Body(client, "/widgets.aspx", "shop.example.com");
 				Assert.Contains("Widgets text", html);
-				Assert.Matches("href=\"widgets.aspx\"[^>]*>widgets</a>", html);
+				Assert.Contains("href=\"widgets.aspx\">widgets</a>", html);
 				Assert.Equal(HttpStatusCode.NotFound, PublicSite.Get(client, "/products/widgets.aspx").StatusCode);
 			}
 		}
