@@ -358,9 +358,15 @@ RemoveNavigation();
             MonitorChanges.AssignLockedPagesScript(this, false, true, Messages.ChangesMessage, Messages.LockedPage);
         }
 
-        protected override void OnLoad(EventArgs e)
+        protected override void OnInit(EventArgs e)
         {
-            base.OnLoad(e);
+            base.OnInit(e);
+            // The form is rearranged before a postback's view state is applied to it by position.
+            this.EnsureChildControls();
+            // Under Mono the toolbar's ScriptManager loads MicrosoftAjax.js after a list menu's
+            // script and replaces the Sys that the menu starts with; a table menu needs no script.
+            foreach (Menu menu in ControlHelper.GetChildControls(this, typeof(Menu)))
+                menu.RenderingMode = MenuRenderingMode.Table;
         }
 
         protected override void OnPreRender(EventArgs e)
