@@ -171,6 +171,20 @@ namespace Telerik.Cms.Tests
 		}
 
 		[Fact]
+		public void OverlayGivesAControlWithoutContentRoom()
+		{
+			HttpClient admin = this.SignedIn();
+			string page = admin.GetStringAsync("/news.aspx?cmspagemode=edit").Result;
+			// The control script marks a control that renders no height; the Overlay stylesheet sizes it.
+			string overlay = Regex.Match(page, "href=\"([^\"]+PageEditorOverlay.css)\"").Groups[1].Value;
+			Assert.Matches("\\.controlWrapper\\.emptyControl \\{[^}]*min-height", admin.GetStringAsync(overlay).Result);
+			bool marks = false;
+			foreach (Match script in Regex.Matches(page, "src=\"(/WebResource.axd[^\"]+)\""))
+				marks |= admin.GetStringAsync(WebUtility.HtmlDecode(script.Groups[1].Value)).Result.Contains("el.className += \" emptyControl\"");
+			Assert.True(marks);
+		}
+
+		[Fact]
 		public void DoneChecksInAndPublishesCancelUndoes()
 		{
 			HttpClient admin = this.SignedIn();

@@ -157,8 +157,7 @@ namespace Telerik.Cms.Web.UI
                     args.OldMode = this.modeImpl;
                     args.NewMode = value;
                     // The new mode is stored before the event fires and before EnsureChildControls
-                    // runs. CreateDefaultViewControls reads Mode to decide whether to build the
-                    // full tab UI.
+                    // runs.
                     this.modeImpl = value;
                     this.OnModeChanged(args);
                     
@@ -255,8 +254,7 @@ namespace Telerik.Cms.Web.UI
             // multipage is already set by the Mode setter.
             if (this.modeImpl == PageEditorMode.Select)
             {
-                // This needs propertiesTab to exist, which holds only when child controls were
-                // built outside Root mode.
+                // This needs propertiesTab, built with the child controls.
                 this.tabStrip.SelectedIndex = this.propertiesTab.Index;
                 this.multiPage.SelectedIndex = this.tabStrip.SelectedIndex;
             }
@@ -1031,8 +1029,8 @@ namespace Telerik.Cms.Web.UI
 
             this.OnPreRenderCurrentState();
 
-            // The script is needed only when the full tab UI exists. In Root mode neither toolsDiv
-            // nor multiPage is built.
+            // The script is needed only when the tab UI exists: toolsDiv and multiPage are null
+            // until the child controls are built.
             if (this.Page != null && toolsDiv != null && multiPage != null)
             {
                 //It has to be always loaded because of the RadTabStrip init.

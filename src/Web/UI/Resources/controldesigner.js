@@ -79,7 +79,11 @@ OverlayUI.UI = function (wrapperId, everythingId, mode) {
 		el.ondragover = function (e) { e.preventDefault(); };
 		el.ondrop = function (e) { e.preventDefault(); toolbox.Drop(zone, null); };
 	};
+	// A control that renders nothing is marked, so the mode's stylesheet can give it room.
 	this.AddControl = function (id) {
-		hover(document.getElementById(id));
+		var el = document.getElementById(id);
+		hover(el);
+		if (!el.offsetHeight)
+			el.className += " emptyControl";
 	};
 };
