@@ -24,7 +24,7 @@ namespace Telerik.Cms
 	/// </summary>
 	public static class CmsHelper
 	{
-		private static Dictionary<string, CmsToolboxItem> toolboxControls;
+		private static volatile Dictionary<string, CmsToolboxItem> toolboxControls;
 
 		/// <summary>
 		/// The full product string ends with ':' and the domain count, so it changes when that
@@ -58,7 +58,7 @@ namespace Telerik.Cms
 							CultureInfo prevCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
 							System.Threading.Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
 
-							toolboxControls = new Dictionary<string, CmsToolboxItem>();
+							Dictionary<string, CmsToolboxItem> items = new Dictionary<string, CmsToolboxItem>();
 							System.Type toolboxInterface = typeof(IToolboxItem);
 							foreach ( Telerik.Cms.Configuration.ToolboxControlElement element in ConfigHelper.Handler.ToolboxControls )
 							{
@@ -120,7 +120,7 @@ namespace Telerik.Cms
 								
 								// Keys are hash codes as text, so two items with the same hash
 								// code make Add throw.
-								toolboxControls.Add( toolBoxItem.GetHashCode().ToString(), toolBoxItem );
+								items.Add( toolBoxItem.GetHashCode().ToString(), toolBoxItem );
 							}
 							// add general controls
 							foreach ( Telerik.IWebModule module in Telerik.ModuleManager.WebModules.Values )
@@ -137,7 +137,7 @@ namespace Telerik.Cms
 										else
 											elementItem = new CmsToolboxItem( info, info.Section );
 
-										toolboxControls.Add( elementItem.GetHashCode().ToString(), elementItem );
+										items.Add( elementItem.GetHashCode().ToString(), elementItem );
 									}
 								}
 							}
@@ -155,7 +155,7 @@ namespace Telerik.Cms
 										else
 											elementItem = new CmsToolboxItem( info, info.Section );
 
-										toolboxControls.Add( elementItem.GetHashCode().ToString(), elementItem );
+										items.Add( elementItem.GetHashCode().ToString(), elementItem );
 									}
 								}
 							}
@@ -163,6 +163,7 @@ namespace Telerik.Cms
 							// Restores the caller's culture; an exception before this point leaves
 							// the invariant culture in place.
 							System.Threading.Thread.CurrentThread.CurrentUICulture = prevCulture;
+							toolboxControls = items;
 						}
 					}
 				}
