@@ -145,11 +145,12 @@ namespace Telerik.Cms
                 // dictionary, and the last assignment wins.
                 if (securityRoots == null)
                 {
-                    securityRoots = new Dictionary<string, ServicesPermissions>(ServiceHost.GetServiceModules().Count);
+                    Dictionary<string, ServicesPermissions> roots = new Dictionary<string, ServicesPermissions>(ServiceHost.GetServiceModules().Count);
 
                     // Load all service modules that we've got
                     foreach (IWebModule module in ServiceHost.GetServiceModules())
-                        securityRoots.Add(module.GetType().FullName, new ServicesPermissions(module.GetType()));
+                        roots.Add(module.GetType().FullName, new ServicesPermissions(module.GetType()));
+                    securityRoots = roots;
                 }
                 return securityRoots;
             }
