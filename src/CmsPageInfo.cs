@@ -233,9 +233,9 @@ namespace Telerik.Cms
             {
                 // Builds a breadcrumb from the root down, e.g. "Home > About > Team", with HTML
                 // markup between levels, so the result is meant for HTML output.
-                return GetFullName(page.Parent) + " <span class='sfParentOf'>&gt;</span> " + page.Name;
+                return GetFullName(page.Parent) + " <span class='sfParentOf'>&gt;</span> " + HttpUtility.HtmlEncode(page.Name);
             }
-            return page.Name;
+            return HttpUtility.HtmlEncode(page.Name);
         }
 
         public string WorkflowStatus
