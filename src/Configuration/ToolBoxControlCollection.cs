@@ -39,7 +39,7 @@ namespace Telerik.Cms.Configuration
         /// <param name="element"></param>
         public void Insert(ToolboxControlElement element)
         {
-            base.BaseAdd(element);
+            base.BaseAdd(element, false);
         }
     }
 }
