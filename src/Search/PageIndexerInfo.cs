@@ -253,7 +253,7 @@ namespace Telerik.Cms.Search
                 // If the render produced ASP.NET's "Object moved" page, the redirect target is
                 // fetched over HTTP instead of indexing the redirect stub.
                 if(this.IsRedirected(html, out redirectUrl))
-                    return this.GetExternalPageData(redirectUrl);
+                    return this.GetExternalPageData(new Uri(context.Request.Url, HttpUtility.HtmlDecode(redirectUrl)).AbsoluteUri);
 
                 // Encoding here is the UTF-16 property below, not System.Text.Encoding.
                 return Encoding.GetBytes(html); ;
