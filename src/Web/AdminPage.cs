@@ -39,9 +39,10 @@ namespace Telerik.Cms.Web
                 GlobalPermission perm = new GlobalPermission(RightsRequired);
                 if (!perm.CheckDemand())
                 {
-                    // Renders the no-permission page in place and hides this page's own output.
+                    // Renders the no-permission page in place and ends the request.
                     // Base PreInit is skipped for this request.
                     Server.Execute("~/Sitefinity/nopermissions.aspx", false);
+                    Response.End();
                     Visible = false;
                     return;
                 }
