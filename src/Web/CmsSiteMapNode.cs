@@ -346,54 +346,57 @@ namespace Telerik.Cms.Web
                 return null;
             }
 
-            CultureInfo keyCulture =
-                LocalizationManager.IsDefaultCulture ? CultureInfo.InvariantCulture : CultureInfo.CurrentUICulture;
-
-            LocalizedData data;
-            // The lookup key is the invariant culture when the current culture is the default one,
-            // which matches the key used for default-culture entries.
-            if (localizedData.TryGetValue(keyCulture.LCID, out data))
+            lock (this.localizedData)
             {
-                return data;
-            }
+                CultureInfo keyCulture =
+                    LocalizationManager.IsDefaultCulture ? CultureInfo.InvariantCulture : CultureInfo.CurrentUICulture;
 
-            // Neutral and invariant cultures get no fallback search. Without a fallback they
-            // simply return null and nothing is cached for them.
-            if (this.useCultureFallback &&
-                !keyCulture.IsNeutralCulture &&
-                !keyCulture.Equals(CultureInfo.InvariantCulture))
-            {
-                // The search starts at the parent culture, because the exact culture was already
-                // looked up above. Because this is a do-while, that first parent is always tried,
-                // even when it is neutral; for example, for "de-AT" the parent "de" is tried and
-                // the loop then stops, since "de" is neutral.
-                CultureInfo fallback = keyCulture.Parent;
-
-                do
+                LocalizedData data;
+                // The lookup key is the invariant culture when the current culture is the default one,
+                // which matches the key used for default-culture entries.
+                if (localizedData.TryGetValue(keyCulture.LCID, out data))
                 {
-                    // Data for the site's default culture is stored under the invariant LCID, so a
-                    // parent equal to the default culture must be looked up by the invariant key
-                    // instead.
-                    int fallback_lcid =
-                        LocalizationManager.DefaultCulture.Equals(fallback) ? CultureInfo.InvariantCulture.LCID : fallback.LCID;
+                    return data;
+                }
 
-                    if (this.localizedData.TryGetValue(fallback_lcid, out data))
+                // Neutral and invariant cultures get no fallback search. Without a fallback they
+                // simply return null and nothing is cached for them.
+                if (this.useCultureFallback &&
+                    !keyCulture.IsNeutralCulture &&
+                    !keyCulture.Equals(CultureInfo.InvariantCulture))
+                {
+                    // The search starts at the parent culture, because the exact culture was already
+                    // looked up above. Because this is a do-while, that first parent is always tried,
+                    // even when it is neutral; for example, for "de-AT" the parent "de" is tried and
+                    // the loop then stops, since "de" is neutral.
+                    CultureInfo fallback = keyCulture.Parent;
+
+                    do
                     {
-                        // The data found for the fallback culture is cached under the requested
-                        // culture's LCID, so later lookups for that culture succeed on the first
-                        // TryGetValue.
-                        this.localizedData.Add(keyCulture.LCID, data);
-                        return data;
-                    }
+                        // Data for the site's default culture is stored under the invariant LCID, so a
+                        // parent equal to the default culture must be looked up by the invariant key
+                        // instead.
+                        int fallback_lcid =
+                            LocalizationManager.DefaultCulture.Equals(fallback) ? CultureInfo.InvariantCulture.LCID : fallback.LCID;
 
-                    fallback = fallback.Parent;
-                } while (!fallback.IsNeutralCulture && !fallback.Equals(CultureInfo.InvariantCulture));
+                        if (this.localizedData.TryGetValue(fallback_lcid, out data))
+                        {
+                            // The data found for the fallback culture is cached under the requested
+                            // culture's LCID, so later lookups for that culture succeed on the first
+                            // TryGetValue.
+                            this.localizedData.Add(keyCulture.LCID, data);
+                            return data;
+                        }
 
-                //add null reference so we don't always look for data
-                this.localizedData.Add(keyCulture.LCID, null);
+                        fallback = fallback.Parent;
+                    } while (!fallback.IsNeutralCulture && !fallback.Equals(CultureInfo.InvariantCulture));
+
+                    //add null reference so we don't always look for data
+                    this.localizedData.Add(keyCulture.LCID, null);
+                }
+
+                return null;
             }
-
-            return null;
         }
 
 
