@@ -743,17 +743,6 @@ namespace Telerik.Cms.Web
 			}
 
 
-			// Lock-free fast path; the same lookups are repeated under the lock because another
-			// thread may have filled them.
-			if (UrlTable.TryGetValue(path, out urlContext))
-			{
-				return urlContext;
-			}
-			if (CachedServicesTable.TryGetValue(path, out urlContext))
-			{
-				return urlContext;
-			}
-
 			// Strip last directory on each iteration until we finds a CmsPage matching path (succesive transformation)
 			lock (syncRoot)
 			{
