@@ -95,6 +95,10 @@ namespace Telerik.Cms.Web
             ICmsPage page;
             foreach (ICmsPage pageItem in pages)
             {
+                if (pageItem == null)
+                {
+                    continue;
+                }
                 foreach (IStagedPage p in ((IPage)pageItem).GetAllHistory())
                 {
                     item = new RssItem();

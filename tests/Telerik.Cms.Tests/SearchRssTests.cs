@@ -11,8 +11,8 @@ using Xunit;
 namespace Telerik.Cms.Tests
 {
 	/// <summary>
-	/// A site copy with pages indexed when published, two more RSS channels, and the
-	/// external page pointed at this site so that indexing stays on this machine.
+	/// A site copy with pages indexed when published, three more RSS channels (one naming a page that
+	/// does not exist), and the external page pointed at this site so that indexing stays on this machine.
 	/// </summary>
 	public class SearchSite : SiteFixture
 	{
@@ -29,7 +29,8 @@ namespace Telerik.Cms.Tests
 			string channel = "<add type=\"Telerik.Cms.Web.RssChannelProvider, Telerik.Cms\" settingsControl=\"Telerik.Cms.Web.UI.RssSettingsControl, Telerik.Cms\""
 				+ " viewControl=\"Telerik.Cms.Web.UI.RssViewSettingsControl, Telerik.Cms\" ";
 			PublicSite.Edit(root, "web.config", "</channels>", channel + "name=\"chosen\" ItemCount=\"1\" SyndicationType=\"Content\" SelectedPages=\"" + News + ";\"/>"
-				+ channel + "name=\"edited\" ItemCount=\"10\" SyndicationType=\"LinkOnly\" SelectedPages=\"\"/></channels>");
+				+ channel + "name=\"edited\" ItemCount=\"10\" SyndicationType=\"LinkOnly\" SelectedPages=\"\"/>"
+				+ channel + "name=\"gone\" ItemCount=\"10\" SyndicationType=\"LinkOnly\" SelectedPages=\"" + Guid.NewGuid() + ";" + News + ";\"/></channels>");
 			prepare?.Invoke(root);
 		})
 		{
@@ -183,6 +184,7 @@ namespace Telerik.Cms.Tests
 				SearchSite.Publish(this.site, SearchSite.News);
 				XElement[] items = SearchSite.Feed(client, "pages");
 				Assert.Equal("news", (string)items.Single(news).Element("description"));
+				Assert.Contains(SearchSite.Feed(client, "gone"), item => news(item));
 
 				SearchSite.Publish(this.site, SearchSite.News);
 				items = SearchSite.Feed(client, "chosen");
