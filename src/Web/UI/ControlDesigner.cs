@@ -75,9 +75,11 @@ namespace Telerik.Cms.Web.UI
         {
             base.OnPreRender(e);
 
-            // Throws if cmsControl is null, because Ordinal and ID are read unconditionally.
-            string script = string.Format("controlManager.AddControl('{0}', '{1}', {2}, '{3}', '{4}');\r\n",
-                this.ClientID, this.titleCtrl.ClientID, cmsControl.Ordinal, cmsControl.ID, cmsControl.ContainerID);
+            // Ordinal and ID are read only when a control is set.
+            string script = string.Empty;
+            if (cmsControl != null)
+                script = string.Format("controlManager.AddControl('{0}', '{1}', {2}, '{3}', '{4}');\r\n",
+                    this.ClientID, this.titleCtrl.ClientID, cmsControl.Ordinal, cmsControl.ID, cmsControl.ContainerID);
             script += string.Format("overlayUI.AddControl('{0}');\r\n", this.container.ClientID);
             this.Page.ClientScript.RegisterStartupScript(typeof(ControlDesigner), this.ClientID, script, true);
         }
