@@ -300,6 +300,11 @@ namespace Telerik.Cms.Web.UI
 				// controlDesigners is looked up by the selected tab index when saving and by the
 				// clicked tab index, so each designer must sit at the same position as its page
 				// view and tab.
+				// The content page has no designer of its own, so its slot holds the visual designer.
+				if (this.contentEditor != null)
+				{
+					this.controlDesigners.Add(this.controlDesigner);
+				}
 				this.controlDesigners.Insert(p2.Index, this.controlDesigner);
 			}
 
