@@ -206,7 +206,7 @@ namespace Telerik.Cms.Web.UI
                     this.dependentProps.Add("PageId", this.pageId);
                     this.dependentProps.Add("NavigateUrl", this.navigateUrl);
                 }
-                else if (this.ChildControlsCreated)
+                if (this.ChildControlsCreated)
                 {
                     this.SetDependentProperties(this.Value);
                 }
@@ -249,6 +249,7 @@ namespace Telerik.Cms.Web.UI
         private void tree_NodeExpand(object sender, RadTreeNodeEventArgs e)
         {
             this.LoadNodes(e.Node);
+            e.Node.ExpandMode = TreeNodeExpandMode.ClientSide;
         }
 
         /// <summary>
