@@ -33,7 +33,7 @@ namespace Telerik.Cms.Web.UI
                     this.dependentProps.Add("PageId", this.pageId);
                     this.dependentProps.Add("NavigateUrl", this.navigateUrl);
                 }
-                else if (this.ChildControlsCreated)
+                if (this.ChildControlsCreated)
                 {
                     this.SetDependentProperties(this.Value);
                 }
