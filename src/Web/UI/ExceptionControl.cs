@@ -65,8 +65,8 @@ namespace Telerik.Cms.Web.UI
 
         protected override void RenderContents(HtmlTextWriter output)
         {
-			// The message is written as raw, unencoded text.
-			output.Write(this.message);
+			// The message is written as HTML-encoded text.
+			output.WriteEncodedText(this.message);
         }
     }
 }
