@@ -72,7 +72,7 @@ namespace Telerik.Cms.Web.UI
         {
             // Ancestor folders are loaded first, recursively, until this folder's node exists in
             // the tree or the drive root is reached.
-            while (this.FindNodeByValue(Path.GetFullPath(folder.FullName)) == null && folder.Parent != null)
+            if (this.FindNodeByValue(Path.GetFullPath(folder.FullName)) == null && folder.Parent != null)
             {
                 LoadFolder(folder.Parent);
             }
@@ -90,7 +90,7 @@ namespace Telerik.Cms.Web.UI
             RadTreeNode node = new RadTreeNode(nodeName,
                 parent.Value + "\\" + nodeName);
             node.Category = "Folder";
-			if (this.ContextMenus[0] != null) 
+			if (this.ContextMenus.Count > 0 && this.ContextMenus[0] != null) 
 			{ 
 				node.ContextMenuID = this.ContextMenus[0].ID; 
 			}
