@@ -24,7 +24,7 @@ namespace Telerik.Cms.Web.UI
 		public HeaderTags() { } 
 				
 		[DefaultValue(null), Browsable(false)]  
-		[TemplateContainer(typeof(UrlField))]
+		[TemplateContainer(typeof(HeaderTag))]
         [PersistenceMode(PersistenceMode.InnerProperty)]
 		public virtual ITemplate ItemTemplate
 		{
