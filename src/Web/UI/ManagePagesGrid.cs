@@ -1042,7 +1042,13 @@ namespace Telerik.Cms.Web.UI
 
                 if (noPagesControl != null && noPagesControl.Visible)
                 {
-                    foreach (Control ctrl in this.TemplateContainer.Controls)
+                    Control container = this.TemplateContainer.FindControl("mainPanel");
+                    if (container == null)
+                    {
+                        container = this.TemplateContainer;
+                    }
+
+                    foreach (Control ctrl in container.Controls)
                     {
                         ctrl.Visible = true;
                     }
