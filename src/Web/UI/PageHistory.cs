@@ -307,7 +307,7 @@ namespace Telerik.Cms.Web.UI
                     // in front.
                     tplUrl = UrlHelper.ResolveUrl(tplUrl).TrimStart(new char[] { '/' });
 
-                    preview.NavigateUrl = string.Format("javascript:pageHistory.PreviewVersion('{0}','{1}')", tplUrl, page.Version.ToString());
+                    preview.NavigateUrl = string.Format("javascript:pageHistory.PreviewVersion('{0}','{1}')", HttpUtility.JavaScriptStringEncode(tplUrl).Replace("%", "\\u0025"), page.Version.ToString());
 
                     // Rollback button
                     IButtonControl rollback = e.Row.Cells[actionsColIndex].FindControl("RollbackButton") as IButtonControl;
