@@ -37,6 +37,7 @@ namespace Telerik.Cms.Web.UI
                 HtmlGenericControl container1 = new HtmlGenericControl("fieldset");
 
                 nonPublic = new CheckBox();
+                nonPublic.ID = "indexNonPublicPages";
                 nonPublic.Text = "Index non public pages: ";
                 string val;
                 // Each setting is optional here, but a present value must parse as a bool.
@@ -50,14 +51,20 @@ namespace Telerik.Cms.Web.UI
                 label.Text = "Root page to index: ";
                 container1.Controls.Add(label);
                 this.txtRootUrl = new TextBox();
+                this.txtRootUrl.ID = "rootPageToIndex";
                 if (settings.TryGetValue("StartingNodeUrl", out val))
                 {
                     txtRootUrl.Text = val;
                 }
                 container1.Controls.Add(this.txtRootUrl);
+                System.Web.UI.WebControls.Button urlPicker = new System.Web.UI.WebControls.Button();
+                urlPicker.ID = "urlPicker";
+                urlPicker.Text = "Select...";
+                container1.Controls.Add(urlPicker);
                 container1.Controls.Add(new LiteralControl("<br />"));
 
                 indexOnPublish = new CheckBox();
+                indexOnPublish.ID = "fireIndexEventOnPagePublished";
                 indexOnPublish.Text = "Reindex on every page publish: ";
                 if (settings.TryGetValue("FireIndexEventOnPagePublished", out val))
                 {
