@@ -41,7 +41,7 @@ namespace Telerik.Cms.Web.UI
                 msg.ID = "message";
                 container.Controls.Add(msg);
                 PermissionSet set = new PermissionSet();
-                set.ID = "permissionSet";
+                set.ID = "PermissionSet1";
                 container.Controls.Add(set);
 			}
 
@@ -67,8 +67,8 @@ namespace Telerik.Cms.Web.UI
                 {
                     if (this.permissionSet == null)
                     {
-                        // The id searched for here is "PermissionSet1", while the built-in
-                        // template names its control "permissionSet".
+                        // The id searched for here is "PermissionSet1", matching the built-in
+                        // template.
                         this.permissionSet = FindRequiredControl<PermissionSet>("PermissionSet1");
                     }
                     return this.permissionSet;
@@ -97,7 +97,7 @@ namespace Telerik.Cms.Web.UI
                     {
                         // The built-in template has no "EditPermissionsMultiView" control, so this
                         // lookup depends on the layout template file.
-                        permissionsMultiView = FindRequiredControl<MultiView>("EditPermissionsMultiView");
+                        permissionsMultiView = FindOptionalControl<MultiView>("EditPermissionsMultiView");
                     }
                     return permissionsMultiView;
                 }
@@ -128,6 +128,8 @@ namespace Telerik.Cms.Web.UI
 			PagePermission pp=new PagePermission(sec,Telerik.Security.Permissions.CrudRights.ChangePermissions );
 			this.container.PermSet.DataSource = new Object[] { sec };
 			this.container.PermSet.DataBind();
+			if (this.container.PermissionsMultiView == null)
+				return;
 			if (pp.CheckDemand())
 			{			
                 this.container.PermissionsMultiView.ActiveViewIndex = 0;
