@@ -611,7 +611,7 @@ namespace Telerik.Cms.Web.UI
                 // The frame starts 1x1 and hidden; its size and display are set on the client
                 // side.
                 HtmlGenericControl iframe = new HtmlGenericControl("iframe");
-                iframe.ID = "iframe1";
+                iframe.ID = "viewport";
                 iframe.Style.Add(HtmlTextWriterStyle.Width, "1");
                 iframe.Style.Add(HtmlTextWriterStyle.Height, "1");
                 iframe.Style.Add(HtmlTextWriterStyle.Display, "none");
