@@ -268,10 +268,10 @@ function CheckBoxHandler(sender, target){
 
                 // On data binding, the rights list is rebuilt from the secured object's right
                 // keys. Control state then keeps it, so the checkbox rows can be recreated on
-                // postback without the data source.
-                if (dataBinding)
+                // postback without the data source. An empty data source leaves secObj null and the
+                // rights as they are.
+                if (dataBinding && secObj != null)
                 {
-                    // When the data source is empty, secObj is null here and the cast fails.
                     List<string> rightNames = new List<string>(((ISecured)secObj).GetRights().Keys);
                     rights = rightNames.ToArray();
                 }
