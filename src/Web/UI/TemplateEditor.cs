@@ -85,7 +85,7 @@ namespace Telerik.Cms.Web.UI
         {
             if (page != null)
             {
-                titleH1.InnerHtml = page.Name;
+                titleH1.InnerText = page.Name;
                 templatePages.DataSource = ((IPageTemplate)page).Pages;
                 templatePages.DataBind();
             }
