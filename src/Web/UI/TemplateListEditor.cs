@@ -267,7 +267,8 @@ namespace Telerik.Cms.Web.UI
             }
 
             allTemplates = (LinkButton)container.AllTemplatesButton;
-            allTemplates.Command += new CommandEventHandler(allTemplates_Command);
+            if (allTemplates != null)
+                allTemplates.Command += new CommandEventHandler(allTemplates_Command);
         }
 
         protected override void OnPreRender(EventArgs e)
@@ -296,6 +297,8 @@ namespace Telerik.Cms.Web.UI
 
             // "All templates" is shown as selected only when the editor is in root mode with no
             // template selected.
+            if (allTemplates == null)
+                return;
             if (this.TemplateEditor.Mode == PageEditorMode.Root && SelectedTemplate == Guid.Empty)
                 allTemplates.CssClass = "sel"; //selected 
             else
@@ -424,7 +427,7 @@ namespace Telerik.Cms.Web.UI
 
         /// <summary>
         /// This layout is used when there is no LayoutTemplate and no .ascx. It contains no
-        /// "duplicateButton" or "allTemplates" ID, which the container looks up.
+        /// "allTemplates" ID, which the container looks up.
         /// </summary>
         private class DefaultLayoutTemplate : ITemplate
         {
@@ -461,6 +464,7 @@ namespace Telerik.Cms.Web.UI
                 ul.Controls.Add(liDuplicate);
 
                 LinkButton duplicateBut = new LinkButton();
+                duplicateBut.ID = "duplicateButton";
                 duplicateBut.ToolTip = Messages.DuplicateTooltip;
                 duplicateBut.Text = Messages.Duplicate;
                 liDuplicate.Controls.Add(duplicateBut);
@@ -570,7 +574,7 @@ namespace Telerik.Cms.Web.UI
             {
                 get
                 {
-                    return templatesLibrary ?? (templatesLibrary = (IButtonControl)base.FindControl(typeof(IButtonControl), "templatesLibrary", false));
+                    return templatesLibrary ?? (templatesLibrary = (IButtonControl)base.FindControl(typeof(IButtonControl), "templatesLibrary", true));
                 }
             }
 
