@@ -354,8 +354,9 @@ namespace Telerik.Cms.Web.UI
         /// <param name="e"></param>
         protected override void OnPreRender(EventArgs e)
         {
-            // base.OnPreRender is not called here. The script is registered on every request under
+            // base.OnPreRender is called first. The script is registered on every request under
             // one key, so several instances on a page include it only once.
+            base.OnPreRender(e);
             this.Page.ClientScript.RegisterClientScriptInclude("pageTemplatesJs", this.Page.ResolveUrl("~/Sitefinity/Admin/Scripts/pageTemplates.js"));
         }
         #endregion
