@@ -225,14 +225,14 @@ namespace Telerik.Cms.Web.UI
                     this.Controls.Add(li);
 
                     templateName = new LinkButton();
+                    // The template ID doubles as the control ID, which lets
+                    // templateName_Command and OnPreRender find the link with FindControl(ID).
+                    templateName.ID = pageTmp.ID.ToString();
                     
                     if (dataBinding)
                     {
-                        templateName.Text = pageTmp.Name;
+                        templateName.Text = HttpUtility.HtmlEncode(pageTmp.Name);
                         templateName.CommandArgument = pageTmp.ID.ToString();
-                        // The template ID doubles as the control ID, which lets
-                        // templateName_Command and OnPreRender find the link with FindControl(ID).
-                        templateName.ID = pageTmp.ID.ToString();
 
                         try
                         {
@@ -501,7 +501,7 @@ namespace Telerik.Cms.Web.UI
 		/// </summary>
 		private void RenameTemplate()
 		{
-			if (this.SelectedTemplate != Guid.Empty)
+			if (this.SelectedTemplate != Guid.Empty && this.Page.IsValid)
 			{
 				IPageTemplate pageTemplate = this.Manager.GetTemplate( this.SelectedTemplate, true );
 				if (pageTemplate != null)
