@@ -115,9 +115,9 @@ namespace Telerik.Cms.Web.UI
                     i++;
                 }
             }
-            else
+            else if (this.Tools.Count > 0)
             {
-                // Throws when no tools are registered, since index 0 does not exist then.
+                // Skipped when no tools are registered, since index 0 does not exist then.
                 this.selectedTool = this.Tools[this.selectedIndex].Title;
             }
         }
@@ -220,6 +220,7 @@ namespace Telerik.Cms.Web.UI
             // Rebuilding the children makes the newly selected tool's panel replace the previous
             // one in the same postback.
             this.selectedIndex = int.Parse((string)e.CommandArgument);
+            this.selectedTool = this.Tools[this.selectedIndex].Title;
             this.RecreateChildControls();
         }
 
