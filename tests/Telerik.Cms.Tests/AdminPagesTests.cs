@@ -243,6 +243,22 @@ namespace Telerik.Cms.Tests
 		}
 
 		[Fact]
+		public void DefaultUrlStaysOnItsAddressWhenAnEarlierOneIsDeleted()
+		{
+			using (AdminTabs admin = new AdminTabs(this.site))
+			{
+				admin.Open("1628d2be-2d17-4188-870f-f9b864f20418", "Properties");
+				admin.Post(admin.Target("Add a URL"), "");
+				admin.Post(admin.Target("Add a URL"), "", Field(admin, "UrlText"), "~/w-one.aspx");
+				string second = Regex.Matches(admin.Html, "name=\"([^\"]*\\$UrlText)\"")[1].Groups[1].Value;
+				admin.Post(second.Replace("UrlText", "SetDefault"), "", Field(admin, "UrlText"), "~/w-one.aspx", second, "~/w-two.aspx");
+				admin.Post(Field(admin, "UrlText").Replace("UrlText", "DeleteButton"), "");
+				admin.Post(admin.Target("<strong>Save<"), "");
+				Assert.Contains("href=\"/w-two.aspx\">widgets<", admin.Client.GetStringAsync("/about.aspx").Result);
+			}
+		}
+
+		[Fact]
 		public void CachedPageIsServedFromCacheUntilSaved()
 		{
 			using (AdminTabs admin = new AdminTabs(this.site))

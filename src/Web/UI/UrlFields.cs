@@ -171,6 +171,7 @@ namespace Telerik.Cms.Web.UI
             List<CmsUrlDummy> urls = new List<CmsUrlDummy>();
             if (this.fields != null)
             {
+                short newDefaultIndex = -1;
                 foreach (UrlField field in this.fields)
                 {
                     // Blank rows are dropped, and if the dropped row was the default, the page
@@ -195,8 +196,11 @@ namespace Telerik.Cms.Web.UI
                     // dropping a blank the ordinals can have gaps.
                     url.Ordinal = (short)field.DataItemIndex;
                     url.Redirect = field.RedirectCheckBox.Checked;
+                    if (this.defaultUrlIndex == field.DataItemIndex)
+                        newDefaultIndex = (short)urls.Count;
                     urls.Add(url);
                 }
+                this.defaultUrlIndex = newDefaultIndex;
             }
 
             return urls;
@@ -252,7 +256,7 @@ namespace Telerik.Cms.Web.UI
                     {
                         doNotCheck = false;
 
-                        if (this.defaultUrlIndex == newUrl.Ordinal)
+                        if (this.defaultUrlIndex == newUrls.IndexOf(newUrl))
                         {
                             this.defaultUrlIndex = -1;
                         }
