@@ -769,7 +769,7 @@ namespace Telerik.Cms.Web
                     {
                         // Without specific cultures allowed, a specific culture climbs to its
                         // neutral ancestor, e.g. "en-US" becomes "en".
-                        while (!culture.Parent.IsNeutralCulture)
+                        while (!culture.IsNeutralCulture)
                         {
                             culture = culture.Parent;
                         }
