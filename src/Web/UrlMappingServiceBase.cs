@@ -142,9 +142,11 @@ namespace Telerik.Cms.Web
                     cutIndex = 1;
                 }
 
-                // This is a plain prefix test, so mapping "sales" also matches "salesreport/x".
-                // The result is then "/report/x".
-                if (path.Substring(cutIndex).StartsWith(mappingInfo.Path, StringComparison.OrdinalIgnoreCase))
+                // The prefix must end at a "/" or at the end of the path, so mapping "sales" does
+                // not match "salesreport/x".
+                string rest = path.Substring(cutIndex);
+                if (rest.StartsWith(mappingInfo.Path, StringComparison.OrdinalIgnoreCase)
+                    && (rest.Length == mappingInfo.Path.Length || rest[mappingInfo.Path.Length] == '/'))
                 {
                     return path.Substring(0, cutIndex) + path.Substring(cutIndex + mappingInfo.Path.Length).TrimStart(new char[] { '/' });
                 }
