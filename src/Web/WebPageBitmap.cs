@@ -153,6 +153,7 @@ namespace Telerik.Cms.Web
             // The whole capture is stretched into rect1, so the aspect ratio changes whenever the
             // image and screen ratios differ.
             gpOutput.DrawImage(bm1, rect1);
+            gpOutput.Dispose();
 
             // Frees the full-size capture and the browser. The caller owns the returned bitmap and
             // must dispose it.
