@@ -248,6 +248,7 @@ function SelectValue(sender, eventArgs)
         void tree_NodeExpand(object sender, RadTreeNodeEventArgs e)
         {
             LoadNodes(e.Node);
+            e.Node.ExpandMode = TreeNodeExpandMode.ClientSide;
         }
 
         private class DefaultTemplate : ITemplate
