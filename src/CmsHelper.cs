@@ -279,12 +279,12 @@ namespace Telerik.Cms
 					return controlChild;
 				}
 			}
-			foreach ( System.Web.UI.Control control2 in control.Controls )
+			foreach ( System.Web.UI.Control child in control.Controls )
 			{
-				System.Web.UI.Control control3 = FindControl( control2, controlID );
-				if ( control3 != null )
+				System.Web.UI.Control found = FindControl( child, controlID );
+				if ( found != null )
 				{
-					return control3;
+					return found;
 				}
 			}
 			return null;

@@ -244,7 +244,7 @@ namespace Telerik.Cms
             {
                 if (this.workflowStatus == null)
                 {
-                    this.workflowStatus = GetWorkflowSatus();
+                    this.workflowStatus = GetWorkflowStatus();
                 }
                 return this.workflowStatus;
             }
@@ -295,7 +295,7 @@ namespace Telerik.Cms
             }
         }
 
-        private string GetWorkflowSatus()
+        private string GetWorkflowStatus()
         {
             if (this.Workflow != null)
             {

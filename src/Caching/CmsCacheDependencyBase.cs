@@ -16,14 +16,14 @@ namespace Telerik.Cms.Caching
 		/// </summary>
 		static CmsPageCacheDependency()
 		{
-			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(ICmsPage), new EventHashDelegate(GetDependancyKey));
+			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(ICmsPage), new EventHashDelegate(GetDependencyKey));
 		}
 
 		/// <summary>
 		/// Maps a page command to the key this dependency was created with: the hash of the page
 		/// id, so only the dependency built for that page is matched.
 		/// </summary>
-		private static int GetDependancyKey(object sender, Telerik.ExecutedEventArgs args)
+		private static int GetDependencyKey(object sender, Telerik.ExecutedEventArgs args)
 		{
             return args.ItemID.GetHashCode();
 		}
@@ -51,13 +51,13 @@ namespace Telerik.Cms.Caching
 		/// </summary>
 		static CmsCommandCacheDependency()
 		{
-			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(ICmsPage), new EventHashDelegate(GetDependancyKey));
+			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(ICmsPage), new EventHashDelegate(GetDependencyKey));
 		}
 
 		/// <summary>
 		/// Keys by command name, so any page raising the same command matches, whatever its id.
 		/// </summary>
-		private static int GetDependancyKey(object sender, Telerik.ExecutedEventArgs args)
+		private static int GetDependencyKey(object sender, Telerik.ExecutedEventArgs args)
 		{
             return args.CommandName.GetHashCode();
 		}
@@ -84,13 +84,13 @@ namespace Telerik.Cms.Caching
 		/// </summary>
 		static CmsTemplateCacheDependency()
 		{
-			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(IPageTemplate), new EventHashDelegate(GetDependancyKey));
+			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(IPageTemplate), new EventHashDelegate(GetDependencyKey));
 		}
 
 		/// <summary>
 		/// Matches the hash of the template id passed to the constructor.
 		/// </summary>
-		private static int GetDependancyKey(object sender, Telerik.ExecutedEventArgs args)
+		private static int GetDependencyKey(object sender, Telerik.ExecutedEventArgs args)
 		{
             return args.ItemID.GetHashCode();
 		}
@@ -116,10 +116,10 @@ namespace Telerik.Cms.Caching
 		static SiteMapCacheDependency()
 		{
 			// Listens to page commands, since page changes alter the site map structure.
-			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(ICmsPage), new EventHashDelegate(GetDependancyKey));
+			CacheDependencyHandler.Current.RegisterCacheDependacy(typeof(ICmsPage), new EventHashDelegate(GetDependencyKey));
 		}
 
-		private static int GetDependancyKey(object sender, Telerik.ExecutedEventArgs args)
+		private static int GetDependencyKey(object sender, Telerik.ExecutedEventArgs args)
 		{
             // Only these commands change the tree or its URLs; any other command returns 0 and so
             // matches no site map dependency unless a key happens to hash to 0.

@@ -117,18 +117,18 @@ namespace Telerik.Cms.Web
                     else
                         preferredLanguage = (string)session["personalizedLanguage"];
 
-                    bool overridePrefferedLanguage = false;
+                    bool overridePreferredLanguage = false;
                     var url = httpApplication.Request.RawUrl.ToUpperInvariant();
                     // The admin override flag is read only on admin URLs and only when it parses
                     // as a boolean. It is then kept in the session so later requests honour it
                     // without the parameter.
-                    if (url.Contains("/SITEFINITY/ADMIN/") && !String.IsNullOrEmpty(httpApplication.Request.QueryString["sfopl"]) && bool.TryParse(httpApplication.Request.QueryString["sfopl"], out overridePrefferedLanguage))
-                        session["overridePersonalizedLanguage"] = overridePrefferedLanguage;
+                    if (url.Contains("/SITEFINITY/ADMIN/") && !String.IsNullOrEmpty(httpApplication.Request.QueryString["sfopl"]) && bool.TryParse(httpApplication.Request.QueryString["sfopl"], out overridePreferredLanguage))
+                        session["overridePersonalizedLanguage"] = overridePreferredLanguage;
 
                     if (session["overridePersonalizedLanguage"] != null)
-                        overridePrefferedLanguage = (bool)session["overridePersonalizedLanguage"];
+                        overridePreferredLanguage = (bool)session["overridePersonalizedLanguage"];
 
-                    if (!overridePrefferedLanguage && !String.IsNullOrEmpty(preferredLanguage))
+                    if (!overridePreferredLanguage && !String.IsNullOrEmpty(preferredLanguage))
                         this.SetCurrentCulture(CultureInfo.GetCultureInfo(preferredLanguage));
                 }
             }

@@ -79,7 +79,7 @@ namespace Telerik.Cms.Web
             {
                 if (this.isLocalizationEnabled)
                 {
-                    LocalizedData ld = this.GetCrrentCultureData();
+                    LocalizedData ld = this.GetCurrentCultureData();
                     if (ld != null)
                     {
                         return ld.Title;
@@ -118,7 +118,7 @@ namespace Telerik.Cms.Web
             {
                 if (this.isLocalizationEnabled)
                 {
-                    LocalizedData ld = this.GetCrrentCultureData();
+                    LocalizedData ld = this.GetCurrentCultureData();
                     if (ld != null)
                     {
                         //returns published for links and containers
@@ -339,7 +339,7 @@ namespace Telerik.Cms.Web
         /// Returns null when no localized data was ever set, or when neither the culture nor any of
         /// its parents has an entry.
         /// </summary>
-        private LocalizedData GetCrrentCultureData()
+        private LocalizedData GetCurrentCultureData()
         {
             if (this.localizedData == null)
             {

@@ -412,8 +412,8 @@ RemoveNavigation();
                 {
                     // The second argument tells the overlay whether the zone holds controls that
                     // come from the template, written as a lowercase JavaScript boolean.
-                    string des2 = (des.MasterControls.Count > 0).ToString().ToLower();
-                    scriptBuffer += string.Format("overlayUI.AddContainer('{0}', {1});\r\n", des.ClientID, des2);
+                    string hasMasterControls = (des.MasterControls.Count > 0).ToString().ToLower();
+                    scriptBuffer += string.Format("overlayUI.AddContainer('{0}', {1});\r\n", des.ClientID, hasMasterControls);
                 }
 
                 this.ClientScript.RegisterStartupScript(this.GetType(), "containers", scriptBuffer, true);

@@ -90,19 +90,19 @@ namespace Telerik.Cms.Web
                 }
             }
         }
-        private EventHandler<IndexEventArgs> ae;
+        private EventHandler<IndexEventArgs> index;
         public event EventHandler<IndexEventArgs> Index
         {
             // Synchronized accessors lock on the instance, so subscription is thread-safe.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add
             {
-                ae = (EventHandler<IndexEventArgs>)Delegate.Combine(ae, value);
+                index = (EventHandler<IndexEventArgs>)Delegate.Combine(index, value);
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove
             {
-                ae = (EventHandler<IndexEventArgs>)Delegate.Remove(ae, value);
+                index = (EventHandler<IndexEventArgs>)Delegate.Remove(index, value);
             }
         }
 
@@ -205,9 +205,9 @@ namespace Telerik.Cms.Web
         }
         private void OnIndex(IndexEventArgs args)
         {
-            if (ae != null)
+            if (index != null)
             {
-                ae(this, args);
+                index(this, args);
             }
         }
     }

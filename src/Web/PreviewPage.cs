@@ -93,8 +93,8 @@ namespace Telerik.Cms.Web
 			{
 				// Viewing rights are demanded only when the page is an ICmsPage; other IPage kinds
 				// reach the preview without this check.
-				PagePermission pagePemission = new PagePermission((ICmsPage)page, CrudRights.View);
-				pagePemission.Demand();
+				PagePermission pagePermission = new PagePermission((ICmsPage)page, CrudRights.View);
+				pagePermission.Demand();
 			}
 			//preview of a specifc page level version.
 			string versionString = System.Web.HttpContext.Current.Request.QueryString["pageversion"];
@@ -292,12 +292,12 @@ RemoveNavigation();
 			HtmlGenericControl headDiv = new HtmlGenericControl("div");
 			headDiv.Attributes.Add("class", "cmsVersionDetailsHeader");
 			topDiv.Controls.Add(headDiv);
-            HtmlAnchor mimAnchor = new HtmlAnchor();
-            mimAnchor.ID = "a1";
-			mimAnchor.Attributes.Add("class", "cmsVersionDetailsMin");
-			mimAnchor.HRef = "javascript:toggleDetails();";
-            mimAnchor.InnerText = "Minimize";
-			headDiv.Controls.Add(mimAnchor);
+            HtmlAnchor minimizeAnchor = new HtmlAnchor();
+            minimizeAnchor.ID = "a1";
+			minimizeAnchor.Attributes.Add("class", "cmsVersionDetailsMin");
+			minimizeAnchor.HRef = "javascript:toggleDetails();";
+            minimizeAnchor.InnerText = "Minimize";
+			headDiv.Controls.Add(minimizeAnchor);
             headDiv.Controls.Add(new LiteralControl("Page Info"));
 
 			HtmlGenericControl contentDiv = new HtmlGenericControl("div");
@@ -307,9 +307,9 @@ RemoveNavigation();
 			HtmlGenericControl h3 = new HtmlGenericControl("h3");
             h3.InnerText = this.stagedPage.Parent.Name;
 			contentDiv.Controls.Add(h3);
-            HtmlGenericControl h32 = new HtmlGenericControl("h3");
-            h32.InnerHtml = string.Format("Version: <span>{0}</span>", this.stagedPage.Version.ToString());
-            contentDiv.Controls.Add(h32);
+            HtmlGenericControl versionHeading = new HtmlGenericControl("h3");
+            versionHeading.InnerHtml = string.Format("Version: <span>{0}</span>", this.stagedPage.Version.ToString());
+            contentDiv.Controls.Add(versionHeading);
 			
 			HtmlGenericControl dl = new HtmlGenericControl("dl");
 			contentDiv.Controls.Add(dl);
@@ -359,10 +359,10 @@ RemoveNavigation();
 				rollbackAnchor.HRef = string.Format("javascript: if (confirm('{0}')) parent.pageHistory.Rollback('{1}');", Messages.AreYouSureRollback, version);
 				rollbackAnchor.Attributes.Add("class", "cmsVersionDetailsButLeft cmsVersionDetailsDark");
 				contentDiv.Controls.Add(rollbackAnchor);
-				HtmlGenericControl stRon = new HtmlGenericControl("strong");
-				stRon.Attributes.Add("class", "cmsVersionDetailsButRight cmsVersionDetailsDark");
-				stRon.InnerText = "Rollback";
-				rollbackAnchor.Controls.Add(stRon);
+				HtmlGenericControl rollbackLabel = new HtmlGenericControl("strong");
+				rollbackLabel.Attributes.Add("class", "cmsVersionDetailsButRight cmsVersionDetailsDark");
+				rollbackLabel.InnerText = "Rollback";
+				rollbackAnchor.Controls.Add(rollbackLabel);
 			}
 
             HtmlLink css = new HtmlLink();
@@ -374,7 +374,7 @@ RemoveNavigation();
 			string topScript = @"
 function toggleDetails(){
 	var el1 = document.getElementById(""" + topDiv.ClientID + @""");
-	var sender = document.getElementById(""" + mimAnchor.ClientID + @""");
+	var sender = document.getElementById(""" + minimizeAnchor.ClientID + @""");
 	if (el1){
 		if (el1.className == ""cmsVersionDetails""){
 			el1.className = ""cmsVersionDetailsMinimized"";

@@ -250,18 +250,18 @@ namespace Telerik.Cms.Web
                 List<Guid> ids = new List<Guid>();
                 // The ids are separated by ";". Blank entries are skipped, and ids that do not
                 // parse are kept as Guid.Empty.
-                string[] t = selectedPagesStr.Split(";".ToCharArray());
+                string[] parts = selectedPagesStr.Split(";".ToCharArray());
                 Guid id;
-                foreach (string str in t)
+                foreach (string str in parts)
                 {
-                    string tt = str.Trim();
-                    if (tt.Length > 0)
+                    string trimmed = str.Trim();
+                    if (trimmed.Length > 0)
                     {
                         id = Guid.Empty;
 
                         try
                         {
-                            id = new Guid(tt);
+                            id = new Guid(trimmed);
                         }
                         catch
                         {

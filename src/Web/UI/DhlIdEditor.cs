@@ -20,7 +20,7 @@ namespace Telerik.Cms.Web.UI
         #region nested
         private class DefaultTemplate : System.Web.UI.ITemplate
         {
-            public void InstantiateIn(System.Web.UI.Control conatiner)
+            public void InstantiateIn(System.Web.UI.Control container)
             {
                 //do nothing
             }

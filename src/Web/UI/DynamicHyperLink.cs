@@ -269,10 +269,10 @@ namespace Telerik.Cms.Web.UI
         {
             get 
             {
-                object obj2 = this.ViewState["Text"];
-                if (obj2 != null) 
+                object obj = this.ViewState["Text"];
+                if (obj != null) 
                 {
-                    return (string) obj2;
+                    return (string) obj;
                 } 
                 return string.Empty;
             }
@@ -304,11 +304,11 @@ namespace Telerik.Cms.Web.UI
         {
             if (savedState != null)
             {
-                object[] objArray1 = (object[]) savedState;
-                navigateUrl = (string)objArray1[0];
-                pageId = (Guid)objArray1[1];
-                useAsDynamicLink = (bool)objArray1[2];
-                cmsPageCulture = (string)objArray1[3];
+                object[] state = (object[]) savedState;
+                navigateUrl = (string)state[0];
+                pageId = (Guid)state[1];
+                useAsDynamicLink = (bool)state[2];
+                cmsPageCulture = (string)state[3];
             }
         }
 

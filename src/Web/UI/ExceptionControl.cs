@@ -54,8 +54,8 @@ namespace Telerik.Cms.Web.UI
         /// </summary>
         protected override void LoadControlState(Object savedState)
         {
-            object[] objArray1 = (object[])savedState; 
-            message = (string)objArray1[0];
+            object[] state = (object[])savedState; 
+            message = (string)state[0];
         }
         
         protected override Object SaveControlState()

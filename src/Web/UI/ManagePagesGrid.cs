@@ -863,7 +863,7 @@ namespace Telerik.Cms.Web.UI
 
             private Repeater workflowFilter;
             private HtmlGenericControl gridActionsPanel;
-            private IButtonControl serachButton;
+            private IButtonControl searchButton;
             private ITextControl searchWords;
             private ListControl searchField;
             private WorkflowActionCommnads workflowActions;
@@ -893,7 +893,7 @@ namespace Telerik.Cms.Web.UI
                 get
                 {
                     this.LoadOptionalControls();
-                    return this.serachButton;
+                    return this.searchButton;
                 }
             }
             public ITextControl SearchWords
@@ -1096,7 +1096,7 @@ namespace Telerik.Cms.Web.UI
             {
                 if (!this.optionalLoaded)
                 {
-                    this.serachButton = (IButtonControl)this.FindControl(typeof(IButtonControl), "searchButton", false);
+                    this.searchButton = (IButtonControl)this.FindControl(typeof(IButtonControl), "searchButton", false);
                     this.searchField = this.FindOptionalControl<ListControl>("searchField");
                     this.searchWords = (ITextControl)this.FindControl(typeof(ITextControl), "searchWords", false);
 

@@ -889,7 +889,7 @@ namespace Telerik.Cms.Web.UI
 
             this.history = new PageHistory( this );
             this.history.ID = "history";
-            this.history.RolledBack += new EventHandler<EventArgs>(history_Rollbacked);
+            this.history.RolledBack += new EventHandler<EventArgs>(history_RolledBack);
             pageView.Controls.Add(this.history);
 
             return tab;
@@ -900,7 +900,7 @@ namespace Telerik.Cms.Web.UI
             return null;
         }
 
-        private void history_Rollbacked(object sender, EventArgs e)
+        private void history_RolledBack(object sender, EventArgs e)
         {
             // The page is reloaded so every tab reflects the restored version before the rollback
             // note is added.

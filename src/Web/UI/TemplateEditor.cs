@@ -174,10 +174,10 @@ namespace Telerik.Cms.Web.UI
         {
             get
             {
-                object obj2 = this.ViewState["TemplateListEditorID"];
-                if (obj2 != null)
+                object obj = this.ViewState["TemplateListEditorID"];
+                if (obj != null)
                 {
-                    return (string)obj2;
+                    return (string)obj;
                 }
                 return string.Empty;
             }

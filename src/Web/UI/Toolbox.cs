@@ -155,9 +155,9 @@ namespace Telerik.Cms.Web.UI
             int counter = 0;
             // The loop counter serves both as a unique child ID suffix ("e0", "e1", ...) and as a
             // marker for the very first item.
-            foreach (KeyValuePair<string, CmsToolboxItem> contrl in CmsHelper.ToolboxControls)
+            foreach (KeyValuePair<string, CmsToolboxItem> entry in CmsHelper.ToolboxControls)
             {
-                CmsToolboxItem item = contrl.Value;
+                CmsToolboxItem item = entry.Value;
                 DropDownPanel panel = this.GetPanel(item.Section);
                 // Only the panel holding the first item starts expanded, so the user sees at least
                 // one section open.
@@ -170,7 +170,7 @@ namespace Telerik.Cms.Web.UI
                 tagElement.ID = "e" + counter;
                 // Client script reads the "controlId" attribute to know which toolbox key to write
                 // into the hidden "sel" field.
-                tagElement.Attributes.Add("controlId", contrl.Key);
+                tagElement.Attributes.Add("controlId", entry.Key);
                 tagElement.Style.Add(HtmlTextWriterStyle.Cursor, "default");
                 tagElement.Attributes.Add("class", "ControlItem");
                 tagElement.InnerText = item.DisplayName;

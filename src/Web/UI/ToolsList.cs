@@ -47,9 +47,9 @@ namespace Telerik.Cms.Web.UI
                 if (this.tools == null)
                 {
                     this.tools = new List<ITool>();
-                    foreach (ITool contoller in Telerik.ToolsManager.Tools.Values)
+                    foreach (ITool tool in Telerik.ToolsManager.Tools.Values)
                     {
-                        this.tools.Add(contoller);
+                        this.tools.Add(tool);
                     }
                 }
                 return this.tools;
@@ -185,18 +185,18 @@ namespace Telerik.Cms.Web.UI
             {
                 ITool tool = (ITool)e.Item.DataItem;
 
-                IButtonControl selctButton = (IButtonControl)e.Item.FindControl("slectButton");
-                if (selctButton != null)
+                IButtonControl selectButton = (IButtonControl)e.Item.FindControl("slectButton");
+                if (selectButton != null)
                 {
                     // The item index becomes the command argument, parsed back into selectedIndex
                     // by SelectButton_Command.
-                    selctButton.CommandArgument = e.Item.ItemIndex.ToString();
-                    selctButton.Command += new CommandEventHandler(SelectButton_Command);
+                    selectButton.CommandArgument = e.Item.ItemIndex.ToString();
+                    selectButton.Command += new CommandEventHandler(SelectButton_Command);
                     // Selection is compared by title, so two tools with the same title would both
                     // be marked.
                     if (selectedTool == tool.Title)
                     {
-                        ((WebControl)selctButton).CssClass = "sel";
+                        ((WebControl)selectButton).CssClass = "sel";
                     }
                 }
 
