@@ -636,7 +636,7 @@ namespace Telerik.Cms
         {
             get
             {
-                return (System.Configuration.ProviderSettingsCollection)ConfigHelper.Handler.Providers;
+                return ConfigHelper.Handler.Providers;
             }
         }
 
@@ -663,8 +663,7 @@ namespace Telerik.Cms
 			ArrayList pageList = new ArrayList();
 			foreach (IPageTemplate template in GetTemplates())
 			{
-				CmsTemplateInfo item = new CmsTemplateInfo(template);
-				pageList.Add(item);
+				pageList.Add(new CmsTemplateInfo(template));
 			}
 			totalRows = pageList.Count;
 			// totalRows is the count before paging, so callers see the full number of templates,
@@ -717,8 +716,7 @@ namespace Telerik.Cms
 			// Paging and sorting are done by the provider, which also sets totalRows.
 			foreach (ICmsPage page in this.Provider.GetAllPages(from, maxRows, sortExpr, filter, out totalRows))
 			{
-				CmsPageInfo item = new CmsPageInfo(page);
-				pageList.Add(item);
+				pageList.Add(new CmsPageInfo(page));
 			}
 			return pageList;
 		}

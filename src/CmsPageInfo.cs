@@ -301,8 +301,7 @@ namespace Telerik.Cms
             {
                 // Shows the approval stage of a running workflow instead of the page's publication
                 // status.
-                string status = ((PageWorkflow)(this.Workflow.Activity)).ApprovalStatus.ToString();
-                return status;
+                return ((PageWorkflow)(this.Workflow.Activity)).ApprovalStatus.ToString();
             }
             return cmsPage.Status.ToString();
         }

@@ -16,11 +16,9 @@ namespace Telerik.Cms.Hosting
 
         public IProjectItem GetProjectItemFromUrl(string appRelativeUrl)
         {
-            string url = appRelativeUrl;
-            string key = url;
             // Only the exact, case-sensitive "~/web.sitemap" maps to an item. Every other URL, and
             // null, yields null.
-            if ((url != null) && (key == "~/web.sitemap"))
+            if (appRelativeUrl == "~/web.sitemap")
             {
                 return new SiteMapProjectItem();
             }

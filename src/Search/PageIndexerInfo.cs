@@ -256,7 +256,7 @@ namespace Telerik.Cms.Search
                     return this.GetExternalPageData(new Uri(context.Request.Url, HttpUtility.HtmlDecode(redirectUrl)).AbsoluteUri);
 
                 // Encoding here is the UTF-16 property below, not System.Text.Encoding.
-                return Encoding.GetBytes(html); ;
+                return Encoding.GetBytes(html);
             }
         }
 

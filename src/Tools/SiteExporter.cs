@@ -427,7 +427,6 @@ namespace Telerik.Cms.Tools
 
         private string GetFileChecksum(FileInfo file)
         {
-            string returnVal = string.Empty;
             // Only these extensions are hashed; other files get an empty checksum. The match is
             // case-sensitive, so ".JPG" gets an empty value.
             switch (file.Extension)
@@ -450,7 +449,7 @@ namespace Telerik.Cms.Tools
                     }
             }
 
-            return returnVal;
+            return string.Empty;
         }
 
 

@@ -474,11 +474,10 @@ RemoveNavigation();
             wrapperdiv.Controls.Add(theWrapper);
 
             // Move all but the tooblar to an internal wrapper
-            int i = 1;
             // Index 1 is always the first control after the toolbar. Each Add removes that control
             // from Form.Controls, so the count shrinks until only the toolbar remains. For
             // example, with toolbar plus three controls, the loop runs three times.
-            while (i < this.Form.Controls.Count)
+            while (this.Form.Controls.Count > 1)
             {
                 this.theWrapper.Controls.Add(this.Form.Controls[1]);
             }

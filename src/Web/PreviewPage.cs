@@ -230,14 +230,11 @@ RemoveNavigation();
                 this.Controls.Clear();// clear all child controls otherwise the master page will load first
                 try
                 {
-                    ITemplate noTemplatePage;
-                    noTemplatePage = this.Page.LoadTemplate(exceptionTemplatePath);
-                    noTemplatePage.InstantiateIn(this);
+                    this.Page.LoadTemplate(exceptionTemplatePath).InstantiateIn(this);
                 }
                 catch (System.Web.HttpException)
                 {
-                    NoTemplateTemplate template = new NoTemplateTemplate();
-                    template.InstantiateIn(this);  
+                    new NoTemplateTemplate().InstantiateIn(this);
                 }
 				return;
 			}

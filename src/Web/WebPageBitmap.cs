@@ -112,9 +112,7 @@ namespace Telerik.Cms.Web
 
             GetIt();
 
-            Bitmap myBitmap = DrawBitmap(this.ImageHeight, this.ImageWidth);
-            
-            return myBitmap;
+            return DrawBitmap(this.ImageHeight, this.ImageWidth);
         }
         
         /// <summary>
@@ -140,10 +138,9 @@ namespace Telerik.Cms.Web
             Bitmap bm = new Bitmap(ScreenWidth, ScreenHeight);
             System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, ScreenWidth, ScreenHeight);
             myBrowser.DrawToBitmap(bm, rect);
-            Image bm1 = (Image)bm;
             // The output keeps the capture's pixel format so that DrawImage does no format
             // conversion beyond the scaling.
-            Image imgOutput = new Bitmap(twidth, theight, bm1.PixelFormat);
+            Image imgOutput = new Bitmap(twidth, theight, bm.PixelFormat);
             Graphics gpOutput = Graphics.FromImage(imgOutput);
             gpOutput.CompositingQuality = CompositingQuality.HighSpeed;
             gpOutput.SmoothingMode = SmoothingMode.HighSpeed;
@@ -152,13 +149,12 @@ namespace Telerik.Cms.Web
             System.Drawing.Rectangle rect1 = new System.Drawing.Rectangle(0, 0, twidth, theight);
             // The whole capture is stretched into rect1, so the aspect ratio changes whenever the
             // image and screen ratios differ.
-            gpOutput.DrawImage(bm1, rect1);
+            gpOutput.DrawImage(bm, rect1);
             gpOutput.Dispose();
 
             // Frees the full-size capture and the browser. The caller owns the returned bitmap and
             // must dispose it.
-            bm1.Dispose();
-            bm1 = null;
+            bm.Dispose();
             myBrowser.Dispose();
             myBrowser = null;
             return (Bitmap)imgOutput;

@@ -26,8 +26,7 @@ namespace Telerik.Cms.Web.UI
                     // No node selected yields the empty Guid string, never null.
                     return ((ControlItem)this.Container.Tree.SelectedNode).Value;
                 }
-                Guid id = System.Guid.Empty;
-                return id.ToString();
+                return Guid.Empty.ToString();
             }
         }
     }

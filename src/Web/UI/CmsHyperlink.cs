@@ -29,8 +29,7 @@ namespace Telerik.Cms.Web.UI
                 {
                     return targetPageUrl.ToString();
                 }
-                Guid id = System.Guid.Empty;
-                return id.ToString();
+                return Guid.Empty.ToString();
             }
             set
             {

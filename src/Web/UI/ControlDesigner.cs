@@ -279,7 +279,7 @@ namespace Telerik.Cms.Web.UI
             DesignerHost host = (DesignerHost)System.Web.HttpContext.Current.Items["cmshost"];
             if (host != null)
             {
-                controlToRender = host.CreateComponent(cmsControl, (System.Web.UI.Page)this.Page);
+                controlToRender = host.CreateComponent(cmsControl, this.Page);
                 System.Web.UI.Design.ControlDesigner cd = (System.Web.UI.Design.ControlDesigner)host.GetDesigner(controlToRender);
                 if (cd == null)
                     return false;

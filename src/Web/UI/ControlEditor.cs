@@ -467,7 +467,7 @@ namespace Telerik.Cms.Web.UI
 					{
 						ControlDesignerBase designer = this.controlDesigners[this.tabStrip.SelectedIndex];
 						designer.OnSaving();
-						obj = ((ControlDesignerBase)designer).DesignedControl;
+						obj = designer.DesignedControl;
 					}
 					else
 					{

@@ -29,7 +29,7 @@ namespace Telerik.Cms.Web.UI
             Root = 1,
             Select = 2,
             New = 3
-        };
+        }
         private EventHandler itemChanged;
 		private ManagePagesGrid managePagesGrid;
 		private string siteMapPanelId;

@@ -1045,8 +1045,7 @@ namespace Telerik.Cms.Web.UI
 
         protected virtual void OnPreRenderCurrentState()
         {
-            PageEditorMode mode = this.modeImpl;
-            switch (mode)
+            switch (this.modeImpl)
             {
                 case PageEditorMode.Select:
                     // A visible status bar changes the viewer's iframe ID by appending "W". This

@@ -72,8 +72,7 @@ namespace Telerik.Cms.Web.UI
 
         public IEnumerable Select()
         {
-            PageHistoryDataSourceView view = this.View;
-            return view.Select(DataSourceSelectArguments.Empty);
+            return this.View.Select(DataSourceSelectArguments.Empty);
         }
     }
 

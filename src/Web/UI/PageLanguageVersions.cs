@@ -70,7 +70,7 @@ namespace Telerik.Cms.Web.UI
                 {
                     if (this.copyVersion == null)
                     {
-                        this.copyVersion = (HyperLink)this.FindRequiredControl<HyperLink>("copyVersion");
+                        this.copyVersion = this.FindRequiredControl<HyperLink>("copyVersion");
                     }
                     return this.copyVersion;
                 }
@@ -83,7 +83,7 @@ namespace Telerik.Cms.Web.UI
                 {
                     if (this.closeButton == null)
                     {
-                        closeButton = (HyperLink)this.FindRequiredControl<HyperLink>("closeButton");
+                        closeButton = this.FindRequiredControl<HyperLink>("closeButton");
                     }
                     return closeButton;
                 }
@@ -96,7 +96,7 @@ namespace Telerik.Cms.Web.UI
                 {
                     if (this.list == null)
                     {
-                        this.list = (ListControl)this.FindOptionalControl<ListControl>("pageVersions");
+                        this.list = this.FindOptionalControl<ListControl>("pageVersions");
                     }
                     return this.list;
                 }

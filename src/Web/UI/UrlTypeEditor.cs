@@ -141,7 +141,7 @@ namespace Telerik.Cms.Web.UI
                 string viewpath = this.ItemTemplatePath;
                 if (File.Exists(this.Page.MapPath(viewpath)))
                 {
-                    this.itemTemplate = this.Page.LoadTemplate((string)viewpath);
+                    this.itemTemplate = this.Page.LoadTemplate(viewpath);
                 }
                 else
                 {
