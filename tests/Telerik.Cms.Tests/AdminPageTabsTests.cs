@@ -307,10 +307,15 @@ namespace Telerik.Cms.Tests
 				Assert.Contains("A propos", page);
 				Assert.Contains("content=\"La societe\"", page);
 
+				string grid = admin.Get("/sitefinity/admin/pages.aspx");
 				admin.Get("/fr" + select);
 				Assert.Equal(new[] { "en", "de", "fr" }, Cultures(admin, "availableLangList"));
 				admin.Post(Regex.Match(admin.Html, "__doPostBack\\(&#39;([^&]+deleteVersionButton)&#39;").Groups[1].Value, "");
 				Assert.Equal(select, admin.Response.Headers.Location.OriginalString);
+				// Delete on the grid's row of the version that is gone leaves the other versions.
+				admin.Url = "/sitefinity/admin/pages.aspx";
+				admin.Html = grid;
+				admin.Post(Regex.Match(grid, "about \\(fr\\).*?__doPostBack\\(&#39;([^&]+cmdDelete)&#39;", RegexOptions.Singleline).Groups[1].Value, "");
 				admin.Get(select);
 				Assert.Equal(new[] { "en", "de" }, Cultures(admin, "availableLangList"));
 				Assert.Equal(new[] { "fr" }, Cultures(admin, "newLangList"));

@@ -754,8 +754,10 @@ namespace Telerik.Cms.Web.UI
 					permission.Demand();
 					IPageContent content = null;
 					// A page with a single language version, or with localization off,
-					// is always deleted as a whole page.
-					if ( LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None && page.LanguageVersions.Count > 1 )
+					// is always deleted as a whole page. Of a page with several, only the
+					// version of the language id is deleted; when it has none, nothing is.
+					bool versions = LocalizationManager.PersistenceMode != Telerik.Localization.Configuration.PersistenceMode.None && page.LanguageVersions.Count > 1;
+					if ( versions )
 					{
 						foreach ( IPageContent c in page.LanguageVersions.Values )
 						{
@@ -770,11 +772,11 @@ namespace Telerik.Cms.Web.UI
 					{
 						page.DeleteLanguageVersion( content );
 					}
-					else
+					else if ( !versions )
 					{
 						Manager.DeletePage( page );
 					}
-					deleted = true;
+					deleted = content != null || !versions;
 					statusEventArgs = new ObjectDataSourceStatusEventArgs( deleted, null, null );
 				}
 				catch ( Exception e )
