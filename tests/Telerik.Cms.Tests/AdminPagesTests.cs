@@ -311,6 +311,26 @@ namespace Telerik.Cms.Tests
 		}
 
 		[Fact]
+		public void SiteMapPanelBuildsItsOwnTemplateWhenItsFileIsMissing()
+		{
+			string template = Path.Combine(this.site.Root, "sitefinity", "admin", "ControlTemplates", "Pages", "SiteMapPanel.ascx");
+			File.Move(template, template + ".off");
+			try
+			{
+				using (AdminTabs admin = new AdminTabs(this.site))
+				{
+					admin.Get(Screen);
+					Assert.Equal(HttpStatusCode.OK, admin.Response.StatusCode);
+					Assert.Contains("data-value=\"" + News + "\"", admin.Html);
+				}
+			}
+			finally
+			{
+				File.Move(template + ".off", template);
+			}
+		}
+
+		[Fact]
 		public void BreadcrumbShowsChainAndSelectsCrumb()
 		{
 			using (AdminTabs admin = new AdminTabs(this.site))

@@ -837,7 +837,7 @@ namespace Telerik.Cms.Web.UI
                 liopt4.Controls.Add(deleteLink);
 
                 RadTreeView tree = new RadTreeView();
-                tree.ID = "RadTreeView1";
+                tree.ID = "SiteNavigation";
                 tree.EnableEmbeddedSkins = false;
                 tree.Skin = "SitefinitySiteMap";
 
