@@ -82,8 +82,10 @@ namespace Telerik.Cms.Web.UI
                 // throw.
                 foreach (string item in dataSource)
                 {
-                    // Creat new FileInfo containing datasource item
-                    file = new FileInfo(item);
+                    // Creat new FileInfo containing datasource item; a postback rebuild without
+                    // data binding hands in null items, whose names come back from view state.
+                    file = item == null ? null : new FileInfo(item);
+                    string name = file == null ? null : file.Name;
 
                     HtmlGenericControl templateName;
                     Image img;
@@ -109,13 +111,13 @@ namespace Telerik.Cms.Web.UI
                         HyperLink imageLink = ControlHelper.GetChildControl<HyperLink>(itemView, "imageLink");
 
                         imageLink.Attributes.Add("href", "#");
-                        imageLink.Attributes.Add("onclick", "window.open('" + Page.ResolveUrl("~/Sitefinity/Admin/PreviewMaster.aspx?masterPageFile=" + System.Web.HttpUtility.UrlEncode(file.Name)) + "', '_blank', '');");
+                        imageLink.Attributes.Add("onclick", "window.open('" + Page.ResolveUrl("~/Sitefinity/Admin/PreviewMaster.aspx?masterPageFile=" + System.Web.HttpUtility.UrlEncode(name)) + "', '_blank', '');");
 
                         img = ControlHelper.GetChildControl<Image>(itemView, "image");
 
                         HyperLink preview = ControlHelper.GetChildControl<HyperLink>(itemView, "previewLink");
                         preview.Attributes.Add("href", "#");
-                        preview.Attributes.Add("onclick", "window.open('" + Page.ResolveUrl("~/Sitefinity/Admin/PreviewMaster.aspx?masterPageFile=" + System.Web.HttpUtility.UrlEncode(file.Name)) + "', '_blank', '');");
+                        preview.Attributes.Add("onclick", "window.open('" + Page.ResolveUrl("~/Sitefinity/Admin/PreviewMaster.aspx?masterPageFile=" + System.Web.HttpUtility.UrlEncode(name)) + "', '_blank', '');");
 
                         // selectLink is a field, so it always ends up holding the most recently
                         // created item's button. It is reused by the data binding step just below
@@ -150,7 +152,7 @@ namespace Telerik.Cms.Web.UI
 
                         HyperLink previewLink = new HyperLink();
                         previewLink.Attributes.Add("href", "#");
-                        previewLink.Attributes.Add("onclick", "window.open('" + Page.ResolveUrl("~/Sitefinity/Admin/PreviewMaster.aspx?masterPageFile=" + System.Web.HttpUtility.UrlEncode(file.Name)) + "', '_blank', '');");
+                        previewLink.Attributes.Add("onclick", "window.open('" + Page.ResolveUrl("~/Sitefinity/Admin/PreviewMaster.aspx?masterPageFile=" + System.Web.HttpUtility.UrlEncode(name)) + "', '_blank', '');");
                         previewLink.Text = Messages.Preview;
                         preview.Controls.Add(previewLink);
 
@@ -197,10 +199,10 @@ namespace Telerik.Cms.Web.UI
                             Trace.WriteLine(string.Format(Messages.ThumbnailException, ex.Message));
                         }
 
-                        // Assumes the name contains ".master". For example, "Site.master" gives
-                        // "Thumbs/Site.bmp". If the name lacks it, IndexOf returns -1 and Remove
-                        // throws.
-                        string thumbPath = "~/App_Master/Library/Thumbs/" + file.Name.Remove(file.Name.IndexOf(".master")) + ".bmp";
+                        // Assumes the name contains ".master", in any letter case. For example,
+                        // "Site.master" gives "Thumbs/Site.bmp". If the name lacks it, IndexOf
+                        // returns -1 and Remove throws.
+                        string thumbPath = "~/App_Master/Library/Thumbs/" + file.Name.Remove(file.Name.IndexOf(".master", StringComparison.OrdinalIgnoreCase)) + ".bmp";
 
                         if (File.Exists(Page.MapPath(thumbPath)))
                         {
@@ -259,7 +261,7 @@ namespace Telerik.Cms.Web.UI
                 Directory.CreateDirectory(Page.Server.MapPath("~/App_Master/Library/Thumbs"));
             }
 
-            string thumbPath = Page.Server.MapPath("~/App_Master/Library/Thumbs/") + data.file.Name.Remove(data.file.Name.IndexOf(".master")) + ".bmp";
+            string thumbPath = Page.Server.MapPath("~/App_Master/Library/Thumbs/") + data.file.Name.Remove(data.file.Name.IndexOf(".master", StringComparison.OrdinalIgnoreCase)) + ".bmp";
 
             img.Save(thumbPath);
             }
