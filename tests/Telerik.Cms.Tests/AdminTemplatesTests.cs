@@ -97,6 +97,11 @@ namespace Telerik.Cms.Tests
 				page = Post(client, page, new Dictionary<string, string> { { "__EVENTTARGET", Uploader + "uploadButton" }, { "__EVENTARGUMENT", string.Empty }, { Uploader + "templateName", "Empty" } });
 				Assert.Contains("Select a master page to upload.", page);
 				Assert.Empty(Link(page, "Empty"));
+
+				// A refused name leaves no file behind, so the same file goes up under another name.
+				Assert.Contains("A template with this name already exists.", this.Upload(client, "Uploaded", "Retry.master"));
+				Assert.False(File.Exists(Path.Combine(this.site.Root, "App_Master", "Retry.master")));
+				Assert.NotEmpty(Link(this.Upload(client, "Retry", "Retry.master"), "Retry"));
 			}
 		}
 

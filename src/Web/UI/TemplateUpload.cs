@@ -222,6 +222,11 @@ namespace Telerik.Cms.Web.UI
 						}
 						catch (ArgumentException ex)
 						{
+							// The stored files are removed again, so the same file can be uploaded under another name.
+							foreach (string uploadedFile in uploadedFiles)
+							{
+								this.FileManager.DeleteFile(new FileInfo(this.Page.Server.MapPath("~/App_Master/" + uploadedFile)));
+							}
 							error = ex.Message;
 							return;
 						}
